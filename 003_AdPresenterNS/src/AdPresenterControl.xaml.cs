@@ -1,0 +1,237 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace AdPresenterNS
+{
+    public partial class AdPresenterControl : UserControl
+    {
+        EventHandler<AdControlEngagedEventArgs> _adEngaged;
+        public event EventHandler<AdControlEngagedEventArgs> AdEngaged
+        {
+            add
+            {
+                EventHandler<AdControlEngagedEventArgs> handler;
+                EventHandler<AdControlEngagedEventArgs> newHandler;
+                // Lock-free add: the loop retries until the field still holds the value read, so a
+                // concurrent add or remove is never lost. Combine with a null list yields the new
+                // handler alone.
+                do
+                {
+                    handler = _adEngaged;
+                    newHandler = (EventHandler<AdControlEngagedEventArgs>)Delegate.Combine(handler, value);
+                }
+                while (System.Threading.Interlocked.CompareExchange(ref _adEngaged, newHandler, handler) != handler);
+            }
+            remove
+            {
+                EventHandler<AdControlEngagedEventArgs> handler;
+                EventHandler<AdControlEngagedEventArgs> newHandler;
+                do
+                {
+                    handler = _adEngaged;
+                    // Removing a handler that is not subscribed leaves the list unchanged.
+                    // Removing the last one leaves the field null, which the Raise methods test
+                    // for.
+                    newHandler = (EventHandler<AdControlEngagedEventArgs>)Delegate.Remove(handler, value);
+                }
+                while (System.Threading.Interlocked.CompareExchange(ref _adEngaged, newHandler, handler) != handler);
+            }
+        }
+        EventHandler<EventArgs> _adDisengaged;
+        public event EventHandler<EventArgs> AdDisengaged
+        {
+            add
+            {
+                EventHandler<EventArgs> handler;
+                EventHandler<EventArgs> newHandler;
+                do
+                {
+                    handler = _adDisengaged;
+                    newHandler = (EventHandler<EventArgs>)Delegate.Combine(handler, value);
+                }
+                while (System.Threading.Interlocked.CompareExchange(ref _adDisengaged, newHandler, handler) != handler);
+            }
+            remove
+            {
+                EventHandler<EventArgs> handler;
+                EventHandler<EventArgs> newHandler;
+                do
+                {
+                    handler = _adDisengaged;
+                    newHandler = (EventHandler<EventArgs>)Delegate.Remove(handler, value);
+                }
+                while (System.Threading.Interlocked.CompareExchange(ref _adDisengaged, newHandler, handler) != handler);
+            }
+        }
+
+        EventHandler<AdHideRequestedEventArgs> _adHideRequested;
+        public event EventHandler<AdHideRequestedEventArgs> AdHideRequested
+        {
+            add
+            {
+                EventHandler<AdHideRequestedEventArgs> handler;
+                EventHandler<AdHideRequestedEventArgs> newHandler;
+                do
+                {
+                    handler = _adHideRequested;
+                    newHandler = (EventHandler<AdHideRequestedEventArgs>)Delegate.Combine(handler, value);
+                }
+                while (System.Threading.Interlocked.CompareExchange(ref _adHideRequested, newHandler, handler) != handler);
+            }
+            remove
+            {
+                EventHandler<AdHideRequestedEventArgs> handler;
+                EventHandler<AdHideRequestedEventArgs> newHandler;
+                do
+                {
+                    handler = _adHideRequested;
+                    newHandler = (EventHandler<AdHideRequestedEventArgs>)Delegate.Remove(handler, value);
+                }
+                while (System.Threading.Interlocked.CompareExchange(ref _adHideRequested, newHandler, handler) != handler);
+            }
+        }
+
+        private void RaiseAdHideRequested()
+        {
+            // This control always reports that the user did not go to the marketplace.
+            var e = new AdHideRequestedEventArgs { WentToMarketplace = false };
+
+            if (_adHideRequested != null)
+                _adHideRequested(this, e);
+        }
+
+        private void RaiseAdEngaged(AdControlEngagedEventArgs args)
+        {
+            if (_adEngaged != null)
+                _adEngaged(this, args);
+        }
+
+        private void RaiseAdDisengaged()
+        {
+            if (_adDisengaged != null)
+                _adDisengaged(this, new EventArgs());
+        }
+
+
+        /// <summary>
+        /// Stays false until the first AdRefreshed, and an ErrorOccurred sets it false again.
+        /// SetValidVisualState reads it to choose the paid ad or the fallback panel.
+        /// </summary>
+        bool _hasValidMSAdd = false;
+
+        public AdPresenterControl()
+        {
+            InitializeComponent();
+
+            Common.ApplicationHelper.ApplicationActivated += new EventHandler<Common.ApplicationActivatedEventArgs>(AdPresenterControlApplicationActivated);
+        }
+
+        private void AdPresenterControlApplicationActivated(object sender, Common.ApplicationActivatedEventArgs e)
+        {
+            // force state to disengage
+            if (_hasValidMSAdd && MsControl.IsEngaged == true)
+            {
+                // Tells the host the ad is disengaged when the app comes back while the ad still
+                // reports engaged. MsControl.IsEngaged is left unchanged, so a later
+                // IsEngagedChanged to false raises AdDisengaged a second time.
+                RaiseAdDisengaged();
+            }
+        }
+
+        private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
+        {
+            // On first load no ad has refreshed yet, so the fallback panel is shown until
+            // AdRefreshed.
+            SetValidVisualState();
+        }
+
+        private void SetValidVisualState()
+        {
+            if (_hasValidMSAdd)
+                VisualStateManager.GoToState(this, AdBoxStates_MS.Name, true);
+            else
+                VisualStateManager.GoToState(this, AdBoxStates_Fallback.Name, true);
+        }
+
+        private void MsControl_AdRefreshed(object sender, EventArgs e)
+        {
+            // The flag is set at once, but the visual state change is queued on the dispatcher so
+            // it runs on the UI thread whichever thread raised AdRefreshed.
+            _hasValidMSAdd = true;
+            My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.AdShown);
+
+            Dispatcher.BeginInvoke(() =>
+                {
+                    SetValidVisualState();
+                });
+        }
+
+        void MsControl_ErrorOccurred(object sender, Microsoft.Advertising.AdErrorEventArgs e)
+        {
+            // The flag reset, the analytics call and the state change all run inside the queued
+            // action, so they are queued in order with any refresh updates already waiting.
+            Dispatcher.BeginInvoke(() =>
+                    {
+                        _hasValidMSAdd = false;
+                        My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.Ad_Not_Received);
+                        SetValidVisualState();
+                    });
+        }
+
+        private void MsControl_IsEngagedChanged(object sender, EventArgs e)
+        {
+            // if is engaged - start the engage event
+            if (MsControl.IsEngaged)
+            {
+                My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.AdClicked);
+
+                AdControlEngagedEventArgs args = new AdControlEngagedEventArgs();
+                args.ActionUri = null;
+                // Paid ad engagement carries no URI. The SDK control handles the action itself.
+                args.IsUriAction = false;
+                args.IsFallbackAction = false;
+
+                RaiseAdEngaged(args);
+            }
+            // if is no longer engaged, end any active activites, send off 'Disengaging event'
+            else
+            {
+                // Closes the AdClicked analytics event started in the engaged branch above.
+                My3DBrowser.FlurryHelper.AdEventEnd(My3DBrowser.AdEventTypes.AdClicked);
+                RaiseAdDisengaged();
+            }
+        }
+
+
+        private void FallbackControlManipulationStarted(object sender, ManipulationStartedEventArgs e)
+        {
+            AdControlEngagedEventArgs args = new AdControlEngagedEventArgs();
+            args.ActionUri = null;
+            args.IsUriAction = false;
+            // Taps on the fallback panel are marked as fallback actions. No AdDisengaged is ever
+            // raised for them.
+            args.IsFallbackAction = true;
+
+            RaiseAdEngaged(args);
+        }
+
+        private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
+        {
+            RaiseAdHideRequested();
+        }
+    }
+
+    public class AdControlEngagedEventArgs : EventArgs
+    {
+        public bool IsUriAction { get; set; }
+        public Uri ActionUri { get; set; }
+        public bool IsFallbackAction { get; set; }
+    }
+
+    public class AdHideRequestedEventArgs : EventArgs
+    {
+        public bool WentToMarketplace { get; set; }
+    }
+}

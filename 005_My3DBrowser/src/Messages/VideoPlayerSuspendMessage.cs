@@ -1,0 +1,9 @@
+namespace My3DBrowser.Messages
+{
+    /// <summary>
+    /// Carries no data; the type alone is the signal.
+    /// </summary>
+    public class VideoPlayerSuspendMessage
+    {
+    }
+}

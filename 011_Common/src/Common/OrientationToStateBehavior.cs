@@ -1,0 +1,95 @@
+using System;
+using Microsoft.Phone.Controls;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interactivity;
+
+namespace Common
+{
+    public class OrientationToStateBehavior : Behavior<UserControl>
+    {
+        public OrientationToStateBehavior()
+        {
+            IsEnabled = true;
+        }
+
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+
+            InitWhenReady();
+        }
+
+        /// <summary>
+        /// RootVisual may not yet be a frame while attaching, so the check is re-queued on the
+        /// dispatcher until it is. This retries indefinitely if it never becomes one.
+        /// </summary>
+        private void InitWhenReady()
+        {
+            Dispatcher.BeginInvoke(() =>
+            {
+                var main = System.Windows.Application.Current.RootVisual as PhoneApplicationFrame;
+                if (null != main)
+                {
+                    main.OrientationChanged += MainOnOrientationChanged;
+                    SetState(main.Orientation);
+                }
+                else
+                {
+                    InitWhenReady();
+                }
+            });
+        }
+
+
+        /// <summary>
+        /// IsEnabled is never read, so setting it false does not stop state changes.
+        /// </summary>
+        public bool IsEnabled { get; set; }
+
+        [CustomPropertyValueEditor(CustomPropertyValueEditor.StateName)]
+        public string PortraitUpStateName { get; set; }
+
+        [CustomPropertyValueEditor(CustomPropertyValueEditor.StateName)]
+        public string PortraitDownStateName { get; set; }
+
+        [CustomPropertyValueEditor(CustomPropertyValueEditor.StateName)]
+        public string LandscapeLeftStateName { get; set; }
+
+        [CustomPropertyValueEditor(CustomPropertyValueEditor.StateName)]
+        public string LandscapeRightStateName { get; set; }
+
+        private void MainOnOrientationChanged(
+            object sender, OrientationChangedEventArgs orientationChangedEventArgs)
+        {
+            SetState(orientationChangedEventArgs.Orientation);
+        }
+
+        /// <summary>
+        /// An unset state name for an orientation makes GoToState find no state; the generic
+        /// Portrait and Landscape values hit the default branch and throw.
+        /// </summary>
+        private void SetState(PageOrientation orientation)
+        {
+            var stateName = "";
+            switch (orientation)
+            {
+                case PageOrientation.PortraitUp:
+                    stateName = PortraitUpStateName;
+                    break;
+                case PageOrientation.PortraitDown:
+                    stateName = PortraitDownStateName;
+                    break;
+                case PageOrientation.LandscapeLeft:
+                    stateName = LandscapeLeftStateName;
+                    break;
+                case PageOrientation.LandscapeRight:
+                    stateName = LandscapeRightStateName;
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException();
+            }
+            VisualStateManager.GoToState(AssociatedObject, stateName, true);
+        }
+    }
+}
