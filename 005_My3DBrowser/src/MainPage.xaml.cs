@@ -1827,7 +1827,7 @@ namespace My3DBrowser
 				// before it is set open, and it happens only once.
 				Dispatcher.BeginInvoke(() =>
 				{
-					AppbarPanel.CurrentState = PanelState.Open;
+					AppbarPanel.CurrentState = PanelState.Expanded;
 					_initialAppbarIsOpen = false;
 				});
 			}
@@ -1863,21 +1863,21 @@ namespace My3DBrowser
 		{
 			FlurryHelper.InteractionEvent(InteractionEventTypes.NavigateSides, "Side", CubeFace.Left.ToString());
 			RotateAfterEnding3Danimation(CubeFace.Left);
-			AppbarPanel.CurrentState = PanelState.Closed;
+			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 
 		void GoToIconButtonClick(object sender, RoutedEventArgs e)
 		{
 			FlurryHelper.InteractionEvent(InteractionEventTypes.NavigateSides, "Side", CubeFace.Top.ToString());
 			RotateAfterEnding3Danimation(CubeFace.Top);
-			AppbarPanel.CurrentState = PanelState.Closed;
+			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 
 		void TipsIconButtonClick(object sender, RoutedEventArgs e)
 		{
 			FlurryHelper.InteractionEvent(InteractionEventTypes.NavigateSides, "Side", CubeFace.Bottom.ToString());
 			RotateAfterEnding3Danimation(CubeFace.Bottom);
-			AppbarPanel.CurrentState = PanelState.Closed;
+			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 
 		void LockIconButtonClick(object sender, RoutedEventArgs e)
@@ -1889,7 +1889,7 @@ namespace My3DBrowser
 		{
 			FlurryHelper.InteractionEvent(InteractionEventTypes.NavigateSides, "Side", CubeFace.Right.ToString());
 			RotateAfterEnding3Danimation(CubeFace.Right);
-			AppbarPanel.CurrentState = PanelState.Closed;
+			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 
 		void OpenInIeClick(object sender, RoutedEventArgs e)
@@ -1899,7 +1899,7 @@ namespace My3DBrowser
 				VM.ActiveTab.Control.OpenInIE();
 			}
 
-			AppbarPanel.CurrentState = PanelState.Closed;
+			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 		void SocialShareClick(object sender, RoutedEventArgs e)
 		{
@@ -1907,7 +1907,7 @@ namespace My3DBrowser
 			{
 				VM.ActiveTab.Control.ShareOnSocial();
 			}
-			AppbarPanel.CurrentState = PanelState.Closed;
+			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 		void EmailShareClick(object sender, RoutedEventArgs e)
 		{
@@ -1916,7 +1916,7 @@ namespace My3DBrowser
 				VM.ActiveTab.Control.EmailPage();
 			}
 
-			AppbarPanel.CurrentState = PanelState.Closed;
+			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 
 		void EnterWebAddressClick(object sender, RoutedEventArgs e)
@@ -1925,7 +1925,7 @@ namespace My3DBrowser
 			{
 				favouritesPage.FocusTextBox();
 			});
-			AppbarPanel.CurrentState = PanelState.Closed;
+			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 
 		private void HandleNavigationRequestedMessage(NavigationRequestedByUserMessage message)

@@ -342,7 +342,7 @@ namespace My3DBrowser.Controls
             // returns.
             if (HttpHelper.IsMobilizerUri(uri))
             {
-                if (MobilizerMode == MobilizerTypes.Disabled)
+                if (MobilizerMode == MobilizerTypes.Off)
                 {
                     uri = HttpHelper.TransformMobilizerUrlToStandarUrl(uri, this.MobilizerMode);
                     // Passing false for addToHistory sets the Refresh mode, so the re-issued
@@ -353,7 +353,7 @@ namespace My3DBrowser.Controls
             }
             else
             {
-                if (MobilizerMode != MobilizerTypes.Disabled)
+                if (MobilizerMode != MobilizerTypes.Off)
                 {
                     this.Navigate(uri.OriginalString, false, false);
                     return;
