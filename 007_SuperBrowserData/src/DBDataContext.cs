@@ -72,7 +72,7 @@ namespace SuperBrowser.Data
         private static void ProcessLegacyData()
         {
             LegacyDataReader ldr = new LegacyDataReader();
-            // Open tabs are cleared first so imported OpenTab rows replace any current list rather
+            // Open tabs are cleared first so imported tabs replace any current list rather
             // than add to it.
             SurfCubeSettings.Instance.LastOpenTabs.Clear();
             SurfCubeSettings.Instance.LastActiveTab = null;
@@ -92,7 +92,7 @@ namespace SuperBrowser.Data
                 case LegacyDataType.History:
                     SurfCubeSettings.Instance.History_Add(new HistoryEntry() { Name = name, Url = target, Date = date });
                     break;
-                case LegacyDataType.OpenTab:
+                case LegacyDataType.Tab:
                     SurfCubeSettings.Instance.LastOpenTabs.Add(new TabEntry() { Name = name, Target = target });
                     break;
             }

@@ -1,5 +1,5 @@
 using System;
-using SuperBrowser.Data.Common;
+using Common;
 using My3DBrowser.Model;
 using System.IO.IsolatedStorage;
 using System.Runtime.Serialization;
