@@ -10,7 +10,7 @@ namespace My3DBrowser.Converters
         #region IValueConverter Members
 
         /// <summary>
-        /// Google maps to 0 and Yahoo to 1. Any other provider also gives 0, so it shows as Google.
+        /// Google maps to 0 and Bing to 1. Any other provider also gives 0, so it shows as Google.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -20,7 +20,7 @@ namespace My3DBrowser.Converters
             {
                 case SearchProviderTypes.Google:
                     return 0;
-                case SearchProviderTypes.Yahoo:
+                case SearchProviderTypes.Bing:
                     return 1;
                 default:
                     return 0;
@@ -38,7 +38,7 @@ namespace My3DBrowser.Converters
                 case 0:
                     return SearchProviderTypes.Google;
                 case 1:
-                    return SearchProviderTypes.Yahoo;
+                    return SearchProviderTypes.Bing;
                 default:
                     return SearchProviderTypes.Google;
             }
