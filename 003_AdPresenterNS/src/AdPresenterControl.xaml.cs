@@ -160,7 +160,7 @@ namespace AdPresenterNS
             // The flag is set at once, but the visual state change is queued on the dispatcher so
             // it runs on the UI thread whichever thread raised AdRefreshed.
             _hasValidMSAdd = true;
-            My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.AdShown);
+            My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.MSBannerReceived);
 
             Dispatcher.BeginInvoke(() =>
                 {
@@ -175,7 +175,7 @@ namespace AdPresenterNS
             Dispatcher.BeginInvoke(() =>
                     {
                         _hasValidMSAdd = false;
-                        My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.Ad_Not_Received);
+                        My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.MSBannerFailed);
                         SetValidVisualState();
                     });
         }
@@ -185,7 +185,7 @@ namespace AdPresenterNS
             // if is engaged - start the engage event
             if (MsControl.IsEngaged)
             {
-                My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.AdClicked);
+                My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.MSBannerEngaged);
 
                 AdControlEngagedEventArgs args = new AdControlEngagedEventArgs();
                 args.ActionUri = null;
@@ -198,8 +198,8 @@ namespace AdPresenterNS
             // if is no longer engaged, end any active activites, send off 'Disengaging event'
             else
             {
-                // Closes the AdClicked analytics event started in the engaged branch above.
-                My3DBrowser.FlurryHelper.AdEventEnd(My3DBrowser.AdEventTypes.AdClicked);
+                // Closes the MSBannerEngaged analytics event started in the engaged branch above.
+                My3DBrowser.FlurryHelper.AdEventEnd(My3DBrowser.AdEventTypes.MSBannerEngaged);
                 RaiseAdDisengaged();
             }
         }
