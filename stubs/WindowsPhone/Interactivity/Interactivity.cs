@@ -68,6 +68,7 @@ namespace System.Windows.Interactivity
         public void Attach(DependencyObject dependencyObject)
         {
             associatedObject = dependencyObject;
+            AttachParts();
             RefreshBindings();
             OnAttachedCore();
         }
@@ -78,6 +79,8 @@ namespace System.Windows.Interactivity
             associatedObject = null;
         }
 
+        /// <summary>What must be attached before the object's bindings run (a trigger's actions).</summary>
+        internal virtual void AttachParts() { }
         internal abstract void OnAttachedCore();
         internal abstract void OnDetachingCore();
     }
@@ -113,12 +116,13 @@ namespace System.Windows.Interactivity
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }
 
-        internal override void OnAttachedCore()
+        internal override void AttachParts()
         {
             Actions.Owner = Associated;
             foreach (var action in Actions) action.Attach(Associated);
-            OnAttached();
         }
+
+        internal override void OnAttachedCore() => OnAttached();
 
         internal override void OnDetachingCore()
         {

@@ -190,7 +190,7 @@ namespace System.Windows
             foreach (var e in top.SelfAndDescendants())
             {
                 if (e is FrameworkElement fe && fe.Name == name) return fe;
-                foreach (var group in VisualStateManager.GetVisualStateGroups(e as FrameworkElement))
+                foreach (var group in VisualStateManager.GroupsOf(e as FrameworkElement))
                 {
                     if (group.Name == name) return group;
                     var state = group.States.FirstOrDefault(s => s.Name == name);
@@ -245,11 +245,12 @@ namespace System.Windows
         {
             queued = false;
             var joined = new List<UIElement>();
+            var seen = new HashSet<UIElement>();
             while (pending.Count > 0)
             {
                 var batch = pending;
                 pending = new List<UIElement>();
-                foreach (var e in batch.Where(e => e.IsLive))
+                foreach (var e in batch.Where(e => e.IsLive && seen.Add(e)))
                 {
                     joined.Add(e);
                     (e as Control)?.ApplyTemplate();

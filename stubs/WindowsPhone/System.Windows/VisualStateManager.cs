@@ -23,6 +23,10 @@ namespace System.Windows
             return groups;
         }
 
+        /// <summary>The groups declared on the element, without adding an empty list to it.</summary>
+        internal static IEnumerable<VisualStateGroup> GroupsOf(FrameworkElement obj) =>
+            obj?.GetValue(VisualStateGroupsProperty) as Collection<VisualStateGroup> ?? Enumerable.Empty<VisualStateGroup>();
+
         /// <summary>
         /// Finds the state among the groups of the control's root element (template root, or the
         /// content of a UserControl/ContentControl) or of the control itself; begins its storyboard,
@@ -34,7 +38,7 @@ namespace System.Windows
             if (control == null || stateName == null) return false;
             foreach (var root in new[] { control.StateRoot, control })
             {
-                foreach (var group in GetVisualStateGroups(root).ToList())
+                foreach (var group in GroupsOf(root).ToList())
                 {
                     var state = group.States.FirstOrDefault(s => s.Name == stateName);
                     if (state == null) continue;
