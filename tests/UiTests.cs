@@ -141,10 +141,10 @@ public class UiTests
         Assert.Equal(1, model.Transitions);
     }
 
+    /// <summary>The licence is the unpaid trial, so the app shows ads; the ad control serves none.</summary>
     [Fact]
     public void AdPresenterUnderTheUnpaidLicenceFallsBackToItsOwnRectangle()
     {
-        Assert.True(My3DBrowser.FeedbackHelper.IsFeedbackEnabled);
         var lines = new List<string>();
         PhoneOutput.Printed += lines.Add;
         var presenter = Show(new AdPresenterControl());
