@@ -1,6 +1,4 @@
-// The host's handle on the phone's UI thread (not a platform API): tests and the phone program run
-// the dispatcher's queued work, DispatcherTimer ticks and storyboards here, on the calling thread,
-// which becomes the UI thread, and raise input events on elements.
+// The host's handle on the phone's UI thread (no platform API): run the dispatcher, timers and storyboards on the calling thread, raise input events.
 using System;
 using System.Windows;
 using System.Windows.Threading;

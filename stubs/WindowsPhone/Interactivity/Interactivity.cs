@@ -1,5 +1,4 @@
-// Stand-in for Blend interactivity (System.Windows.Interactivity): behaviours, triggers and actions
-// attached to an element through Interaction.Behaviors / Interaction.Triggers.
+// Stand-in for Blend interactivity (System.Windows.Interactivity): behaviours, triggers and actions attached through Interaction.
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows.Markup;

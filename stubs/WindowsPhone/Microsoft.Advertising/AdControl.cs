@@ -1,5 +1,4 @@
-// Stand-in for the ad SDK's control (Microsoft.Advertising.Mobile.UI): it serves no ad. Once it is
-// live it prints one line and raises ErrorOccurred through the dispatcher, so the app's fallback runs.
+// Stand-in for the ad SDK's control (Microsoft.Advertising.Mobile.UI): serves no ad; once live it prints one line and raises ErrorOccurred later.
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: Control with templates (DefaultStyleKey → the implicit
-// style of the assembly's Themes/generic.xaml), ContentControl, ContentPresenter, UserControl, templates.
+// Stand-in for Silverlight for Windows Phone: Control and templates (DefaultStyleKey, Themes/generic.xaml), ContentControl, ContentPresenter, UserControl.
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Data;

@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: panels (Panel, Grid, Canvas, StackPanel) and Border,
-// with their attached properties; they hold children but lay nothing out.
+// Stand-in for Silverlight for Windows Phone: Panel, Grid, Canvas, StackPanel and Border with their attached properties; nothing is laid out.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: input event arguments (touch manipulations, mouse, tap).
-// The host raises the events on an element (WindowsPhone.Host.Raise).
+// Stand-in for Silverlight for Windows Phone: input event arguments (manipulations, mouse, tap), raised through WindowsPhone.Host.Raise.
 namespace System.Windows.Input
 {
     public delegate void MouseEventHandler(object sender, MouseEventArgs e);

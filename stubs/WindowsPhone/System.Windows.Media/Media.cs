@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: brushes, colours, fonts, transforms, projections,
-// geometry (kept as data, nothing is drawn) and VisualTreeHelper.
+// Stand-in for Silverlight for Windows Phone: brushes, colours, fonts, transforms, projections, geometry (as data) and VisualTreeHelper.
 using System.Linq;
 
 namespace System.Windows.Media

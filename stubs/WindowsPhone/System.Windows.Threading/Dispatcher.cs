@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: the UI thread's dispatcher and DispatcherTimer, run by the
-// host's pump (WindowsPhone.Host) on real time.
+// Stand-in for Silverlight for Windows Phone: the UI thread's Dispatcher and DispatcherTimer, run by WindowsPhone.Host on real time.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: Application (Current, Resources, RootVisual, LoadComponent,
-// UnhandledException), Deployment, resource dictionaries, styles and the phone theme's resource keys.
+// Stand-in for Silverlight for Windows Phone: Application, Deployment, resource dictionaries, styles and the phone theme resources.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;

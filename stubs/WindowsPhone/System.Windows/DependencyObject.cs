@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: dependency objects and properties (values, defaults,
-// changed-callbacks on real changes only, attached and inherited properties, animated values, bindings).
+// Stand-in for Silverlight for Windows Phone: dependency objects and properties (values, defaults, callbacks, attached, inherited and animated values, bindings).
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: namespaces the code imports without using anything
-// from them; a namespace exists for the compiler only with a type in it.
+// Stand-in for Silverlight for Windows Phone: namespaces the code imports but uses nothing from (a namespace needs a type to exist).
 namespace System.Windows.Ink
 {
     internal static class NamespacePlaceholder { }

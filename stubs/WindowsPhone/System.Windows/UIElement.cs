@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: UIElement and FrameworkElement (element tree, DataContext
-// inheritance, name scopes, Loaded/SizeChanged on joining the live tree; no drawing, no real layout).
+// Stand-in for Silverlight for Windows Phone: UIElement and FrameworkElement (element tree, DataContext, name scopes, Loaded; no drawing, no layout).
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

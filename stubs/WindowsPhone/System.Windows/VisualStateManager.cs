@@ -1,5 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: visual states (VisualStateManager, groups, states), the
-// template attributes and PropertyPath.
+// Stand-in for Silverlight for Windows Phone: visual states, the template attributes and PropertyPath.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,5 +1,4 @@
-// The stand-in's XAML value syntax (what Silverlight's type converters and markup extensions read):
-// attribute text to a property's type, and "{Name positional, Key=Value, …}" markup.
+// Stand-in for Silverlight's XAML type converters and markup extensions: attribute text to a property's type, and {Name …} markup.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

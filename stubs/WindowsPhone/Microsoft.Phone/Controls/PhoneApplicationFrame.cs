@@ -1,5 +1,4 @@
-// Stand-in for Windows Phone's application frame (Microsoft.Phone.Controls): its orientation, for the
-// behaviours that follow it; navigation belongs to the app model's part of the stand-in.
+// Stand-in for Windows Phone's application frame (Microsoft.Phone.Controls): its orientation; navigation belongs to the app model's part.
 using System;
 using System.Windows.Controls;
 
