@@ -5,6 +5,10 @@ using System.Windows.Threading;
 
 namespace WindowsPhone
 {
+    /// <summary>
+    /// The calling thread becomes the UI thread: what Dispatcher.BeginInvoke queued (in order),
+    /// DispatcherTimer ticks, storyboards and Loaded run only while Run or RunUntil runs.
+    /// </summary>
     public static class Host
     {
         /// <summary>Runs the UI thread until <paramref name="span"/> of real time has passed.</summary>
