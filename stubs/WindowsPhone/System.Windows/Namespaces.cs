@@ -1,10 +1,5 @@
-// Stand-in for the Silverlight namespaces that the data part imports (System.Windows.Controls, .Ink), until the UI core fills them.
-namespace System.Windows.Controls
-{
-    internal static class DataPartNamespace { }
-}
-
+// Stand-in for Silverlight for Windows Phone: namespaces the code imports but uses nothing from (a namespace needs a type to exist).
 namespace System.Windows.Ink
 {
-    internal static class DataPartNamespace { }
+    internal static class NamespacePlaceholder { }
 }
