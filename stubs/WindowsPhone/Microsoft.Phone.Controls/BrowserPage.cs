@@ -92,15 +92,15 @@ function execScript(code) { (0, eval)(String(code)); return null; }";
 
         private const string TapScript = "(function (element) { element.click(); })";
 
-        private readonly WebBrowser _browser;
         private readonly PageLoop _loop = new PageLoop();
         private readonly JsScriptingService _js;
         private readonly IBrowsingContext _context;
 
         public BrowserPage(WebBrowser browser, bool scripting)
         {
-            _browser = browser;
             var config = Configuration.Default
+                .With(new PageRequester())
+                .WithDefaultLoader(new LoaderOptions { IsResourceLoadingEnabled = true })
                 .With(new PageNavigation(browser))
                 .With<IHistory>(context => new PageHistory(browser))
                 .With(new PageCommands(browser))
@@ -338,6 +338,50 @@ function execScript(code) { (0, eval)(String(code)); return null; }";
                 public bool IsRunning { get; set; }
                 public bool IsCompleted { get; set; }
                 public void Cancel() { Cancelled = true; }
+            }
+        }
+
+        /// <summary>
+        /// The page's scripts, images and frames: fetched off the UI thread, handed back on it, so
+        /// that the page's script runs there only.
+        /// </summary>
+        private sealed class PageRequester : BaseRequester
+        {
+            public override bool SupportsProtocol(string protocol)
+            {
+                return protocol == Uri.UriSchemeHttp || protocol == Uri.UriSchemeHttps || protocol == IsolatedStoreScheme;
+            }
+
+            protected override async Task<IResponse> PerformRequestAsync(Request request, CancellationToken cancel)
+            {
+                var done = new TaskCompletionSource<IResponse>();
+                try
+                {
+                    var response = new DefaultResponse { Address = request.Address, Headers = new System.Collections.Generic.Dictionary<string, string>() };
+                    if (request.Address.Scheme == IsolatedStoreScheme)
+                    {
+                        response.Content = new MemoryStream(ReadIsolatedStore(new Uri(request.Address.Path, UriKind.Relative)).Content);
+                        response.StatusCode = HttpStatusCode.OK;
+                    }
+                    else
+                    {
+                        var message = new HttpRequestMessage(System.Net.Http.HttpMethod.Get, request.Address.Href);
+                        message.Headers.TryAddWithoutValidation("User-Agent", PhoneUserAgent);
+                        using (var answer = await Http.SendAsync(message, cancel).ConfigureAwait(false))
+                        {
+                            response.StatusCode = answer.StatusCode;
+                            foreach (var header in answer.Content.Headers)
+                                response.Headers[header.Key] = string.Join(", ", header.Value);
+                            response.Content = new MemoryStream(await answer.Content.ReadAsByteArrayAsync(cancel).ConfigureAwait(false));
+                        }
+                    }
+                    Deployment.Current.Dispatcher.BeginInvoke(() => done.SetResult(response));
+                }
+                catch (Exception e)
+                {
+                    Deployment.Current.Dispatcher.BeginInvoke(() => done.SetException(e));
+                }
+                return await done.Task;
             }
         }
 
