@@ -50,6 +50,7 @@ namespace Microsoft.Phone.Controls
                 throw new ArgumentNullException("uri");
             if (uri.IsAbsoluteUri && uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
                 throw new ArgumentException("The browser cannot open a " + uri.Scheme + ": address.", "uri");
+            CheckInVisualTree();
             Start(new BrowserRequest { Uri = uri, Body = postData, Headers = additionalHeaders }, -1);
         }
 
@@ -60,6 +61,7 @@ namespace Microsoft.Phone.Controls
         /// </summary>
         public object InvokeScript(string scriptName, params string[] args)
         {
+            CheckInVisualTree();
             if (_page == null || !_page.IsScripted)
                 throw new InvalidOperationException("An unknown error has occurred. Error: 80020006.");
             return _page.Invoke(scriptName, args ?? new string[0]);
@@ -230,6 +232,13 @@ namespace Microsoft.Phone.Controls
             return _page != null && request.Body == null && request.Uri.IsAbsoluteUri && request.Uri.Fragment.Length > 0
                 && _source != null && _source.IsAbsoluteUri
                 && request.Uri.GetLeftPart(UriPartial.Query) == _source.GetLeftPart(UriPartial.Query);
+        }
+
+        /// <summary>The phone's control works only while it is in the live visual tree.</summary>
+        private void CheckInVisualTree()
+        {
+            if (!IsLive)
+                throw new InvalidOperationException("You cannot call WebBrowser methods until it is in the visual tree.");
         }
 
         private static bool IsWebScheme(Uri uri)

@@ -1,18 +1,6 @@
-// Stand-in for Silverlight's System.Windows.Navigation event data: NavigationEventArgs, NavigationFailedEventArgs and their handlers.
+// Stand-in for Silverlight's System.Windows.Navigation failure data and the WebBrowser's handlers: NavigationFailedEventArgs, LoadCompletedEventHandler, NavigationFailedEventHandler.
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(object content, Uri uri)
-        {
-            Content = content;
-            Uri = uri;
-        }
-
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
-    }
-
     public class NavigationFailedEventArgs : EventArgs
     {
         public NavigationFailedEventArgs(Uri uri, Exception exception)
