@@ -53,13 +53,13 @@ namespace Tests
         public void LinkOptionIsKeptPerSiteAndTheDefaultDeletesIt()
         {
             var site = new Uri("http://news.example/");
-            Settings.TabManagementOptions_SetTabManagementOptions(SpecialSiteEntry.Create(site, TabManagementOptions.AlwaysInNewTab));
-            Settings.TabManagementOptions_SetTabManagementOptions(SpecialSiteEntry.Create(site, TabManagementOptions.AlwaysInBackgroundTab));
-            Assert.Equal(TabManagementOptions.AlwaysInBackgroundTab, Settings.TabManagementOptions_GetOptionForPage(site));
-            Assert.Equal(TabManagementOptions.AsControlladByThePage, Settings.TabManagementOptions_GetOptionForPage(new Uri("http://other.example/")));
+            Settings.TabManagementOptions_SetTabManagementOptions(SpecialSiteEntry.Create(site, TabManagementOptions.AlwaysOpenInNewTab));
+            Settings.TabManagementOptions_SetTabManagementOptions(SpecialSiteEntry.Create(site, TabManagementOptions.AlwaysOpenInBackgroundTab));
+            Assert.Equal(TabManagementOptions.AlwaysOpenInBackgroundTab, Settings.TabManagementOptions_GetOptionForPage(site));
+            Assert.Equal(TabManagementOptions.Default, Settings.TabManagementOptions_GetOptionForPage(new Uri("http://other.example/")));
 
-            Settings.TabManagementOptions_SetTabManagementOptions(SpecialSiteEntry.Create(site, TabManagementOptions.AsControlladByThePage));
-            Assert.Equal(TabManagementOptions.AsControlladByThePage, Settings.TabManagementOptions_GetOptionForPage(site));
+            Settings.TabManagementOptions_SetTabManagementOptions(SpecialSiteEntry.Create(site, TabManagementOptions.Default));
+            Assert.Equal(TabManagementOptions.Default, Settings.TabManagementOptions_GetOptionForPage(site));
             using (var ctx = new DBDataContext())
                 Assert.Empty(ctx.SpecialSites);
         }
@@ -190,13 +190,13 @@ namespace Tests
             entry.PropertyChanging += (sender, e) => changing.Add(e.PropertyName);
             entry.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 
-            entry.Option = (int)TabManagementOptions.AlwaysInNewTab;
-            entry.TabManagementOption = TabManagementOptions.AlwaysInNewTab;
-            entry.Option = (int)TabManagementOptions.AlwaysInNewTab;
+            entry.Option = (int)TabManagementOptions.AlwaysOpenInNewTab;
+            entry.TabManagementOption = TabManagementOptions.AlwaysOpenInNewTab;
+            entry.Option = (int)TabManagementOptions.AlwaysOpenInNewTab;
 
             Assert.Equal(new[] { "Option" }, changing);
             Assert.Equal(new[] { "Option", "TabManagementOption" }, changed);
-            Assert.Equal(TabManagementOptions.AlwaysInNewTab, entry.TabManagementOption);
+            Assert.Equal(TabManagementOptions.AlwaysOpenInNewTab, entry.TabManagementOption);
         }
     }
 }

@@ -346,7 +346,7 @@ namespace SuperBrowser.Data
 
         public TabManagementOptions TabManagementOptions_GetOptionForPage(Uri uri)
         {
-            TabManagementOptions retval = TabManagementOptions.AsControlladByThePage;
+            TabManagementOptions retval = TabManagementOptions.Default;
             if (DBDataContext.VerifyDatabase(true))
             {
                 using (var ctx = new DBDataContext())
@@ -374,7 +374,7 @@ namespace SuperBrowser.Data
                         ctx.SpecialSites.Where(o => o.Url == entry.Url).ToList().SingleOrDefault();
                     // The page-controlled option is the default, so it is stored by deleting the
                     // site's row and never as a row of its own.
-                    if (entry.TabManagementOption == TabManagementOptions.AsControlladByThePage)
+                    if (entry.TabManagementOption == TabManagementOptions.Default)
                     {
                         if (lastEntry != null)
                         {

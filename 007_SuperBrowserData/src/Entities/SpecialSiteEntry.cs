@@ -236,11 +236,11 @@ namespace SuperBrowser.Data.Entities
     public enum TabManagementOptions
     {
         /// <summary>
-        /// Order matters: Option stores each member's position, with AsControlladByThePage as 0.
+        /// Order matters: Option stores each member's position, with Default as 0.
         /// </summary>
-        AsControlladByThePage ,
-        AlwaysInActualTab ,
-        AlwaysInNewTab ,
-        AlwaysInBackgroundTab
+        Default ,
+        AlwaysOpenInCurrentTab ,
+        AlwaysOpenInNewTab ,
+        AlwaysOpenInBackgroundTab
     }
 }

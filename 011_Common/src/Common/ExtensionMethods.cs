@@ -61,7 +61,7 @@ namespace Common
         /// The Completed handler is attached after Begin; this works because completion is raised
         /// later, but a zero duration would still complete asynchronously.
         /// </summary>
-        public static Storyboard AnimateDoubleTo(this DependencyObject element, TimeSpan duration, PropertyPath propertyPath, double value, EventHandler completed)
+        public static Storyboard AnimateDoubleTo(this DependencyObject element, TimeSpan duration, PropertyPath propertyPath, double value, EventHandler completed = null)
         {
             // Set up a storyboard
             var storyboard = new Storyboard();
