@@ -630,7 +630,7 @@ namespace My3DBrowser
 
 		private void CubeHelperManipulationEnded(object sender, CubeFaceChangeEventArgs e)
 		{
-			FlurryHelper.InteractionEvent(InteractionEventTypes.CubeRotate);
+			FlurryHelper.InteractionEvent(InteractionEventTypes.EdgeRotation);
 			Enable2DUrlBar();
 		}
 
@@ -758,7 +758,7 @@ namespace My3DBrowser
 
 			if (VM.VideoPlayerVSG != VideoPlayerState.Hidden)
 			{
-				FlurryHelper.VideoEvent(VideoEventTypes.WatchEnd, "Reason", "BackButton");
+				FlurryHelper.VideoEvent(VideoEventTypes.VideoAborted, "Reason", "BackButton");
 				Messenger.Default.Send<VideoPlayerHideMessage>(null);
 				e.Cancel = true;
 				return;
@@ -878,7 +878,7 @@ namespace My3DBrowser
 		#region Overridden members
 		protected override void OnNavigatingFrom(NavigatingCancelEventArgs e)
 		{
-			FlurryHelper.VideoEvent(VideoEventTypes.WatchInterrupted, "Reason", "WinButton");
+			FlurryHelper.VideoEvent(VideoEventTypes.VideoSuspended, "Reason", "WinButton");
 
 			base.OnNavigatingFrom(e);
 		}
@@ -1080,7 +1080,7 @@ namespace My3DBrowser
 		{
 			if (_joystickMode == JoystickModes.Normal)
 			{
-				FlurryHelper.InteractionEvent(InteractionEventTypes.JoystickRotate);
+				FlurryHelper.InteractionEvent(InteractionEventTypes.JoystickRotation);
 				_joyTimer.Completed -= JoyTimerCompleted;
 				_joyTimer.Stop();
 
@@ -1690,7 +1690,7 @@ namespace My3DBrowser
 			{
 				if (args.ActionUri != null)
 				{
-					FlurryHelper.AdEvent(AdEventTypes.ClickThru);
+					FlurryHelper.AdEvent(AdEventTypes.UriAdEngaged);
 					BrowserController.Default.OpenInNewTab(args.ActionUri.ToString(), false);
 				}
 			}
@@ -1699,12 +1699,12 @@ namespace My3DBrowser
 				var result = MessageBox.Show("You can get rid of the ads, and support further development of the app. Proceed to the Marketplace?", "Buy SurfCube?", MessageBoxButton.OKCancel);
 				if (result == MessageBoxResult.OK)
 				{
-					FlurryHelper.AdEvent(AdEventTypes.ClickToMarket, "Visited Marketplace", "Yes");
+					FlurryHelper.AdEvent(AdEventTypes.HouseAdEngaged, "Visited Marketplace", "Yes");
 					OpenMarketPlace();
 				}
 				else
 				{
-					FlurryHelper.AdEvent(AdEventTypes.ClickToMarket, "Visited Marketplace", "No");
+					FlurryHelper.AdEvent(AdEventTypes.HouseAdEngaged, "Visited Marketplace", "No");
 				}
 
 				TempHideAd();
@@ -1739,13 +1739,13 @@ namespace My3DBrowser
 			var result = MessageBox.Show("You can get rid of the ads, and support further development of the app. Proceed to the Marketplace?", "Buy SurfCube?", MessageBoxButton.OKCancel);
 			if (result == MessageBoxResult.OK)
 			{
-				FlurryHelper.AdEvent(AdEventTypes.HideAdInMarket, "Visited Marketplace", "Yes");
+				FlurryHelper.AdEvent(AdEventTypes.HideRequested, "Visited Marketplace", "Yes");
 				e.WentToMarketplace = true;
 				OpenMarketPlace();
 			}
 			else
 			{
-				FlurryHelper.AdEvent(AdEventTypes.HideAdInMarket, "Visited Marketplace", "No");
+				FlurryHelper.AdEvent(AdEventTypes.HideRequested, "Visited Marketplace", "No");
 			}
 		}
 
@@ -1861,21 +1861,21 @@ namespace My3DBrowser
 
 		void TabsIconButtonClick(object sender, RoutedEventArgs e)
 		{
-			FlurryHelper.InteractionEvent(InteractionEventTypes.NavigateSides, "Side", CubeFace.Left.ToString());
+			FlurryHelper.InteractionEvent(InteractionEventTypes.AppBarOption, "Side", CubeFace.Left.ToString());
 			RotateAfterEnding3Danimation(CubeFace.Left);
 			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 
 		void GoToIconButtonClick(object sender, RoutedEventArgs e)
 		{
-			FlurryHelper.InteractionEvent(InteractionEventTypes.NavigateSides, "Side", CubeFace.Top.ToString());
+			FlurryHelper.InteractionEvent(InteractionEventTypes.AppBarOption, "Side", CubeFace.Top.ToString());
 			RotateAfterEnding3Danimation(CubeFace.Top);
 			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
 
 		void TipsIconButtonClick(object sender, RoutedEventArgs e)
 		{
-			FlurryHelper.InteractionEvent(InteractionEventTypes.NavigateSides, "Side", CubeFace.Bottom.ToString());
+			FlurryHelper.InteractionEvent(InteractionEventTypes.AppBarOption, "Side", CubeFace.Bottom.ToString());
 			RotateAfterEnding3Danimation(CubeFace.Bottom);
 			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
@@ -1887,7 +1887,7 @@ namespace My3DBrowser
 
 		void SettingsIconButtonClick(object sender, RoutedEventArgs e)
 		{
-			FlurryHelper.InteractionEvent(InteractionEventTypes.NavigateSides, "Side", CubeFace.Right.ToString());
+			FlurryHelper.InteractionEvent(InteractionEventTypes.AppBarOption, "Side", CubeFace.Right.ToString());
 			RotateAfterEnding3Danimation(CubeFace.Right);
 			AppbarPanel.CurrentState = PanelState.Collapsed;
 		}
@@ -1997,7 +1997,7 @@ namespace My3DBrowser
 
 		private void DeactivateSPP()
 		{
-			FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.SPPMode);
+			FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.TiltEasterEggActivated);
 			SPPBehavior.IsEnabled = false;
 			SPPModeInstructions.Visibility = Visibility.Collapsed;
 

@@ -11,7 +11,6 @@ using Microsoft.Phone.Controls;
 using My3DBrowser.ViewModels;
 using System.Windows.Threading;
 using Common;
-using FlurryHelper;
 using My3DBrowser.Messages;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Phone.Shell;
@@ -474,7 +473,7 @@ namespace My3DBrowser.Controls
         {
             this.btnPlayPause.ImageSource = _playButtonImage;
 
-            FlurryHelper.FlurryHelper.VideoEvent( FlurryHelper.FlurryHelper.VideoEventTypes.OnFinished);
+            FlurryHelper.VideoEvent(VideoEventTypes.VideoFinished);
 
             
             // This control is itself registered for VideoPlayerHideMessage, so finishing a video

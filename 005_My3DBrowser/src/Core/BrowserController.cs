@@ -95,7 +95,7 @@ namespace My3DBrowser.Core
 
         public TabItem AddTab()
         {
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.NewTab);
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.TabOpened);
             var newTab = new TabItem();
             newTab.Control.Width = TabsAreaWidth;
             newTab.Control.Height = TabsAreaHeight;
@@ -112,7 +112,7 @@ namespace My3DBrowser.Core
 
         public TabItem AddBackgroundTab()
         {
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.NewTab);
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.TabOpened);
             var newTab = new TabItem(openInBackgroundTab: true);
             tabs.Add(newTab);
             SurfCubeSettings.Instance.LastOpenTabs.Add(newTab.RelatedTabEntry);

@@ -89,12 +89,12 @@ namespace My3DBrowser.Sides
 			}
 
 			// Recorded on every answer, with "yes" for OK and "no" for anything else.
-			FlurryHelper.BehaviorEvent(BehavioralEventTypes.SPP, "Activated", retVal == MessageBoxResult.OK ? "yes" : "no");
+			FlurryHelper.BehaviorEvent(BehavioralEventTypes.TiltEasterEggActivated, "Activated", retVal == MessageBoxResult.OK ? "yes" : "no");
 
 			// On OK the SPP event stays open; it is ended here only when the surprise is declined.
 			if( retVal != MessageBoxResult.OK)
 			{
-				FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.SPP);
+				FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.TiltEasterEggActivated);
 			}
 		}
 		#endregion
