@@ -524,7 +524,7 @@ namespace My3DBrowser.Controls
             PageTitle = HttpHelper.NoTitleDefaultValue;
             StartTitleTimer();
 
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.PageLoadStarted, new string[0]);
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.PageNavigated, new string[0]);
 
             _lastNavigationActionMode = NavigationMode.Forward;
         }
@@ -548,9 +548,10 @@ namespace My3DBrowser.Controls
         /// <summary>
         /// With addToHistory false, the next Navigating event is treated as a refresh. Text that
         /// cannot be turned into an absolute URI becomes a search unless ignoreSearch is set, and
-        /// search URLs set it so that a bad search URL cannot recurse.
+        /// search URLs set it so that a bad search URL cannot recurse. asUserInvoked is false for a
+        /// tab's restore, which changes nothing here.
         /// </summary>
-        public void Navigate(string uri, bool addToHistory, bool ignoreSearch = false)
+        public void Navigate(string uri, bool addToHistory, bool ignoreSearch = false, bool asUserInvoked = true)
         {
             if (!addToHistory)
             {
@@ -1051,15 +1052,15 @@ ReplaceYoutubeEmbeds();
                                     BrowserController.Default.OpenInNewTab(action.ActionParameter, true);
                                     break;
                                 case TabManagementOptions.AlwaysOpenInCurrentTab:
-                                FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_TabMgt_OpenInCurrentTab, "Automatic", "Yes");
+                                FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkOpenedInCurrentTab, "Automatic", "Yes");
                                 BrowserController.Default.Navigate(action.ActionParameter, true);
                                     break;
                                 case TabManagementOptions.AlwaysOpenInNewTab:
-                                FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_TabMgt_OpenInNewTab, "Automatic", "Yes");
+                                FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkOpenedInNewTab, "Automatic", "Yes");
                                 BrowserController.Default.OpenInNewTab(action.ActionParameter, true);
                                     break;
                                 case TabManagementOptions.AlwaysOpenInBackgroundTab:
-                                FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_TabMgt_OpenInBGTab, "Automatic", "Yes");
+                                FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkOpenedInBGTab, "Automatic", "Yes");
                                 BrowserController.Default.OpenInBGTab(action.ActionParameter, true);
                                     break;
                             }
@@ -1155,7 +1156,7 @@ ReplaceYoutubeEmbeds();
             switch (menuFunctionality)
             {
                 case "TABACT":
-                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_TabMgt_OpenInCurrentTab, "Automatic", "No");
+                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkOpenedInCurrentTab, "Automatic", "No");
 
                     // The flag is set on the active tab's control because BrowserController
                     // navigates that tab, so the per-site rule is skipped for this one navigation.
@@ -1163,19 +1164,19 @@ ReplaceYoutubeEmbeds();
                     BrowserController.Default.Navigate(_lastContextMenuLink, true);
                     break;
                 case "TABBG":
-                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_TabMgt_OpenInBGTab, "Automatic", "No");
+                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkOpenedInBGTab, "Automatic", "No");
                     BrowserController.Default.OpenInBGTab(_lastContextMenuLink, true);
                     StartTabNotification();
                     break;
                 case "TABNEW":
-                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_TabMgt_OpenInNewTab, "Automatic", "No");
+                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkOpenedInNewTab, "Automatic", "No");
                     BrowserController.Default.OpenInNewTab(_lastContextMenuLink, true);
                     break;
                 case "IMGSAV":
                     SaveImage(_lastContextImageUrl);
                     break;
                 case "LINKINIE":
-                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_OpenPageInIE, new string[0]);
+                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkOpenedInIE, new string[0]);
                     try
                     {
                         WebBrowserTask ie = new WebBrowserTask() { URL = _lastContextMenuLink };
@@ -1186,11 +1187,11 @@ ReplaceYoutubeEmbeds();
                     }
                     break;
                 case "TWEETLINK":
-                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_Tweet_Link, new string[0]);
+                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkSharedOnSocialNetworks, new string[0]);
                     Messenger.Default.Send(new TwitterTweetUrlMessage() { TargetUri = new Uri(_lastContextMenuLink, UriKind.RelativeOrAbsolute), PageTitle = "" });
                     break;
                 case "EMAILLINK":
-                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.ContextMenu_Email_Link, new string[0]);
+                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.LinkSharedViaEmail, new string[0]);
                     EmailPage(new Uri(_lastContextMenuLink, UriKind.RelativeOrAbsolute), "");
                     break;
                 case "PAGEINIE":
@@ -1205,11 +1206,11 @@ ReplaceYoutubeEmbeds();
                 case "PINPAGE":
                     // SingleOrDefault throws if more than one tile already has this URI, and a
                     // tile is created only when none exists.
-                    var pinnedTile = ShellTile.ActiveTiles.Where(tile => tile.NavigationUri == this.CurrentUri).SingleOrDefault();
-                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.PinnedSite, new string[0]);
+                    var tileUri = new Uri("/MainPage.xaml" + "?NavigateTo=" + System.Net.HttpUtility.UrlEncode(CurrentUri.ToString()), UriKind.Relative);
+                    var pinnedTile = ShellTile.ActiveTiles.Where(tile => tile.NavigationUri == tileUri).SingleOrDefault();
+                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.PagePinnedToFrontPage, new string[0]);
                     if (pinnedTile == null)
                     {
-                        var tileUri = new Uri("/MainPage.xaml" + "?NavigateTo=" + System.Net.HttpUtility.UrlEncode(CurrentUri.ToString()), UriKind.Relative);
                         StandardTileData NewTileData = new StandardTileData
                         {
                             Title = "Test",
@@ -1228,7 +1229,7 @@ ReplaceYoutubeEmbeds();
 
         public void ShareOnSocial()
         {
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.PageShared, new string[0]);
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.PageSharedOnSocialNetworks, new string[0]);
             Messenger.Default.Send(new TwitterTweetUrlMessage() { TargetUri = this.CurrentUri, PageTitle = this.PageTitle });
         }
 
@@ -1238,7 +1239,7 @@ ReplaceYoutubeEmbeds();
                 return;
             try
             {
-                FlurryHelper.BehaviorEvent(BehavioralEventTypes.OpenedPageInIE, new string[0]);
+                FlurryHelper.BehaviorEvent(BehavioralEventTypes.PageOpenedInIE, new string[0]);
                 WebBrowserTask ie = new WebBrowserTask() { Uri = CurrentUri };
                 ie.Show();
             }
@@ -1250,7 +1251,7 @@ ReplaceYoutubeEmbeds();
 
         public void EmailPage()
         {
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.PageEmailed, new string[0]);
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.PageSharedViaEmail, new string[0]);
             EmailPage(this.CurrentUri, this.PageTitle);
         }
 
@@ -1310,7 +1311,7 @@ ReplaceYoutubeEmbeds();
                         }
                     }
 
-                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.ImageSavedFromPage, "Successful", successful ? "Yes" : "No");
+                    FlurryHelper.BehaviorEvent(BehavioralEventTypes.ImageSaved, "Successful", successful ? "Yes" : "No");
                 }
             };
         }
@@ -1385,16 +1386,16 @@ ReplaceYoutubeEmbeds();
                 switch (option)
                 {
                     case TabManagementOptions.Default:
-                        FlurryHelper.BehaviorEvent(BehavioralEventTypes.TabMgt_SetDefault, new string[0]);
+                        FlurryHelper.BehaviorEvent(BehavioralEventTypes.SetDefaultAsPerPage, new string[0]);
                         break;
                     case TabManagementOptions.AlwaysOpenInCurrentTab:
-                        FlurryHelper.BehaviorEvent(BehavioralEventTypes.TabMgt_SetAlwaysOpenInCurrentTab, new string[0]);
+                        FlurryHelper.BehaviorEvent(BehavioralEventTypes.SetDefaultInCurrentTab, new string[0]);
                         break;
                     case TabManagementOptions.AlwaysOpenInBackgroundTab:
-                        FlurryHelper.BehaviorEvent(BehavioralEventTypes.TabMgt_SetAlwaysOpenInBackgroundTab, new string[0]);
+                        FlurryHelper.BehaviorEvent(BehavioralEventTypes.SetDefaultInBGTab, new string[0]);
                         break;
                     case TabManagementOptions.AlwaysOpenInNewTab:
-                        FlurryHelper.BehaviorEvent(BehavioralEventTypes.TabMgt_SetAlwaysOpenInNewTab, new string[0]);
+                        FlurryHelper.BehaviorEvent(BehavioralEventTypes.SetDefaultInNewTab, new string[0]);
                         break;
                 }
                 settings.TabManagementOptions_SetTabManagementOptions(new SpecialSiteEntry() { Target = _lastUri, TabManagementOption = option });

@@ -9,7 +9,6 @@ using My3DBrowser.Messages;
 using My3DBrowser.ViewModels;
 using SuperBrowser.Data;
 using SuperBrowser.Data.Entities;
-using SuperBrowser.Data.Entities.Common;
 using Common;
 
 namespace My3DBrowser.Controls

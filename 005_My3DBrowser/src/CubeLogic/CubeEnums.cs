@@ -3,11 +3,13 @@ namespace My3DBrowser.CubeLogic
     /// <summary>
     /// The faces of the cube; None means no face. Back has no panel: it is only the target of a
     /// swipe that is not allowed. The names reach the visual states CurrentFace_* and analytics.
+    /// Front comes first: the fields that start at the default value (the page's and the view
+    /// model's current face) start on the front, where the cube starts.
     /// </summary>
     public enum CubeFace
     {
-        None,
         Front,
+        None,
         Back,
         Top,
         Bottom,

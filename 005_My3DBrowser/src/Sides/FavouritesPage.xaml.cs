@@ -1,7 +1,6 @@
 using System.Windows;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using My3DBrowser.Resources;
 using SuperBrowser.UI.TipsPage;
 using System.Windows.Controls;
 using My3DBrowser.ViewModels;

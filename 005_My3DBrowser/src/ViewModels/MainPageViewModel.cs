@@ -129,6 +129,7 @@ namespace My3DBrowser.ViewModels {
 
         public void Initialize() {
             VideoPlayerVSG = VideoPlayerState.Hidden;
+            TrialVSG = FeedbackHelper.IsAutoFeedbackEnabled ? TrialState.Trial : TrialState.Full;
 
             LoadSettings();
             // The counter is raised after LoadSettings, so HandleFirstRun still sees 0 on the very
@@ -294,11 +295,13 @@ namespace My3DBrowser.ViewModels {
             MobilizerMode =
                 ApplicationSettingHelper.TryGetValueWithDefault("mobilizerModeSettings", MobilizerTypes.Off);
 
-            IsJoystickAllowed = 
-                ApplicationSettingHelper.TryGetValueWithDefault("joystickAllowedSettings", false);
-
+            // Each tutorial's finished flag is loaded before its feature, because the settings
+            // face starts the tutorial when it sees the feature turned on while that flag is false.
             IsJoystickTutorialFinished =
                 ApplicationSettingHelper.TryGetValueWithDefault("isJoystickTutorialFinished", false);
+
+            IsJoystickAllowed = 
+                ApplicationSettingHelper.TryGetValueWithDefault("joystickAllowedSettings", false);
             
             JoystickSettings =
                 ApplicationSettingHelper.TryGetValueWithDefault("joystickSettings", new JoystickSettings());
@@ -312,13 +315,13 @@ namespace My3DBrowser.ViewModels {
             IsLoadingAnimationEnabled =
                 ApplicationSettingHelper.TryGetValueWithDefault("loadingAnimationEnabledSettings", false);
 
+            IsFlickTutorialFinished =
+                ApplicationSettingHelper.TryGetValueWithDefault("isFlickTutorialFinished", false);
+
             IsFlickDetectionEnabled =
                 ApplicationSettingHelper.TryGetValueWithDefault("flickDetectionEnabledSettings", false);
 
             Messenger.Default.Send(new FlickDetectionEnabledMessage {IsEnabled = IsFlickDetectionEnabled});
-
-            IsFlickTutorialFinished =
-                ApplicationSettingHelper.TryGetValueWithDefault("isFlickTutorialFinished", false);
 
             // Tutorial mode is always cleared while loading, whatever was stored. This makes
             // HandleDataLoaded restore tabs instead of returning early.
@@ -329,11 +332,11 @@ namespace My3DBrowser.ViewModels {
             // run.
             Boolean defaultlyGrabMode = ApplicationSettingHelper.TryGetValueWithDefault("applicationStartCounter-2.2", 0) > 0;
 
-            IsEdgeGrabEnabled =
-                ApplicationSettingHelper.TryGetValueWithDefault("isEdgeGrabEnabledKey", defaultlyGrabMode);
-
             IsEdgeGrabTutorialFinished =
                 ApplicationSettingHelper.TryGetValueWithDefault("isEdgeGrabTutorialFinished", false);
+
+            IsEdgeGrabEnabled =
+                ApplicationSettingHelper.TryGetValueWithDefault("isEdgeGrabEnabledKey", defaultlyGrabMode);
 
             IsRunningUnderLockScreenAllowed =
                 ApplicationSettingHelper.TryGetValueWithDefault("isRunningUnderLockScreenAllowed", false);
@@ -360,6 +363,16 @@ namespace My3DBrowser.ViewModels {
         }
 
         public void TrialVSGTransitionComplete() {}
+
+        [VisualStateGroup]
+        public TrialState TrialVSG {
+            get { return trialVSG; }
+            set {
+                if (trialVSG == value) return;
+                trialVSG = value;
+                RaisePropertyChanged("TrialVSG");
+            }
+        }
 
         private void SubscribeMessages() {
             Messenger.Default.Register<PageLoadStartingMessage>(this, e => {
@@ -539,7 +552,7 @@ namespace My3DBrowser.ViewModels {
                 return false;
 
             SurfCubeSettings.Instance.Favorites_Add(FavoritesEntry.Create(url, name));
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.ShowBrowserFavoritesTwo);
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.FavoriteCreated);
             return true;
         }
 
@@ -569,7 +582,7 @@ namespace My3DBrowser.ViewModels {
                 IsNewTabBG = false
             });
 
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.ShowBrowserFavoritesFour, new[] { "NewTab", "No", "From Context Menu", "No" });
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.FavoriteOpened, new[] { "NewTab", "No", "From Context Menu", "No" });
 
             Messenger.Default.Send<FavouriteSelectedMessage>(new FavouriteSelectedMessage());
             SelectedFavourite = null;
@@ -583,7 +596,7 @@ namespace My3DBrowser.ViewModels {
             if (entry == null)
                 return;
 
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.ShowBrowserFavoritesFour, new[] { "NewTab", "Yes", "From Context Menu", (fromContextMenu) ? "Yes" : "No" });
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.FavoriteOpened, new[] { "NewTab", "Yes", "From Context Menu", (fromContextMenu) ? "Yes" : "No" });
 
             Messenger.Default.Send(new NavigationRequestedByUserMessage {
                 Url = entry.Target,
@@ -1178,7 +1191,7 @@ namespace My3DBrowser.ViewModels {
                 }
             }
 
-            FlurryHelper.BehaviorEvent(BehavioralEventTypes.CreateWebBrowserTileShortcut, 
+            FlurryHelper.BehaviorEvent(BehavioralEventTypes.TabsPinnedToFrontPage, 
                                           new string[2] { "Count", urls.Count().ToString() }
             );
 
@@ -1525,7 +1538,7 @@ namespace My3DBrowser.ViewModels {
                     VideoURI = _videoSDURI;
 
                 _isHD = value;
-                FlurryHelper.VideoEvent(VideoEventTypes.VideoQualityChanged, 
+                FlurryHelper.VideoEvent(VideoEventTypes.VideoTypeSelected, 
                                         "Type", (_isHD) ? "HD" : "SD"
                 );
 
@@ -1564,7 +1577,7 @@ namespace My3DBrowser.ViewModels {
                 return;
             }
 
-            FlurryHelper.VideoEvent(VideoEventTypes.LinkDetected);
+            FlurryHelper.VideoEvent(VideoEventTypes.VideoRequested);
 
             var tube = new My3DBrowser.Core.YouTube();
             tube.GetResolutionsForVideoCompleted += YoutubeGetResolutionsForVideoCompleted;
@@ -1585,12 +1598,12 @@ namespace My3DBrowser.ViewModels {
                 return;
             }
 
-            FlurryHelper.VideoEvent(VideoEventTypes.LinkDetected);
+            FlurryHelper.VideoEvent(VideoEventTypes.VideoRequested);
 
             this.VideoStatus = "Opening video...";
             this.VideoPlayerVSG = VideoPlayerState.Working;
 
-            FlurryHelper.VideoEventEnd(VideoEventTypes.LinkDetected,
+            FlurryHelper.VideoEventEnd(VideoEventTypes.VideoRequested,
                                           "Successful",
                                           "Yes",
                                           "Source", "HTML5"
@@ -1609,13 +1622,13 @@ namespace My3DBrowser.ViewModels {
 
             IsHD = false;
 
-            FlurryHelper.VideoEventEnd(VideoEventTypes.LinkDetected,
+            FlurryHelper.VideoEventEnd(VideoEventTypes.VideoRequested,
                                           "Successful",
                                           "Yes",
                                           "Source", "YouTube"
                                     );
 
-            FlurryHelper.VideoEvent(VideoEventTypes.VideoSourceYouTube,
+            FlurryHelper.VideoEvent(VideoEventTypes.VideoStarted,
                                           "Has HD", (IsHDAvailable) ? "Yes" : "No",
                                           "Source", "YouTube"
                                     );
@@ -1652,13 +1665,13 @@ namespace My3DBrowser.ViewModels {
 
                 IsHD = false;
 
-                FlurryHelper.VideoEventEnd(VideoEventTypes.LinkDetected,
+                FlurryHelper.VideoEventEnd(VideoEventTypes.VideoRequested,
                                               "Successful",
                                               "Yes",
                                               "Source", "YouTube"
                                         );
 
-                FlurryHelper.VideoEvent(VideoEventTypes.VideoSourceYouTube,
+                FlurryHelper.VideoEvent(VideoEventTypes.VideoStarted,
                                               "Has HD", (IsHDAvailable) ? "Yes" : "No",
                                               "Source", "YouTube"
                                         );
@@ -1672,7 +1685,7 @@ namespace My3DBrowser.ViewModels {
                 VideoPlayerVSG = VideoPlayerState.Playing;
             }
             else {
-                FlurryHelper.VideoEventEnd(VideoEventTypes.LinkDetected,
+                FlurryHelper.VideoEventEnd(VideoEventTypes.VideoRequested,
                                               "Successful", 
                                               "No", 
                                               "Source", "YouTube"
