@@ -1360,13 +1360,13 @@ namespace My3DBrowser
 		{
 			switch (type)
 			{
-				case TutorialType.DeviceLife:
+				case TutorialType.DeviceFlick:
 					FlurryHelper.BehaviorEvent(BehavioralEventTypes.TutorialLife);
 					break;
-				case TutorialType.HardwareNavigation:
+				case TutorialType.Joystick:
 					FlurryHelper.BehaviorEvent(BehavioralEventTypes.TutorialHardware);
 					break;
-				case TutorialType.PageNavigation:
+				case TutorialType.EdgeGrab:
 					FlurryHelper.BehaviorEvent(BehavioralEventTypes.TutorialNavigation);
 					break;
 			}
@@ -1498,13 +1498,13 @@ namespace My3DBrowser
 		{
 			switch (e.Type)
 			{
-				case TutorialType.DeviceLife:
+				case TutorialType.DeviceFlick:
 					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.TutorialLife, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
 					break;
-				case TutorialType.HardwareNavigation:
+				case TutorialType.Joystick:
 					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.TutorialHardware, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
 					break;
-				case TutorialType.PageNavigation:
+				case TutorialType.EdgeGrab:
 					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.TutorialNavigation, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
 					break;
 			}

@@ -94,7 +94,7 @@ namespace TutorialLogic
 
             // Starts at None; Step1 is reached only when the cube reports the front face active.
             TutorialStep = EdgeGrabTutorialSteps.None;
-            RaiseSideRequested(CubeSide.FRONT);
+            RaiseSideRequested(CubeSide.Front);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace TutorialLogic
         {
             switch (newSide)
             {
-                case CubeSide.FRONT:
+                case CubeSide.Front:
                     // Enables top edge manipulation for this request only, then clears the flag so
                     // later requests send it disabled.
                     if ((int)TutorialStep == 0)
@@ -151,7 +151,7 @@ namespace TutorialLogic
                         backKeyPending = false;
                     }
                     break;
-                case CubeSide.TOP:
+                case CubeSide.Top:
                     if (TutorialStep == EdgeGrabTutorialSteps.Step1)
                     {
                         TutorialStep = EdgeGrabTutorialSteps.Step2;

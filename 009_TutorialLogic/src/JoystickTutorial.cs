@@ -150,7 +150,7 @@ namespace TutorialLogic
             if (
                 (TutorialStep == JoystickTutorialSteps.Step2 ||
                  TutorialStep == JoystickTutorialSteps.Step3) &&
-                (axis == RotateAxis.XAxis && speed > 0)
+                (axis == RotateAxis.X && speed > 0)
                 )
             {
                 return true;

@@ -151,7 +151,7 @@ namespace My3DBrowser.Sides
 				{
 					Messenger.Default.Send<TutorialStartMessage>(new TutorialStartMessage()
 					{
-						TutorialToStart = TutorialType.Flick
+						TutorialToStart = TutorialType.DeviceFlick
 					});
 				}
 			}

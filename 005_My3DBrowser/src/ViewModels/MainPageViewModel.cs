@@ -412,11 +412,11 @@ namespace My3DBrowser.ViewModels {
                         IsJoystickAllowed = !message.IsAborted;
                         IsJoystickTutorialFinished = !message.IsAborted;
                         break;
-                    case TutorialType.ExtendedEdges:
+                    case TutorialType.EdgeGrab:
                         IsEdgeGrabEnabled = !message.IsAborted;
                         IsEdgeGrabTutorialFinished = !message.IsAborted;
                         break;
-                    case TutorialType.DeviceFlickDetection:
+                    case TutorialType.DeviceFlick:
                         IsFlickDetectionEnabled = !message.IsAborted;
                         IsFlickTutorialFinished = !message.IsAborted;
                         break;
@@ -602,7 +602,7 @@ namespace My3DBrowser.ViewModels {
         }
 
         public void SwitchOnTutorialMode() {
-            Messenger.Default.Send(new TutorialStartMessage { TutorialToStart = TutorialType.Navigation });
+            Messenger.Default.Send(new TutorialStartMessage { TutorialToStart = TutorialType.General });
         }
 
         public void ResetJoystick() {
@@ -1697,14 +1697,14 @@ namespace My3DBrowser.ViewModels {
 
         public void Tutorial_EdgeGrabStart() {
             Messenger.Default.Send(new TutorialStartMessage {
-                    TutorialToStart = TutorialType.ExtendedEdges,
+                    TutorialToStart = TutorialType.EdgeGrab,
                     IsMandatory = false
             });
         }
 
         public void Tutorial_DeviceFlickStart() {
             Messenger.Default.Send(new TutorialStartMessage {
-                    TutorialToStart = TutorialType.DeviceFlickDetection,
+                    TutorialToStart = TutorialType.DeviceFlick,
                     IsMandatory = false
             });
         }

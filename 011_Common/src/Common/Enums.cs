@@ -18,9 +18,9 @@ namespace Common
 
     public enum FlickDirection
     {
-        Top,
+        Up,
         Left,
-        Bottom,
+        Down,
         Right
     }
 
