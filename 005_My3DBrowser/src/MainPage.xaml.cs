@@ -1361,13 +1361,13 @@ namespace My3DBrowser
 			switch (type)
 			{
 				case TutorialType.DeviceFlick:
-					FlurryHelper.BehaviorEvent(BehavioralEventTypes.TutorialLife);
+					FlurryHelper.BehaviorEvent(BehavioralEventTypes.DeviceFlickTutorialStarted);
 					break;
 				case TutorialType.Joystick:
-					FlurryHelper.BehaviorEvent(BehavioralEventTypes.TutorialHardware);
+					FlurryHelper.BehaviorEvent(BehavioralEventTypes.JoystickTutorialStarted);
 					break;
 				case TutorialType.EdgeGrab:
-					FlurryHelper.BehaviorEvent(BehavioralEventTypes.TutorialNavigation);
+					FlurryHelper.BehaviorEvent(BehavioralEventTypes.EdgeGrabTutorialStarted);
 					break;
 			}
 			_isTutorialMandatory = isMandatory;
@@ -1499,13 +1499,13 @@ namespace My3DBrowser
 			switch (e.Type)
 			{
 				case TutorialType.DeviceFlick:
-					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.TutorialLife, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
+					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.DeviceFlickTutorialStarted, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
 					break;
 				case TutorialType.Joystick:
-					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.TutorialHardware, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
+					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.JoystickTutorialStarted, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
 					break;
 				case TutorialType.EdgeGrab:
-					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.TutorialNavigation, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
+					FlurryHelper.BehaviorEventEnd(BehavioralEventTypes.EdgeGrabTutorialStarted, "Aborted", e.IsAborted ? "Yes" : "No", "Last Tutorial State", e.LastStep.ToString());
 					break;
 			}
 
