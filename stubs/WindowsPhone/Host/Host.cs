@@ -1,15 +1,20 @@
-// The host's handle on the phone's UI thread (no platform API): run the dispatcher, timers and storyboards on the calling thread, raise input events.
+// The host's handle on the phone (no platform API): run the UI thread, raise input events, and do what the phone's system does to the app (lifetime, Back key, orientation, touch gestures, accelerometer).
 using System;
+using System.ComponentModel;
+using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Threading;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
 
 namespace WindowsPhone
 {
     /// <summary>
     /// The calling thread becomes the UI thread: what Dispatcher.BeginInvoke queued (in order),
-    /// DispatcherTimer ticks, storyboards and Loaded run only while Run or RunUntil runs.
+    /// DispatcherTimer ticks, storyboards and Loaded run only while Run or RunUntil runs. The other
+    /// members are called on that thread too.
     /// </summary>
-    public static class Host
+    public static partial class Host
     {
         /// <summary>Runs the UI thread until <paramref name="span"/> of real time has passed.</summary>
         public static void Run(TimeSpan span) => Dispatcher.Main.Pump(span, null);
@@ -24,5 +29,69 @@ namespace WindowsPhone
         /// with a Handled flag bubble to the ancestors until one sets it.
         /// </summary>
         public static void Raise(UIElement element, string eventName, EventArgs args) => UIElement.RaiseEvent(element, eventName, args);
+
+        // ---- The app's lifetime, as the phone drives it (after the host created the Application) ----
+
+        /// <summary>A start from the Start screen or a tile: Launching, then the app's frame is
+        /// navigated to <paramref name="startPage"/> (queued; pump to see it).</summary>
+        public static void Launch(string startPage = "/MainPage.xaml")
+        {
+            PhoneApplicationService.Current?.RaiseLaunching();
+            PhoneApplicationFrame.Created.Navigate(new Uri(startPage, UriKind.Relative));
+        }
+
+        /// <summary>The app goes to the background (Start key): the page is navigated from,
+        /// Deactivated is raised and the application settings are saved.</summary>
+        public static void Deactivate()
+        {
+            PhoneApplicationFrame.Created?.Deactivate();
+            PhoneApplicationService.Current?.RaiseDeactivated();
+            IsolatedStorageSettings.ApplicationSettings.Save();
+        }
+
+        /// <summary>The app comes back: Activated (IsApplicationInstancePreserved as given; the
+        /// process is the same either way), then the page is navigated to again.</summary>
+        public static void Activate(bool preserved)
+        {
+            PhoneApplicationService.Current?.RaiseActivated(preserved);
+            PhoneApplicationFrame.Created?.Activate();
+        }
+
+        /// <summary>The app ends: Closing is raised and the application settings are saved.</summary>
+        public static void Close()
+        {
+            PhoneApplicationService.Current?.RaiseClosing();
+            IsolatedStorageSettings.ApplicationSettings.Save();
+        }
+
+        /// <summary>The hardware Back key: an open context menu closes; else the page's BackKeyPress; unless cancelled, the frame
+        /// goes back, or with no page to go back to the app closes. False when it closed.</summary>
+        public static bool Back()
+        {
+            if (Microsoft.Phone.Controls.ContextMenu.Current is Microsoft.Phone.Controls.ContextMenu menu)
+            {
+                menu.IsOpen = false;
+                return true;
+            }
+            var frame = PhoneApplicationFrame.Created;
+            var args = new CancelEventArgs();
+            (frame?.Content as PhoneApplicationPage)?.CallOnBackKeyPress(args);
+            if (args.Cancel) return true;
+            if (frame != null && frame.CanGoBack)
+            {
+                frame.GoBack();
+                return true;
+            }
+            Close();
+            return false;
+        }
+
+        /// <summary>The device is turned (PortraitUp, LandscapeLeft, ...): the page turns with it as
+        /// far as its SupportedOrientations allow.</summary>
+        public static void Orient(PageOrientation orientation)
+        {
+            PhoneApplicationFrame.DeviceOrientation = orientation;
+            PhoneApplicationFrame.Created?.ApplyOrientation();
+        }
     }
 }

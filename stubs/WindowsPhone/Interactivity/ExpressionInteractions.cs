@@ -1,4 +1,4 @@
-// Stand-in for Blend's Microsoft.Expression.Interactions: DataTrigger and GoToStateAction.
+// Stand-in for Blend's Microsoft.Expression.Interactions: DataTrigger, GoToStateAction and FluidMoveBehavior.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
@@ -34,4 +34,10 @@ namespace Microsoft.Expression.Interactivity.Core
                 if (e is Control control && VisualStateManager.GoToState(control, StateName, UseTransitions)) return;
         }
     }
+}
+
+namespace Microsoft.Expression.Interactivity.Layout
+{
+    /// <summary>Animates the element's children to their new places; nothing is laid out here, so nothing moves.</summary>
+    public sealed class FluidMoveBehavior : Behavior<FrameworkElement> { }
 }

@@ -18,6 +18,12 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), null);
         public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(Control), new PropertyMetadata(20.0));
         public static readonly DependencyProperty FontFamilyProperty = DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(Control), null);
+        public static readonly DependencyProperty FontWeightProperty = DependencyProperty.Register("FontWeight", typeof(FontWeight), typeof(Control), new PropertyMetadata(FontWeights.Normal));
+        public static readonly DependencyProperty PaddingProperty = DependencyProperty.Register("Padding", typeof(Thickness), typeof(Control), null);
+        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Control), null);
+        public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Control), null);
+        public static readonly DependencyProperty HorizontalContentAlignmentProperty = DependencyProperty.Register("HorizontalContentAlignment", typeof(HorizontalAlignment), typeof(Control), new PropertyMetadata(HorizontalAlignment.Center));
+        public static readonly DependencyProperty VerticalContentAlignmentProperty = DependencyProperty.Register("VerticalContentAlignment", typeof(VerticalAlignment), typeof(Control), new PropertyMetadata(VerticalAlignment.Center));
 
         static Control focused;
         NameScope templateScope;
@@ -29,6 +35,12 @@ namespace System.Windows.Controls
         public Brush Foreground { get => (Brush)GetValue(ForegroundProperty); set => SetValue(ForegroundProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public FontFamily FontFamily { get => (FontFamily)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
+        public FontWeight FontWeight { get => (FontWeight)GetValue(FontWeightProperty); set => SetValue(FontWeightProperty, value); }
+        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+        public Brush BorderBrush { get => (Brush)GetValue(BorderBrushProperty); set => SetValue(BorderBrushProperty, value); }
+        public Thickness BorderThickness { get => (Thickness)GetValue(BorderThicknessProperty); set => SetValue(BorderThicknessProperty, value); }
+        public HorizontalAlignment HorizontalContentAlignment { get => (HorizontalAlignment)GetValue(HorizontalContentAlignmentProperty); set => SetValue(HorizontalContentAlignmentProperty, value); }
+        public VerticalAlignment VerticalContentAlignment { get => (VerticalAlignment)GetValue(VerticalContentAlignmentProperty); set => SetValue(VerticalContentAlignmentProperty, value); }
 
         /// <summary>A Type whose implicit Style (with its Template) is looked up in Themes/generic.xaml.</summary>
         protected object DefaultStyleKey { get; set; }
@@ -49,10 +61,16 @@ namespace System.Windows.Controls
             if (Template == null) return false;
             TemplateRoot = Template.LoadContent(this, out templateScope) as FrameworkElement;
             if (TemplateRoot == null) return false;
-            if (this is ContentControl)
+            if (this is ContentControl contentControl)
+            {
                 foreach (var presenter in TemplateRoot.SelfAndDescendants().OfType<ContentPresenter>())
                     if (presenter.ReadLocalValue(ContentPresenter.ContentProperty) == DependencyProperty.UnsetValue)
+                    {
+                        presenter.SetBinding(ContentPresenter.ContentTemplateProperty, new Binding("ContentTemplate") { Source = this });
                         presenter.SetBinding(ContentPresenter.ContentProperty, new Binding("Content") { Source = this });
+                    }
+                contentControl.Show();
+            }
             TemplateRoot.SetParent(this);
             OnApplyTemplate();
             return true;
@@ -76,43 +94,66 @@ namespace System.Windows.Controls
         }
     }
 
+    /// <summary>Without a control template, shows its Content when that is an element, else what
+    /// its ContentTemplate makes of it (the content is the made element's DataContext).</summary>
     [ContentProperty("Content")]
     public class ContentControl : Control
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentControl),
             new PropertyMetadata(null, (d, e) => ((ContentControl)d).OnContentChanged(e.OldValue, e.NewValue)));
+        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentControl),
+            new PropertyMetadata(null, (d, e) => ((ContentControl)d).Show()));
+
+        UIElement shown;
 
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public DataTemplate ContentTemplate { get => (DataTemplate)GetValue(ContentTemplateProperty); set => SetValue(ContentTemplateProperty, value); }
 
         internal override FrameworkElement StateRoot => TemplateRoot ?? Content as FrameworkElement;
 
         internal override IEnumerable<UIElement> TreeChildren =>
-            TemplateRoot != null ? new[] { TemplateRoot } : Content is UIElement u ? new[] { u } : Enumerable.Empty<UIElement>();
+            TemplateRoot != null ? new[] { TemplateRoot } : shown != null ? new[] { shown } : Enumerable.Empty<UIElement>();
 
-        protected virtual void OnContentChanged(object oldContent, object newContent)
+        protected virtual void OnContentChanged(object oldContent, object newContent) => Show();
+
+        internal void Show()
         {
-            if (oldContent is UIElement old && old.VisualParent == this) old.SetParent(null);
-            if (newContent is UIElement element && TemplateRoot == null) element.SetParent(this);
+            if (shown != null && shown.VisualParent == this) shown.SetParent(null);
+            shown = TemplateRoot != null ? null : ContentTemplateFor(Content, ContentTemplate);
+            shown?.SetParent(this);
+        }
+
+        /// <summary>The element that shows <paramref name="content"/>: itself, or the template's.</summary>
+        internal static UIElement ContentTemplateFor(object content, DataTemplate template)
+        {
+            if (content is UIElement element || template == null || content == null) return content as UIElement;
+            var made = template.LoadContent() as FrameworkElement;
+            if (made != null) made.DataContext = content;
+            return made;
         }
     }
 
-    /// <summary>Shows the Content of the templated ContentControl (bound automatically), a UIElement
-    /// as its child, anything else as a TextBlock of its text.</summary>
+    /// <summary>Shows the Content of the templated ContentControl (bound automatically): a UIElement
+    /// as its child, else what its ContentTemplate makes of it, else a TextBlock of its text.</summary>
     public class ContentPresenter : FrameworkElement
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter),
-            new PropertyMetadata(null, (d, e) => ((ContentPresenter)d).Show(e.NewValue)));
+            new PropertyMetadata(null, (d, e) => ((ContentPresenter)d).Show()));
+        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentPresenter),
+            new PropertyMetadata(null, (d, e) => ((ContentPresenter)d).Show()));
 
         UIElement child;
 
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public DataTemplate ContentTemplate { get => (DataTemplate)GetValue(ContentTemplateProperty); set => SetValue(ContentTemplateProperty, value); }
 
         internal override IEnumerable<UIElement> TreeChildren => child != null ? new[] { child } : Enumerable.Empty<UIElement>();
 
-        void Show(object content)
+        void Show()
         {
+            var content = Content;
             if (child != null && child.VisualParent == this) child.SetParent(null);
-            child = content as UIElement ?? (content != null ? new TextBlock { Text = content.ToString() } : null);
+            child = ContentControl.ContentTemplateFor(content, ContentTemplate) ?? (content != null ? new TextBlock { Text = content.ToString() } : null);
             child?.SetParent(this);
         }
     }

@@ -1,7 +1,11 @@
-// Stand-in for Silverlight for Windows Phone: input event arguments (manipulations, mouse, tap), raised through WindowsPhone.Host.Raise.
+// Stand-in for Silverlight for Windows Phone: input event arguments (manipulations, mouse, keys, tap), raised through WindowsPhone.Host, and the text box's input scope.
+using System.Collections.Generic;
+
 namespace System.Windows.Input
 {
     public delegate void MouseEventHandler(object sender, MouseEventArgs e);
+    public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
+    public delegate void KeyEventHandler(object sender, KeyEventArgs e);
 
     public class MouseEventArgs : RoutedEventArgs
     {
@@ -14,15 +18,44 @@ namespace System.Windows.Input
         public Point GetPosition(UIElement relativeTo) => Position;
     }
 
+    public sealed class MouseButtonEventArgs : MouseEventArgs
+    {
+        public MouseButtonEventArgs(Point position) : base(position) { }
+        public bool Handled { get; set; }
+    }
+
+    public enum Key
+    {
+        None, Back, Tab, Enter, Shift, Ctrl, Alt, CapsLock, Escape, Space, PageUp, PageDown, End, Home, Left, Up, Right, Down, Insert, Delete,
+        D0, D1, D2, D3, D4, D5, D6, D7, D8, D9,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Unknown = 255,
+    }
+
+    public sealed class KeyEventArgs : RoutedEventArgs
+    {
+        public KeyEventArgs(Key key) { Key = key; }
+        public Key Key { get; }
+        public int PlatformKeyCode => (int)Key;
+        public bool Handled { get; set; }
+    }
+
     public sealed class ManipulationDelta
     {
         public Point Translation { get; set; }
         public Point Scale { get; set; }
     }
 
+    public sealed class ManipulationVelocities
+    {
+        public Point LinearVelocity { get; set; }
+        public Point ExpansionVelocity { get; set; }
+    }
+
     public sealed class ManipulationStartedEventArgs : RoutedEventArgs
     {
         public Point ManipulationOrigin { get; set; }
+        public UIElement ManipulationContainer { get; set; }
         public bool Handled { get; set; }
     }
 
@@ -30,17 +63,47 @@ namespace System.Windows.Input
     {
         public ManipulationDelta DeltaManipulation { get; set; } = new ManipulationDelta();
         public ManipulationDelta CumulativeManipulation { get; set; } = new ManipulationDelta();
+        public Point ManipulationOrigin { get; set; }
+        public UIElement ManipulationContainer { get; set; }
         public bool Handled { get; set; }
     }
 
     public sealed class ManipulationCompletedEventArgs : RoutedEventArgs
     {
         public ManipulationDelta TotalManipulation { get; set; } = new ManipulationDelta();
+        public ManipulationVelocities FinalVelocities { get; set; } = new ManipulationVelocities();
+        public bool IsInertial { get; set; }
+        public Point ManipulationOrigin { get; set; }
+        public UIElement ManipulationContainer { get; set; }
         public bool Handled { get; set; }
     }
 
+    /// <summary>A tap, double tap or hold on an element (Windows Phone 7.1's UIElement.Tap, Hold).</summary>
     public class GestureEventArgs : RoutedEventArgs
     {
+        public GestureEventArgs() { }
+        public GestureEventArgs(Point position) { Position = position; }
+        internal Point Position { get; }
         public bool Handled { get; set; }
+        public Point GetPosition(UIElement relativeTo) => Position;
+    }
+
+    public enum InputScopeNameValue
+    {
+        Default = 0, Url = 1, FullFilePath = 2, FileName = 3, EmailUserName = 4, EmailSmtpAddress = 5, PersonalFullName = 7,
+        Number = 29, TelephoneNumber = 32, Text = 49, Chat = 50, Search = 51, NameOrPhoneNumber = 52,
+    }
+
+    public sealed class InputScopeName
+    {
+        public InputScopeName() { }
+        public InputScopeName(InputScopeNameValue nameValue) { NameValue = nameValue; }
+        public InputScopeNameValue NameValue { get; set; }
+    }
+
+    /// <summary>The keyboard a text box asks for (XAML InputScope="Url").</summary>
+    public sealed class InputScope
+    {
+        public IList<InputScopeName> Names { get; } = new List<InputScopeName>();
     }
 }

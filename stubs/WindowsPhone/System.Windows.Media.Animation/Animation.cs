@@ -14,6 +14,38 @@ namespace System.Windows.Media.Animation
         double Ease(double normalizedTime);
     }
 
+    public enum EasingMode { EaseOut, EaseIn, EaseInOut }
+
+    /// <summary>EaseIn is the curve itself; EaseOut and EaseInOut are made from it.</summary>
+    public abstract class EasingFunctionBase : DependencyObject, IEasingFunction
+    {
+        public EasingMode EasingMode { get; set; } = EasingMode.EaseOut;
+
+        public double Ease(double normalizedTime)
+        {
+            switch (EasingMode)
+            {
+                case EasingMode.EaseIn: return EaseInCore(normalizedTime);
+                case EasingMode.EaseOut: return 1 - EaseInCore(1 - normalizedTime);
+                default:
+                    return normalizedTime < 0.5 ? EaseInCore(normalizedTime * 2) / 2 : 1 - EaseInCore((1 - normalizedTime) * 2) / 2;
+            }
+        }
+
+        protected abstract double EaseInCore(double normalizedTime);
+    }
+
+    public sealed class CubicEase : EasingFunctionBase
+    {
+        protected override double EaseInCore(double normalizedTime) => normalizedTime * normalizedTime * normalizedTime;
+    }
+
+    public sealed class PowerEase : EasingFunctionBase
+    {
+        public double Power { get; set; } = 2;
+        protected override double EaseInCore(double normalizedTime) => Math.Pow(Math.Max(0, normalizedTime), Math.Max(0, Power));
+    }
+
     public struct KeyTime
     {
         public static KeyTime FromTimeSpan(TimeSpan timeSpan) => new KeyTime { TimeSpan = timeSpan };

@@ -1,8 +1,19 @@
-// Stand-in for Silverlight for Windows Phone: brushes, colours, fonts, transforms, projections, geometry (as data) and VisualTreeHelper.
+// Stand-in for Silverlight for Windows Phone: brushes, colours, fonts, transforms, projections, geometry (as data), cache modes and VisualTreeHelper.
+using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows.Markup;
 
 namespace System.Windows.Media
 {
+    public enum Stretch { None, Fill, Uniform, UniformToFill }
+    public enum StretchDirection { UpOnly, DownOnly, Both }
+    public enum PenLineJoin { Miter, Bevel, Round }
+    public enum MediaElementState { Closed, Opening, Buffering, Playing, Paused, Stopped, Individualizing, AcquiringLicense }
+
+    /// <summary>Kept as set: nothing is drawn, so nothing is cached.</summary>
+    public abstract class CacheMode : DependencyObject { }
+    public sealed class BitmapCache : CacheMode { }
+
     public struct Color
     {
         public byte A { get; set; }
@@ -29,7 +40,52 @@ namespace System.Windows.Media
     public abstract class Brush : DependencyObject
     {
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(Brush), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty TransformProperty = DependencyProperty.Register("Transform", typeof(Transform), typeof(Brush), null);
+        public static readonly DependencyProperty RelativeTransformProperty = DependencyProperty.Register("RelativeTransform", typeof(Transform), typeof(Brush), null);
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
+        public Transform Transform { get => (Transform)GetValue(TransformProperty); set => SetValue(TransformProperty, value); }
+        public Transform RelativeTransform { get => (Transform)GetValue(RelativeTransformProperty); set => SetValue(RelativeTransformProperty, value); }
+    }
+
+    public sealed class GradientStop : DependencyObject
+    {
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(GradientStop), null);
+        public static readonly DependencyProperty OffsetProperty = DependencyProperty.Register("Offset", typeof(double), typeof(GradientStop), null);
+        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
+        public double Offset { get => (double)GetValue(OffsetProperty); set => SetValue(OffsetProperty, value); }
+    }
+
+    [ContentProperty("GradientStops")]
+    public abstract class GradientBrush : Brush
+    {
+        public Collection<GradientStop> GradientStops { get; } = new Collection<GradientStop>();
+    }
+
+    public sealed class LinearGradientBrush : GradientBrush
+    {
+        public static readonly DependencyProperty StartPointProperty = DependencyProperty.Register("StartPoint", typeof(Point), typeof(LinearGradientBrush), null);
+        public static readonly DependencyProperty EndPointProperty = DependencyProperty.Register("EndPoint", typeof(Point), typeof(LinearGradientBrush), new PropertyMetadata(new Point(1, 1)));
+        public Point StartPoint { get => (Point)GetValue(StartPointProperty); set => SetValue(StartPointProperty, value); }
+        public Point EndPoint { get => (Point)GetValue(EndPointProperty); set => SetValue(EndPointProperty, value); }
+    }
+
+    public abstract class TileBrush : Brush
+    {
+        public static readonly DependencyProperty StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(TileBrush), new PropertyMetadata(Stretch.Fill));
+        public Stretch Stretch { get => (Stretch)GetValue(StretchProperty); set => SetValue(StretchProperty, value); }
+    }
+
+    public sealed class ImageBrush : TileBrush
+    {
+        public static readonly DependencyProperty ImageSourceProperty = DependencyProperty.Register("ImageSource", typeof(ImageSource), typeof(ImageBrush), null);
+        public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
+    }
+
+    /// <summary>Paints the video of the MediaElement named SourceName (nothing is painted here).</summary>
+    public sealed class VideoBrush : TileBrush
+    {
+        public static readonly DependencyProperty SourceNameProperty = DependencyProperty.Register("SourceName", typeof(string), typeof(VideoBrush), null);
+        public string SourceName { get => (string)GetValue(SourceNameProperty); set => SetValue(SourceNameProperty, value); }
     }
 
     public sealed class SolidColorBrush : Brush
@@ -54,6 +110,66 @@ namespace System.Windows.Media
 
     public abstract class Transform : DependencyObject { }
 
+    public sealed class TransformCollection : Collection<Transform> { }
+
+    [ContentProperty("Children")]
+    public sealed class TransformGroup : Transform
+    {
+        public TransformCollection Children { get; set; } = new TransformCollection();
+    }
+
+    public sealed class ScaleTransform : Transform
+    {
+        public static readonly DependencyProperty ScaleXProperty = DependencyProperty.Register("ScaleX", typeof(double), typeof(ScaleTransform), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Register("ScaleY", typeof(double), typeof(ScaleTransform), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty CenterXProperty = DependencyProperty.Register("CenterX", typeof(double), typeof(ScaleTransform), null);
+        public static readonly DependencyProperty CenterYProperty = DependencyProperty.Register("CenterY", typeof(double), typeof(ScaleTransform), null);
+        public double ScaleX { get => (double)GetValue(ScaleXProperty); set => SetValue(ScaleXProperty, value); }
+        public double ScaleY { get => (double)GetValue(ScaleYProperty); set => SetValue(ScaleYProperty, value); }
+        public double CenterX { get => (double)GetValue(CenterXProperty); set => SetValue(CenterXProperty, value); }
+        public double CenterY { get => (double)GetValue(CenterYProperty); set => SetValue(CenterYProperty, value); }
+    }
+
+    public sealed class RotateTransform : Transform
+    {
+        public static readonly DependencyProperty AngleProperty = DependencyProperty.Register("Angle", typeof(double), typeof(RotateTransform), null);
+        public static readonly DependencyProperty CenterXProperty = DependencyProperty.Register("CenterX", typeof(double), typeof(RotateTransform), null);
+        public static readonly DependencyProperty CenterYProperty = DependencyProperty.Register("CenterY", typeof(double), typeof(RotateTransform), null);
+        public double Angle { get => (double)GetValue(AngleProperty); set => SetValue(AngleProperty, value); }
+        public double CenterX { get => (double)GetValue(CenterXProperty); set => SetValue(CenterXProperty, value); }
+        public double CenterY { get => (double)GetValue(CenterYProperty); set => SetValue(CenterYProperty, value); }
+    }
+
+    public sealed class SkewTransform : Transform
+    {
+        public static readonly DependencyProperty AngleXProperty = DependencyProperty.Register("AngleX", typeof(double), typeof(SkewTransform), null);
+        public static readonly DependencyProperty AngleYProperty = DependencyProperty.Register("AngleY", typeof(double), typeof(SkewTransform), null);
+        public double AngleX { get => (double)GetValue(AngleXProperty); set => SetValue(AngleXProperty, value); }
+        public double AngleY { get => (double)GetValue(AngleYProperty); set => SetValue(AngleYProperty, value); }
+    }
+
+    public sealed class CompositeTransform : Transform
+    {
+        public static readonly DependencyProperty CenterXProperty = DependencyProperty.Register("CenterX", typeof(double), typeof(CompositeTransform), null);
+        public static readonly DependencyProperty CenterYProperty = DependencyProperty.Register("CenterY", typeof(double), typeof(CompositeTransform), null);
+        public static readonly DependencyProperty ScaleXProperty = DependencyProperty.Register("ScaleX", typeof(double), typeof(CompositeTransform), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Register("ScaleY", typeof(double), typeof(CompositeTransform), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty SkewXProperty = DependencyProperty.Register("SkewX", typeof(double), typeof(CompositeTransform), null);
+        public static readonly DependencyProperty SkewYProperty = DependencyProperty.Register("SkewY", typeof(double), typeof(CompositeTransform), null);
+        public static readonly DependencyProperty RotationProperty = DependencyProperty.Register("Rotation", typeof(double), typeof(CompositeTransform), null);
+        public static readonly DependencyProperty TranslateXProperty = DependencyProperty.Register("TranslateX", typeof(double), typeof(CompositeTransform), null);
+        public static readonly DependencyProperty TranslateYProperty = DependencyProperty.Register("TranslateY", typeof(double), typeof(CompositeTransform), null);
+        public double CenterX { get => (double)GetValue(CenterXProperty); set => SetValue(CenterXProperty, value); }
+        public double CenterY { get => (double)GetValue(CenterYProperty); set => SetValue(CenterYProperty, value); }
+        public double ScaleX { get => (double)GetValue(ScaleXProperty); set => SetValue(ScaleXProperty, value); }
+        public double ScaleY { get => (double)GetValue(ScaleYProperty); set => SetValue(ScaleYProperty, value); }
+        public double SkewX { get => (double)GetValue(SkewXProperty); set => SetValue(SkewXProperty, value); }
+        public double SkewY { get => (double)GetValue(SkewYProperty); set => SetValue(SkewYProperty, value); }
+        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
+        public double TranslateX { get => (double)GetValue(TranslateXProperty); set => SetValue(TranslateXProperty, value); }
+        public double TranslateY { get => (double)GetValue(TranslateYProperty); set => SetValue(TranslateYProperty, value); }
+    }
+
     public sealed class TranslateTransform : Transform
     {
         public static readonly DependencyProperty XProperty = DependencyProperty.Register("X", typeof(double), typeof(TranslateTransform), null);
@@ -70,10 +186,28 @@ namespace System.Windows.Media
         public static readonly DependencyProperty RotationXProperty = DependencyProperty.Register("RotationX", typeof(double), typeof(PlaneProjection), null);
         public static readonly DependencyProperty RotationYProperty = DependencyProperty.Register("RotationY", typeof(double), typeof(PlaneProjection), null);
         public static readonly DependencyProperty RotationZProperty = DependencyProperty.Register("RotationZ", typeof(double), typeof(PlaneProjection), null);
+        public static readonly DependencyProperty CenterOfRotationXProperty = DependencyProperty.Register("CenterOfRotationX", typeof(double), typeof(PlaneProjection), new PropertyMetadata(0.5));
+        public static readonly DependencyProperty CenterOfRotationYProperty = DependencyProperty.Register("CenterOfRotationY", typeof(double), typeof(PlaneProjection), new PropertyMetadata(0.5));
+        public static readonly DependencyProperty CenterOfRotationZProperty = DependencyProperty.Register("CenterOfRotationZ", typeof(double), typeof(PlaneProjection), null);
+        public static readonly DependencyProperty LocalOffsetXProperty = DependencyProperty.Register("LocalOffsetX", typeof(double), typeof(PlaneProjection), null);
+        public static readonly DependencyProperty LocalOffsetYProperty = DependencyProperty.Register("LocalOffsetY", typeof(double), typeof(PlaneProjection), null);
+        public static readonly DependencyProperty LocalOffsetZProperty = DependencyProperty.Register("LocalOffsetZ", typeof(double), typeof(PlaneProjection), null);
+        public static readonly DependencyProperty GlobalOffsetXProperty = DependencyProperty.Register("GlobalOffsetX", typeof(double), typeof(PlaneProjection), null);
+        public static readonly DependencyProperty GlobalOffsetYProperty = DependencyProperty.Register("GlobalOffsetY", typeof(double), typeof(PlaneProjection), null);
+        public static readonly DependencyProperty GlobalOffsetZProperty = DependencyProperty.Register("GlobalOffsetZ", typeof(double), typeof(PlaneProjection), null);
 
         public double RotationX { get => (double)GetValue(RotationXProperty); set => SetValue(RotationXProperty, value); }
         public double RotationY { get => (double)GetValue(RotationYProperty); set => SetValue(RotationYProperty, value); }
         public double RotationZ { get => (double)GetValue(RotationZProperty); set => SetValue(RotationZProperty, value); }
+        public double CenterOfRotationX { get => (double)GetValue(CenterOfRotationXProperty); set => SetValue(CenterOfRotationXProperty, value); }
+        public double CenterOfRotationY { get => (double)GetValue(CenterOfRotationYProperty); set => SetValue(CenterOfRotationYProperty, value); }
+        public double CenterOfRotationZ { get => (double)GetValue(CenterOfRotationZProperty); set => SetValue(CenterOfRotationZProperty, value); }
+        public double LocalOffsetX { get => (double)GetValue(LocalOffsetXProperty); set => SetValue(LocalOffsetXProperty, value); }
+        public double LocalOffsetY { get => (double)GetValue(LocalOffsetYProperty); set => SetValue(LocalOffsetYProperty, value); }
+        public double LocalOffsetZ { get => (double)GetValue(LocalOffsetZProperty); set => SetValue(LocalOffsetZProperty, value); }
+        public double GlobalOffsetX { get => (double)GetValue(GlobalOffsetXProperty); set => SetValue(GlobalOffsetXProperty, value); }
+        public double GlobalOffsetY { get => (double)GetValue(GlobalOffsetYProperty); set => SetValue(GlobalOffsetYProperty, value); }
+        public double GlobalOffsetZ { get => (double)GetValue(GlobalOffsetZProperty); set => SetValue(GlobalOffsetZProperty, value); }
     }
 
     /// <summary>A geometry is kept as its XAML text (path mini-language), not parsed.</summary>
@@ -102,11 +236,20 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
+    public enum BitmapCreateOptions { None = 0, DelayCreation = 2, IgnoreImageCache = 8, BackgroundCreation = 16 }
+
+    public abstract class BitmapSource : ImageSource
+    {
+        public int PixelWidth { get; protected set; }
+        public int PixelHeight { get; protected set; }
+    }
+
     /// <summary>An image by its Uri; nothing is downloaded or decoded.</summary>
-    public sealed class BitmapImage : ImageSource
+    public sealed class BitmapImage : BitmapSource
     {
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
         public Uri UriSource { get; set; }
+        public BitmapCreateOptions CreateOptions { get; set; }
     }
 }

@@ -23,6 +23,9 @@ namespace System.Windows
         public static Application Current { get; private set; }
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
 
+        /// <summary>The services App.xaml declares (the phone's PhoneApplicationService).</summary>
+        public IList<IApplicationService> ApplicationLifetimeObjects { get; } = new List<IApplicationService>();
+
         /// <summary>The live tree's root: setting it makes its elements live (Loaded is queued).</summary>
         public UIElement RootVisual
         {
@@ -95,6 +98,14 @@ namespace System.Windows
         public Exception ExceptionObject { get; set; }
         public bool Handled { get; set; }
     }
+
+    public interface IApplicationService
+    {
+        void StartService(ApplicationServiceContext context);
+        void StopService();
+    }
+
+    public sealed class ApplicationServiceContext { }
 
     public sealed class Deployment : DependencyObject
     {

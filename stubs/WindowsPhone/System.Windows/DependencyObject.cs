@@ -202,6 +202,8 @@ namespace System.Windows
             return expression;
         }
 
+        internal bool HasBinding(DependencyProperty dp) => bindings != null && bindings.ContainsKey(dp);
+
         void ClearBinding(DependencyProperty dp)
         {
             if (bindings != null && bindings.Remove(dp, out var old)) old.Detach();

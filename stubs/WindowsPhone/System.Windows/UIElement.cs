@@ -19,6 +19,12 @@ namespace System.Windows
         public object OriginalSource { get; internal set; }
     }
 
+    public sealed class ExceptionRoutedEventArgs : RoutedEventArgs
+    {
+        internal ExceptionRoutedEventArgs(Exception errorException) { ErrorException = errorException; }
+        public Exception ErrorException { get; }
+    }
+
     public class SizeChangedEventArgs : RoutedEventArgs
     {
         internal SizeChangedEventArgs(Size previousSize, Size newSize) { PreviousSize = previousSize; NewSize = newSize; }
@@ -43,6 +49,9 @@ namespace System.Windows
         public static readonly DependencyProperty RenderTransformProperty = DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), null);
         public static readonly DependencyProperty ProjectionProperty = DependencyProperty.Register("Projection", typeof(Projection), typeof(UIElement), null);
         public static readonly DependencyProperty ClipProperty = DependencyProperty.Register("Clip", typeof(Geometry), typeof(UIElement), null);
+        public static readonly DependencyProperty RenderTransformOriginProperty = DependencyProperty.Register("RenderTransformOrigin", typeof(Point), typeof(UIElement), null);
+        public static readonly DependencyProperty CacheModeProperty = DependencyProperty.Register("CacheMode", typeof(CacheMode), typeof(UIElement), null);
+        public static readonly DependencyProperty OpacityMaskProperty = DependencyProperty.Register("OpacityMask", typeof(Brush), typeof(UIElement), null);
 
         public Visibility Visibility { get => (Visibility)GetValue(VisibilityProperty); set => SetValue(VisibilityProperty, value); }
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
@@ -50,6 +59,10 @@ namespace System.Windows
         public Transform RenderTransform { get => (Transform)GetValue(RenderTransformProperty); set => SetValue(RenderTransformProperty, value); }
         public Projection Projection { get => (Projection)GetValue(ProjectionProperty); set => SetValue(ProjectionProperty, value); }
         public Geometry Clip { get => (Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
+        public Point RenderTransformOrigin { get => (Point)GetValue(RenderTransformOriginProperty); set => SetValue(RenderTransformOriginProperty, value); }
+        public CacheMode CacheMode { get => (CacheMode)GetValue(CacheModeProperty); set => SetValue(CacheModeProperty, value); }
+        public Brush OpacityMask { get => (Brush)GetValue(OpacityMaskProperty); set => SetValue(OpacityMaskProperty, value); }
+        public Size DesiredSize { get; private set; }
 
         public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
         public event EventHandler<ManipulationDeltaEventArgs> ManipulationDelta;
@@ -60,6 +73,24 @@ namespace System.Windows
         public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
         public event EventHandler<GestureEventArgs> Tap;
+        public event EventHandler<GestureEventArgs> DoubleTap;
+        public event EventHandler<GestureEventArgs> Hold;
+        public event MouseButtonEventHandler MouseLeftButtonDown;
+        public event MouseButtonEventHandler MouseLeftButtonUp;
+        public event KeyEventHandler KeyDown;
+        public event KeyEventHandler KeyUp;
+
+        /// <summary>Touch input goes to the element anyway (no hit testing here).</summary>
+        public bool CaptureMouse() => true;
+        public void ReleaseMouseCapture() { }
+
+        /// <summary>No layout: the element's size is what ActualWidth/ActualHeight say.</summary>
+        public void Measure(Size availableSize) => DesiredSize = availableSize;
+        public void Arrange(Rect finalRect) { }
+
+        /// <summary>What a tap does to the element itself (a click, a toggle, a selection); false
+        /// when nothing, and the tap goes on to its parent.</summary>
+        internal virtual bool OnHostTap() => false;
 
         internal UIElement VisualParent { get; private set; }
         internal bool IsLive { get; set; }
@@ -112,13 +143,16 @@ namespace System.Windows
             }
         }
 
-        internal static bool InvokeEvent(object sender, string eventName, EventArgs args)
+        internal static bool InvokeEvent(object sender, string eventName, EventArgs args) => InvokeEvent(sender, eventName, sender, args);
+
+        /// <summary>Raises the event of <paramref name="owner"/> with <paramref name="sender"/>.</summary>
+        internal static bool InvokeEvent(object owner, string eventName, object sender, EventArgs args)
         {
-            for (var t = sender.GetType(); t != null; t = t.BaseType)
+            for (var t = owner.GetType(); t != null; t = t.BaseType)
             {
                 var field = t.GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (field == null || !typeof(Delegate).IsAssignableFrom(field.FieldType)) continue;
-                var handler = field.GetValue(sender) as Delegate;
+                var handler = field.GetValue(owner) as Delegate;
                 try { handler?.DynamicInvoke(sender, args); }
                 catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
                 return true;
@@ -137,6 +171,10 @@ namespace System.Windows
         public static readonly DependencyProperty HorizontalAlignmentProperty = DependencyProperty.Register("HorizontalAlignment", typeof(HorizontalAlignment), typeof(FrameworkElement), new PropertyMetadata(HorizontalAlignment.Stretch));
         public static readonly DependencyProperty VerticalAlignmentProperty = DependencyProperty.Register("VerticalAlignment", typeof(VerticalAlignment), typeof(FrameworkElement), new PropertyMetadata(VerticalAlignment.Stretch));
         public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
+        public static readonly DependencyProperty MinWidthProperty = DependencyProperty.Register("MinWidth", typeof(double), typeof(FrameworkElement), null);
+        public static readonly DependencyProperty MinHeightProperty = DependencyProperty.Register("MinHeight", typeof(double), typeof(FrameworkElement), null);
+        public static readonly DependencyProperty MaxWidthProperty = DependencyProperty.Register("MaxWidth", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
+        public static readonly DependencyProperty MaxHeightProperty = DependencyProperty.Register("MaxHeight", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
         public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement), new PropertyMetadata(null, (d, e) => ((Style)e.NewValue)?.ApplyTo((FrameworkElement)d)));
 
         static FrameworkElement() { DataContextProperty.Inherits = true; }
@@ -156,6 +194,10 @@ namespace System.Windows
         public VerticalAlignment VerticalAlignment { get => (VerticalAlignment)GetValue(VerticalAlignmentProperty); set => SetValue(VerticalAlignmentProperty, value); }
         public object Tag { get => GetValue(TagProperty); set => SetValue(TagProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
+        public double MinWidth { get => (double)GetValue(MinWidthProperty); set => SetValue(MinWidthProperty, value); }
+        public double MinHeight { get => (double)GetValue(MinHeightProperty); set => SetValue(MinHeightProperty, value); }
+        public double MaxWidth { get => (double)GetValue(MaxWidthProperty); set => SetValue(MaxWidthProperty, value); }
+        public double MaxHeight { get => (double)GetValue(MaxHeightProperty); set => SetValue(MaxHeightProperty, value); }
         public ResourceDictionary Resources { get => resources ??= new ResourceDictionary(); set => resources = value; }
 
         /// <summary>No layout: Width/Height if set, else the parent's size, else the screen's.</summary>

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
@@ -47,6 +48,10 @@ namespace WindowsPhone.Xaml
                 return new Point(n[0], n[1]);
             }
             if (t == typeof(Color)) return ParseColor(text);
+            if (t == typeof(FontWeight)) return typeof(FontWeights).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase)?.GetValue(null)
+                ?? throw new FormatException($"unknown font weight '{text}'");
+            if (t == typeof(InputScope))
+                return new InputScope { Names = { new InputScopeName((InputScopeNameValue)Enum.Parse(typeof(InputScopeNameValue), text, true)) } };
             if (t.IsAssignableFrom(typeof(SolidColorBrush))) return new SolidColorBrush(ParseColor(text));
             if (t == typeof(TimeSpan)) return TimeSpan.Parse(text, Invariant);
             if (t == typeof(Duration))
