@@ -93,5 +93,9 @@ namespace WindowsPhone
             PhoneApplicationFrame.DeviceOrientation = orientation;
             PhoneApplicationFrame.Created?.ApplyOrientation();
         }
+
+        /// <summary>The phone is held so: the accelerometer's reading in g (x to the right, y up
+        /// the screen, z out of it; lying face up is 0, 0, -1), reported at once and from then on.</summary>
+        public static void Tilt(double x, double y, double z) => Microsoft.Devices.Sensors.Accelerometer.Tilt(x, y, z);
     }
 }

@@ -23,6 +23,22 @@ namespace Microsoft.Phone.Tasks
         public void Show() => PhoneOutput.Print("MarketplaceReviewTask: this app");
     }
 
+    public sealed class WebBrowserTask
+    {
+        /// <summary>Windows Phone 7.0's string form of Uri.</summary>
+        public string URL { get; set; }
+        public Uri Uri { get; set; }
+        public void Show() => PhoneOutput.Print($"WebBrowserTask: {Uri?.ToString() ?? URL}");
+    }
+
+    public sealed class ShareLinkTask
+    {
+        public Uri LinkUri { get; set; }
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public void Show() => PhoneOutput.Print($"ShareLinkTask: {LinkUri} title={Title} message={Message}");
+    }
+
     public sealed class MarketplaceSearchTask
     {
         public string SearchTerms { get; set; }
