@@ -234,18 +234,21 @@ namespace System.Windows.Controls.Primitives
 {
     /// <summary>
     /// SelectedIndex and SelectedItem follow each other; a change of the selected item raises
-    /// SelectionChanged. When the items change, the selected item stays selected while it is
-    /// there; a control that must always show one (SelectsFirstItem) selects the first item.
+    /// SelectionChanged. An index or item set before the items are there (a binding) waits for
+    /// them. When the items change, the selected item stays selected while it is there; a control
+    /// that must always show one (SelectsFirstItem) selects the first item.
     /// </summary>
     public abstract class Selector : ItemsControl
     {
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector),
-            new PropertyMetadata(-1, (d, e) => ((Selector)d).Select((int)e.NewValue)));
+            new PropertyMetadata(-1, (d, e) => ((Selector)d).Request((int)e.NewValue, null)));
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(Selector),
-            new PropertyMetadata(null, (d, e) => ((Selector)d).Select(((Selector)d).Items.IndexOf(e.NewValue))));
+            new PropertyMetadata(null, (d, e) => ((Selector)d).Request(((Selector)d).Items.IndexOf(e.NewValue), e.NewValue)));
 
         bool selecting;
         object selected;
+        int pendingIndex = -1;
+        object pendingItem;
 
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
@@ -256,6 +259,16 @@ namespace System.Windows.Controls.Primitives
         internal virtual bool SelectsFirstItem => false;
 
         internal virtual void OnSelected(object removed, object added) { }
+
+        /// <summary>Selects now, or once the items are there.</summary>
+        void Request(int index, object item)
+        {
+            if (selecting) return;
+            (pendingIndex, pendingItem) = (-1, null);
+            if (item != null && index < 0) pendingItem = item;
+            else if (index >= Items.Count) pendingIndex = index;
+            else Select(index);
+        }
 
         void Select(int index)
         {
@@ -285,7 +298,16 @@ namespace System.Windows.Controls.Primitives
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
-            var index = selected == null ? -1 : Items.IndexOf(selected);
+            int index;
+            if (pendingIndex >= 0 || pendingItem != null)
+            {
+                index = pendingItem != null ? Items.IndexOf(pendingItem) : pendingIndex < Items.Count ? pendingIndex : -1;
+                if (index < 0) return;
+                (pendingIndex, pendingItem) = (-1, null);
+                Select(index);
+                return;
+            }
+            else index = selected == null ? -1 : Items.IndexOf(selected);
             if (index < 0 && SelectsFirstItem && Items.Count > 0 && !HasBinding(SelectedIndexProperty) && !HasBinding(SelectedItemProperty)) index = 0;
             if (index != SelectedIndex || !Equals(selected, SelectedItem)) Select(index);
         }

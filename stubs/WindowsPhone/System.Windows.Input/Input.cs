@@ -1,5 +1,6 @@
 // Stand-in for Silverlight for Windows Phone: input event arguments (manipulations, mouse, keys, tap), raised through WindowsPhone.Host, and the text box's input scope.
 using System.Collections.Generic;
+using System.Windows.Markup;
 
 namespace System.Windows.Input
 {
@@ -102,6 +103,7 @@ namespace System.Windows.Input
     }
 
     /// <summary>The keyboard a text box asks for (XAML InputScope="Url").</summary>
+    [ContentProperty("Names")]
     public sealed class InputScope
     {
         public IList<InputScopeName> Names { get; } = new List<InputScopeName>();
