@@ -9,10 +9,21 @@ using TutorialLogic.DeviceFlick;
 namespace TutorialLogic
 {
     /// <summary>
+    /// Names must match the converter keys (None, Step1…Step3) in the DeviceFlick overlays' XAML.
+    /// </summary>
+    public enum DeviceFlickTutorialSteps
+    {
+        None,
+        Step1,
+        Step2,
+        Step3,
+    };
+
+    /// <summary>
     /// Device flick tutorial: Step1 waits for the front face, and moving to the bottom face from
     /// Step2 finishes at Step3.
     /// </summary>
-    public class DeviceFlickTutorial : TutorialBase
+    public partial class DeviceFlickTutorial : TutorialBase
     {
         private Front _frontOverlay;
         private Right _rightOverlay;

@@ -9,10 +9,26 @@ using TutorialLogic.Joystick;
 namespace TutorialLogic
 {
     /// <summary>
+    /// The different joystick tutorial steps.
+    /// </summary>
+    public enum JoystickTutorialSteps
+    {
+        /// <summary>
+        /// Names must match the converter keys in the Joystick overlays; the numeric value is sent
+        /// as the step.
+        /// </summary>
+        None,
+        Step1,
+        Step2,
+        Step3,
+        Step4
+    };
+
+    /// <summary>
     /// Joystick tutorial: Step1 waits for the front face, Step2 and Step3 allow only positive X
     /// rotation, and reaching the right face from Step3 finishes at Step4.
     /// </summary>
-    public class JoystickTutorial : TutorialBase
+    public partial class JoystickTutorial : TutorialBase
     {
         private Front _frontOverlay;
         private Top _topOverlay;

@@ -11,7 +11,7 @@ namespace TutorialLogic
     /// Base for cube tutorials: the host calls Initialize, Begin, End and Cleanup, and asks each
     /// Handle method whether an input should be swallowed.
     /// </summary>
-    public abstract class TutorialBase : ViewModelBase
+    public abstract partial class TutorialBase : ViewModelBase
     {
         internal abstract TutorialType Type { get; }
 
@@ -25,7 +25,7 @@ namespace TutorialLogic
         /// <summary>
         /// Most tutorials here ignore initialStep and always start at their first step.
         /// </summary>
-        internal abstract void Begin(int initialStep);
+        internal abstract void Begin(int initialStep = 0);
         internal abstract void End(bool force = false);
 
         internal abstract void Cleanup(Panel frontSide, Panel topSide, Panel leftSide, Panel rightSide,
@@ -44,6 +44,15 @@ namespace TutorialLogic
             SideRequested(this, new SideRequestedEventArgs(Type, side));
         }
 
+        /// <summary>
+        /// Forwarding overload that passes an existing args object.
+        /// </summary>
+        protected void RaiseSideRequested(SideRequestedEventArgs args)
+        {
+            if (SideRequested != null)
+                SideRequested(this, args);
+        }
+
         internal event EventHandler<TutorialStepEventArgs> TutorialStepChanged;
 
         protected void RaiseTutorialStepChanged(int step)
@@ -54,6 +63,12 @@ namespace TutorialLogic
             TutorialStepChanged(this, new TutorialStepEventArgs(Type, step));
         }
 
+        protected void RaiseTutorialStepChanged(TutorialStepEventArgs args)
+        {
+            if (TutorialStepChanged != null)
+                TutorialStepChanged(this, args);
+        }
+
         internal event EventHandler<TutorialEndedEventArgs> TutorialEnded;
 
         protected void RaiseTutorialEnded(bool isAborted, int lastStep)
@@ -62,6 +77,12 @@ namespace TutorialLogic
                 return;
 
             TutorialEnded(this, new TutorialEndedEventArgs(Type, isAborted, lastStep));
+        }
+
+        protected void RaiseTutorialEnded(TutorialEndedEventArgs args)
+        {
+            if (TutorialEnded != null)
+                TutorialEnded(this, args);
         }
 
         internal event EventHandler<UISettingChangeRequestedEventArgs> UISettingsChangeRequested;
