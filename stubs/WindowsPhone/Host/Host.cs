@@ -24,5 +24,8 @@ namespace WindowsPhone
         /// with a Handled flag bubble to the ancestors until one sets it.
         /// </summary>
         public static void Raise(UIElement element, string eventName, EventArgs args) => UIElement.RaiseEvent(element, eventName, args);
+
+        /// <summary>The answer the user gives to the next MessageBox (without one it is OK).</summary>
+        public static void AnswerNextMessageBox(MessageBoxResult answer) => MessageBox.Answers.Enqueue(answer);
     }
 }
