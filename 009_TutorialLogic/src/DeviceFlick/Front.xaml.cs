@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TutorialLogic.DeviceFlick
+{
+    public partial class Front : UserControl
+    {
+        /// <summary>
+        /// Loads the XAML; DeviceFlickTutorial sets DataContext to itself for TutorialStep
+        /// bindings.
+        /// </summary>
+        public Front()
+        {
+            InitializeComponent();
+        }
+    }
+}
