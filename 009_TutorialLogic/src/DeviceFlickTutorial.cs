@@ -175,15 +175,15 @@ namespace TutorialLogic
         }
 
         /// <summary>
-        /// Step1 lets every device flick through, and Step2 lets only an upward flick through; all
-        /// others are consumed.
+        /// Step1 lets every device flick through, and Step2 lets only a downward flick (which turns
+        /// the cube to the bottom face that Step3 waits for) through; all others are consumed.
         /// </summary>
         internal override bool HandleDeviceFlick(FlickDirection direction)
         {
             if (TutorialStep == DeviceFlickTutorialSteps.Step1)
                 return false;
 
-            if (direction == FlickDirection.Up && TutorialStep == DeviceFlickTutorialSteps.Step2)
+            if (direction == FlickDirection.Down && TutorialStep == DeviceFlickTutorialSteps.Step2)
                 return false;
 
             return true;
