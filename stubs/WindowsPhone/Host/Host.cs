@@ -30,6 +30,9 @@ namespace WindowsPhone
         /// </summary>
         public static void Raise(UIElement element, string eventName, EventArgs args) => UIElement.RaiseEvent(element, eventName, args);
 
+        /// <summary>The answer the user gives to the next MessageBox (without one it is OK).</summary>
+        public static void AnswerNextMessageBox(MessageBoxResult answer) => MessageBox.Answers.Enqueue(answer);
+
         // ---- The app's lifetime, as the phone drives it (after the host created the Application) ----
 
         /// <summary>A start from the Start screen or a tile: Launching, then the app's frame is
