@@ -9,10 +9,21 @@ using TutorialLogic.DeviceFlick;
 namespace TutorialLogic
 {
     /// <summary>
+    /// Names must match the converter keys (None, Step1…Step3) in the DeviceFlick overlays' XAML.
+    /// </summary>
+    public enum DeviceFlickTutorialSteps
+    {
+        None,
+        Step1,
+        Step2,
+        Step3,
+    };
+
+    /// <summary>
     /// Device flick tutorial: Step1 waits for the front face, and moving to the bottom face from
     /// Step2 finishes at Step3.
     /// </summary>
-    public class DeviceFlickTutorial : TutorialBase
+    public partial class DeviceFlickTutorial : TutorialBase
     {
         private Front _frontOverlay;
         private Right _rightOverlay;
@@ -164,15 +175,15 @@ namespace TutorialLogic
         }
 
         /// <summary>
-        /// Step1 lets every device flick through, and Step2 lets only an upward flick through; all
-        /// others are consumed.
+        /// Step1 lets every device flick through, and Step2 lets only a downward flick (which turns
+        /// the cube to the bottom face that Step3 waits for) through; all others are consumed.
         /// </summary>
         internal override bool HandleDeviceFlick(FlickDirection direction)
         {
             if (TutorialStep == DeviceFlickTutorialSteps.Step1)
                 return false;
 
-            if (direction == FlickDirection.Up && TutorialStep == DeviceFlickTutorialSteps.Step2)
+            if (direction == FlickDirection.Down && TutorialStep == DeviceFlickTutorialSteps.Step2)
                 return false;
 
             return true;
