@@ -418,20 +418,22 @@ namespace My3DBrowser.ViewModels {
                 if(message.IsAborted && !message.IsMandatory)
                     return;
 
+                // The finished flag is set first: the settings face starts a tutorial again when it
+                // sees its feature turned on while the flag is false.
                 switch(message.Tutorial) {
                     case TutorialType.Joystick:
                         // The navigation setters still apply the at-least-one-method rule, so
                         // turning a feature off here can be refused.
-                        IsJoystickAllowed = !message.IsAborted;
                         IsJoystickTutorialFinished = !message.IsAborted;
+                        IsJoystickAllowed = !message.IsAborted;
                         break;
                     case TutorialType.EdgeGrab:
-                        IsEdgeGrabEnabled = !message.IsAborted;
                         IsEdgeGrabTutorialFinished = !message.IsAborted;
+                        IsEdgeGrabEnabled = !message.IsAborted;
                         break;
                     case TutorialType.DeviceFlick:
-                        IsFlickDetectionEnabled = !message.IsAborted;
                         IsFlickTutorialFinished = !message.IsAborted;
+                        IsFlickDetectionEnabled = !message.IsAborted;
                         break;
                 }
             });
