@@ -105,11 +105,13 @@ public class AppTests
         Assert.NotSame(first, added);
         Assert.Contains(added, tabs);
         Assert.Equal(Visibility.Collapsed, first.Control.Visibility);
+        Assert.True(Until(() => VM.CurrentFace == CubeFace.Top)); // where its address is typed
 
-        Named<ListBox>(tabsPage, "TabsList").SelectedItem = first;
+        Assert.True(Host.TapItem(Named<ListBox>(tabsPage, "TabsList"), tabs.IndexOf(first)));
         Assert.Same(first, VM.ActiveTab);
         Assert.Equal(Visibility.Visible, first.Control.Visibility);
         Assert.Equal(Visibility.Collapsed, added.Control.Visibility);
+        Assert.True(Until(() => VM.CurrentFace == CubeFace.Front)); // and the cube turns to it
 
         Click(tabsPage, "CloseBGTabsButton");
         Assert.Equal(new[] { first }, tabs);
@@ -117,7 +119,6 @@ public class AppTests
         Assert.Single(tabs);
         Assert.NotSame(first, tabs[0]);
         Assert.Same(tabs[0], VM.ActiveTab);
-        Assert.True(Until(() => VM.CurrentFace == CubeFace.Top)); // where its address is typed
     }
 
     [Fact]
@@ -159,6 +160,33 @@ public class AppTests
         {
             Messenger.Default.Unregister<YouTubePlayRequestedMessage>(this);
         }
+    }
+
+    [Fact]
+    public void AFavouriteOrAHistoryEntryChosenOnTheTopFaceOpensInTheTab()
+    {
+        var favourites = Named<FavouritesPage>(Page, "favouritesPage");
+        using var site = new TestSite(path => "<html><head><title>" + path + "</title></head><body>" + path + "</body></html>");
+        var controller = BrowserController.Default;
+        Assert.True(VM.AddToFavourites("Favourite", site.Root + "favourite"));
+        controller.Navigate(site.Root + "visited", true);
+        Assert.True(Until(() => controller.CurrentUri?.AbsolutePath == "/visited"));
+
+        Messenger.Default.Send(new CubeRotationMessage { RotateTo = CubeFace.Top });
+        Assert.True(Until(() => VM.CurrentFace == CubeFace.Top));
+        var favourite = VM.FavouritesList.Single(f => f.Name == "Favourite");
+        Assert.True(Host.TapItem(Named<ListBox>(favourites, "favoritesList"), VM.FavouritesList.IndexOf(favourite)));
+        Assert.True(Until(() => controller.CurrentUri?.AbsolutePath == "/favourite"));
+        Assert.Equal(CubeFace.Front, VM.CurrentFace);
+
+        Messenger.Default.Send(new CubeRotationMessage { RotateTo = CubeFace.Top });
+        Assert.True(Until(() => VM.CurrentFace == CubeFace.Top));
+        Assert.True(Host.TapItem(Named<Pivot>(favourites, "topPivot"), 1)); // the history is loaded when its item shows
+        var history = Named<ListBox>(favourites, "historyList");
+        Assert.True(Until(() => history.Items.Cast<SuperBrowser.Data.Entities.HistoryEntry>().Any(h => h.SitePath.EndsWith("/visited"))));
+        var visited = history.Items.Cast<SuperBrowser.Data.Entities.HistoryEntry>().First(h => h.SitePath.EndsWith("/visited"));
+        Assert.True(Host.TapItem(history, history.Items.IndexOf(visited)));
+        Assert.True(Until(() => controller.CurrentUri?.AbsolutePath == "/visited"));
     }
 
     [Fact]

@@ -83,7 +83,7 @@ namespace SuperBrowser.Data.Entities
 
         public string SitePath
         {
-            get { return Target.Scheme + "://" + Target.DnsSafeHost + Target.AbsolutePath + Target.Query; }
+            get { return Target.Scheme + "://" + Target.Authority + Target.AbsolutePath + Target.Query; }
         }
 
         public string SiteDate
