@@ -50,7 +50,8 @@ namespace System.Windows.Threading
                 for (int i = 0; i < count; i++)
                 {
                     Action work;
-                    lock (queue) work = queue.Dequeue();
+                    lock (queue)
+                        if (!queue.TryDequeue(out work)) break; // a nested pump (a gesture's) ran it
                     Run(work);
                 }
                 DispatcherTimer.TickDue(Clock.Now);
