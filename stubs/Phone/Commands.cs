@@ -110,7 +110,7 @@ namespace Phone
                 .SelectMany(child => Below(child).Prepend(child));
 
         /// <summary>Each name of the path within the element found for the one before: the element
-        /// of that name in the scope's XAML, else the only one of that name below it.</summary>
+        /// of that name in the scope's XAML, else the only (visible) one of that name below it.</summary>
         static string With(string path, Func<UIElement, string> act)
         {
             UIElement found = null;
@@ -120,6 +120,7 @@ namespace Phone
                 var named = under.OfType<FrameworkElement>().Where(e => e.Name == name).ToList();
                 if ((found ?? Page) is FrameworkElement scope && scope.FindName(name) is FrameworkElement inScope && named.Contains(inScope))
                     named = new List<FrameworkElement> { inScope };
+                if (named.Count(Visible) == 1) named = named.Where(Visible).ToList(); // e.g. the current tab's
                 if (named.Count == 0) return "no element " + path;
                 if (named.Count > 1) return path + " is not unique: " + string.Join(", ", named.Select(PathOf));
                 found = named[0];
