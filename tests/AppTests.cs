@@ -15,7 +15,7 @@ public class AppTests
     static MainPage page;
     static readonly List<Exception> unhandled = new List<Exception>();
 
-    static MainPage Page
+    internal static MainPage Page
     {
         get
         {
