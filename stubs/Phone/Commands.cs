@@ -19,7 +19,7 @@ namespace Phone
     /// </summary>
     public sealed class Commands
     {
-        static readonly string[] Shown = { "Text", "Content", "Header", "IsChecked", "SelectedIndex", "Source", "DocumentTitle" };
+        static readonly string[] Shown = { "Text", "Content", "Header", "IsChecked", "SelectedIndex", "Source", "DocumentTitle", "CurrentState" };
 
         /// <summary>The app has closed (close, or Back on its first page).</summary>
         public bool Ended { get; private set; }
@@ -178,7 +178,7 @@ namespace Phone
             if (!string.IsNullOrEmpty(name)) line.Append(" #").Append(name);
             if (e.Visibility != Visibility.Visible) line.Append(" Collapsed");
             var values = Shown.Select(p => (p, e.GetType().GetProperties().FirstOrDefault(q => q.Name == p && q.GetIndexParameters().Length == 0)?.GetValue(e)))
-                .Where(pv => pv.Item2 is string || pv.Item2 is bool || pv.Item2 is int || pv.Item2 is Uri)
+                .Where(pv => pv.Item2 is string || pv.Item2 is bool || pv.Item2 is int || pv.Item2 is Uri || pv.Item2 is Enum)
                 .Select(pv => $" {pv.p}={(pv.Item2 is string s ? "\"" + s + "\"" : pv.Item2)}").ToList();
             foreach (var value in values) line.Append(value);
             if (e is ItemsControl items)

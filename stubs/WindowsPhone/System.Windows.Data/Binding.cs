@@ -108,6 +108,8 @@ namespace System.Windows.Data
             if (Binding.StringFormat != null) value = string.Format(CultureInfo.CurrentCulture, Binding.StringFormat, value);
             if (value is string s && property.PropertyType != typeof(string) && property.PropertyType != typeof(object))
                 value = XamlValues.Convert(s, property.PropertyType);
+            else if (value != null && !(value is string) && property.PropertyType == typeof(string))
+                value = System.Convert.ToString(value, CultureInfo.CurrentCulture); // e.g. a TimeSpan shown in a TextBlock
             if (value == null && property.PropertyType.IsValueType) value = property.DefaultValue;
             updating = true;
             try { target.SetLocal(property, value); }
