@@ -52,7 +52,7 @@ namespace Phone
         }
 
         const string Usage = "show [NAME] | tap NAME [INDEX] | tap link TEXT | hold NAME | hold link TEXT | hold image SRC | type NAME TEXT | enter NAME"
-            + " | drag NAME DX DY | flick NAME left|right|up|down | pinch NAME RATIO | tilt X Y Z | orient portrait|landscape"
+            + " | drag NAME DX DY | flick NAME left|right|up|down | pinch NAME RATIO | tilt X Y Z | orient portrait|landscape | network on|off"
             + " | back | answer ok|cancel | wait MS | deactivate | activate [preserved] | close";
 
         Func<string> Parse(string verb, string[] a, string line)
@@ -80,6 +80,7 @@ namespace Phone
                 case "orient":
                     var orientation = a[0] switch { "portrait" => PageOrientation.PortraitUp, "landscape" => PageOrientation.LandscapeLeft, _ => throw new FormatException() };
                     return () => { Host.Orient(orientation); return "ok"; };
+                case "network" when a[0] == "on" || a[0] == "off": var on = a[0] == "on"; return () => { Host.Network(on); return "ok"; };
                 case "back": return () => Host.Back() ? "ok" : End();
                 case "answer":
                     var result = a[0] switch { "ok" => MessageBoxResult.OK, "cancel" => MessageBoxResult.Cancel, _ => throw new FormatException() };

@@ -100,5 +100,9 @@ namespace WindowsPhone
         /// <summary>The phone is held so: the accelerometer's reading in g (x to the right, y up
         /// the screen, z out of it; lying face up is 0, 0, -1), reported at once and from then on.</summary>
         public static void Tilt(double x, double y, double z) => Microsoft.Devices.Sensors.Accelerometer.Tilt(x, y, z);
+
+        /// <summary>The phone's network on or off (airplane mode): NetworkInterface.GetIsNetworkAvailable,
+        /// the network type and web requests follow.</summary>
+        public static void Network(bool on) => System.Net.NetworkInformation.NetworkInterface.Turn(on);
     }
 }

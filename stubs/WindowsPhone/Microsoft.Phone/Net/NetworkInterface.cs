@@ -8,7 +8,7 @@ namespace Microsoft.Phone.Net.NetworkInformation
 
     public class NetworkInterface
     {
-        /// <summary>Wi-Fi while this machine has a network, else None: the phone is not docked to a
+        /// <summary>Wi-Fi while the phone has a network, else None: the phone is not docked to a
         /// computer (Ethernet), which would lock its media library.</summary>
         public static NetworkInterfaceType NetworkInterfaceType =>
             System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkInterfaceType.Wireless80211 : NetworkInterfaceType.None;
