@@ -1085,9 +1085,10 @@ ReplaceYoutubeEmbeds();
             {
 
                 string vidHtml = value.Substring("#HTMLVID#".Length);
-                // The outerHTML has to be well-formed XML, and a parse failure is swallowed by the
-                // catch below. On a youtube.com host the id is expected to start with "player_".
-                XDocument embedDoc = XDocument.Parse(vidHtml);
+                // The outerHTML is read as XML once HTML's <source> tags, which have no end tag, are
+                // closed; a parse failure is swallowed by the catch below. On a youtube.com host the
+                // id is expected to start with "player_".
+                XDocument embedDoc = XDocument.Parse(System.Text.RegularExpressions.Regex.Replace(vidHtml, "<source([^>]*?)/?>", "<source$1/>"));
                 if (CurrentUri.Host.Contains("youtube.com"))
                 {
                     var htmlVidID = embedDoc.Root.Attribute(XName.Get("id")).Value;
@@ -1096,7 +1097,7 @@ ReplaceYoutubeEmbeds();
                 }
                 else
                 {
-                    string videoSource = embedDoc.Root.Attribute(XName.Get("src")).Value;
+                    string videoSource = (string)embedDoc.Root.Attribute(XName.Get("src"));
                     if (string.IsNullOrWhiteSpace(videoSource))
                     {
                         // When the video element has no src, the first child source element with
@@ -1107,7 +1108,7 @@ ReplaceYoutubeEmbeds();
                                                        .FirstOrDefault();
                         if (videoFallback != null)
                         {
-                            videoSource = videoFallback.Value;
+                            videoSource = videoFallback.Attribute(XName.Get("src")).Value;
                         }
                     }
 
