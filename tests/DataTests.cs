@@ -26,10 +26,13 @@ namespace Tests
             Assert.Equal(new[] { "apple", "Banana", "cherry" }, FavouriteNames(false));
             Assert.Equal(new[] { "apple", "Banana", "cherry" }, FavouriteNames(true));
 
-            Settings.Favorites_Update(FavoritesEntry.Create("http://b.example/", "Blueberry"));
+            var edited = Settings.FavoritesEntries[1]; // edited as the form does: name and address
+            (edited.Name, edited.Target) = ("Blueberry", "http://blueberry.example/");
+            Settings.Favorites_Update(edited);
             Settings.Favorites_Remove(FavoritesEntry.Create("http://c.example/", ""));
             Assert.Equal(new[] { "apple", "Blueberry" }, FavouriteNames(false));
             Assert.Equal(new[] { "apple", "Blueberry" }, FavouriteNames(true));
+            Assert.Equal("http://blueberry.example/", Settings.FavoritesEntries[1].Target);
         }
 
         [Fact]

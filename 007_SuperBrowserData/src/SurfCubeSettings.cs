@@ -319,7 +319,7 @@ namespace SuperBrowser.Data
             {
                 FavoritesEntry oldFavoritesEntry = null;
                 var q = from e in ctx.Favorites
-                        where e.Target == entry.Target
+                        where e.PkID == entry.PkID
                         select e;
 
                 if (q.Count() > 0)

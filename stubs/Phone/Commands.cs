@@ -51,7 +51,7 @@ namespace Phone
             return answer;
         }
 
-        const string Usage = "show [NAME] | tap NAME [INDEX] | tap link TEXT | hold NAME | hold link TEXT | hold image SRC | type NAME TEXT | enter NAME"
+        const string Usage = "show [NAME] | tap NAME [INDEX] | tap link TEXT | hold NAME [INDEX] | hold link TEXT | hold image SRC | type NAME TEXT | enter NAME"
             + " | drag NAME DX DY | flick NAME left|right|up|down | pinch NAME RATIO | tilt X Y Z | orient portrait|landscape"
             + " | back | answer ok|cancel | wait MS | deactivate | activate [preserved] | close";
 
@@ -68,6 +68,7 @@ namespace Phone
                 case "hold" when a[0] == "image" && a.Length > 1: var src = Text(1); return () => InBrowser(b => b.HoldImage(src), "image " + src);
                 case "tap" when a.Length > 1: var index = int.Parse(a[1]); return () => With(a[0], e => Done(Host.TapItem(e, index)));
                 case "tap": return () => With(a[0], e => Done(Host.Tap(e)));
+                case "hold" when a.Length > 1: index = int.Parse(a[1]); return () => With(a[0], e => Done(Host.HoldItem(e, index)));
                 case "hold": return () => With(a[0], e => Done(Host.Hold(e)));
                 case "type": var text = Text(1); return () => With(a[0], e => e is TextBox box ? Done(box.Text = text) : "not a text box: " + a[0]);
                 case "enter": return () => With(a[0], e => { Host.PressKey(e, Key.Enter); return "ok"; });

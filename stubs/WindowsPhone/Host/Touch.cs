@@ -3,6 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using Microsoft.Phone.Controls;
 using ContextMenu = Microsoft.Phone.Controls.ContextMenu;
 using PhoneGestureEventArgs = Microsoft.Phone.Controls.GestureEventArgs;
@@ -42,6 +43,16 @@ namespace WindowsPhone
             if (!(element is ItemsControl items) || index < 0 || index >= items.Items.Count || !Reach(element)) return false;
             items.TapItem(index);
             return true;
+        }
+
+        /// <summary>A long press on item <paramref name="index"/> of a list, where the finger meets
+        /// its innermost element.</summary>
+        public static bool HoldItem(UIElement element, int index)
+        {
+            if (!(element is ItemsControl items) || index < 0 || index >= items.Items.Count) return false;
+            DependencyObject at = items.ContainerAt(index);
+            while (VisualTreeHelper.GetChildrenCount(at) > 0) at = VisualTreeHelper.GetChild(at, 0);
+            return Hold((UIElement)at);
         }
 
         /// <summary>A long press: the element's Hold and the toolkit's Hold gesture; the context
