@@ -155,7 +155,7 @@ namespace My3DBrowser.ViewModels {
 
         /// <summary>
         /// Tabs are rebuilt from one of two sources. Saved open tabs are used on a normal start. On
-        /// activation from a pinned tile, the tile group's URLs are used instead.
+        /// a start from a pinned tile, the tile group's URLs are used instead.
         /// </summary>
         public void HandleDataLoaded() {
             if (IsInTutorialMode)
@@ -202,7 +202,7 @@ namespace My3DBrowser.ViewModels {
                         BrowserController.Default.OptimizeMemoryUsageForTabs();
                     }
                 }
-                else if (PhoneApplicationService.Current.StartupMode == StartupMode.Activate) {
+                else if (PhoneApplicationService.Current.StartupMode == StartupMode.Launch) {
                     BrowserController.Default.RemoveTab(BrowserController.Default.ActiveTab, true);
 
                     List<string> allUrls = SurfCubeSettings.Instance.TileGroup_GetGroupURLs(SecondaryTileNavigationGroupID);

@@ -39,6 +39,8 @@ namespace WindowsPhone
         /// navigated to <paramref name="startPage"/> (queued; pump to see it).</summary>
         public static void Launch(string startPage = "/MainPage.xaml")
         {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                store.CreateDirectory("Shared/ShellContent"); // the folder every app's store has for its tiles' images
             PhoneApplicationService.Current?.RaiseLaunching();
             PhoneApplicationFrame.Created.Navigate(new Uri(startPage, UriKind.Relative));
         }
