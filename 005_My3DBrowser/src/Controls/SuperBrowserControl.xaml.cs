@@ -558,10 +558,11 @@ namespace My3DBrowser.Controls
                 _lastNavigationActionMode = NavigationMode.Refresh;
             }
             var originalUri = uri;
-            uri = HttpHelper.TransfromStandardUrlToMobilizerUrl(uri, MobilizerMode);
 
             try
             {
+                // Only an address is wrapped for the mobilizer; other text goes to the search.
+                uri = HttpHelper.TransfromStandardUrlToMobilizerUrl(new Uri(uri, UriKind.Absolute).OriginalString, MobilizerMode);
                 // An empty user-agent header is sent when desktop mode is off.
                 BrowserControl.Navigate(new Uri(uri, UriKind.Absolute), null, _isDesktopModeWebEnabled ? desktopUA : mobileUA);
             }
@@ -593,12 +594,12 @@ namespace My3DBrowser.Controls
 
         private void PerformAutomaticSearch(string searchTarget)
         {
+            searchTarget = HttpUtility.UrlEncode(searchTarget);
             switch (SelectedSearchProvider)
             {
                 case SearchProviderTypes.Google:
-                    // The search text goes into the URL without any encoding. Every search
-                    // navigation passes false and true, so it skips the duplicate-URL check and
-                    // cannot start another search.
+                    // Every search navigation passes false and true, so it skips the duplicate-URL
+                    // check and cannot start another search.
                     Navigate(String.Format(GoogleSearchUrl, searchTarget), false, true);
                     break;
                 case SearchProviderTypes.Bing:
