@@ -221,7 +221,7 @@ public class AppTests
     }
 
     /// <summary>Serves the page that <c>html</c> gives for each path on 127.0.0.1.</summary>
-    sealed class TestSite : IDisposable
+    internal sealed class TestSite : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         public readonly string Root;
