@@ -206,9 +206,6 @@ namespace My3DBrowser.ViewModels {
                     BrowserController.Default.RemoveTab(BrowserController.Default.ActiveTab, true);
 
                     List<string> allUrls = SurfCubeSettings.Instance.TileGroup_GetGroupURLs(SecondaryTileNavigationGroupID);
-                    // tabIDToOpen is set here but never matched against the new tabs. The last tab
-                    // is picked further down.
-                    tabIDToOpen = SurfCubeSettings.Instance.LastOpenTabs.Last().TabID;
 
                     foreach (string url in allUrls) {
                         TabItem newTab = new TabItem(false, false) {
