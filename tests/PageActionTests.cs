@@ -218,15 +218,16 @@ public class PageActionTests
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly ConcurrentDictionary<string, string> requests = new ConcurrentDictionary<string, string>();
 
-        // The browser's client takes the process's proxy at its first request; this one follows the test's.
+        // The browser's client takes the process's proxy at its first request; this one is the
+        // test's while it runs, else the environment's (http_proxy).
         [ModuleInitializer]
-        internal static void FollowTheTestsProxy() => HttpClient.DefaultProxy = new Forward();
+        internal static void FollowTheTestsProxy() => HttpClient.DefaultProxy = new Forward(HttpClient.DefaultProxy);
 
-        sealed class Forward : IWebProxy
+        sealed class Forward(IWebProxy environment) : IWebProxy
         {
             public ICredentials Credentials { get; set; }
-            public Uri GetProxy(Uri destination) => proxy;
-            public bool IsBypassed(Uri host) => proxy == null || host.IsLoopback;
+            public Uri GetProxy(Uri destination) => proxy ?? environment.GetProxy(destination);
+            public bool IsBypassed(Uri host) => proxy == null ? environment.IsBypassed(host) : host.IsLoopback;
         }
 
         public OutsideHosts()
