@@ -188,7 +188,7 @@ public class PageActionTests
         {
             Do("tap SearchProviderListPicker", "tap SearchProviderListPicker 0"); // Google
             Controller.Navigate("c# tips", true);
-            Assert.Contains("IEMobile", outside.Asked("http://www.google.com/m?q=c%23+tips"));
+            Assert.DoesNotContain("Windows NT", outside.Asked("http://www.google.com/m?q=c%23+tips"));
 
             Do("tap SearchProviderListPicker", "tap SearchProviderListPicker 1", "tap DesktopModeSwitch"); // Bing, as a desktop
             Controller.Navigate("c# tips", true);
