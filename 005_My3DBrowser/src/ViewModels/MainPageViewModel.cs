@@ -436,6 +436,10 @@ namespace My3DBrowser.ViewModels {
                         IsFlickDetectionEnabled = !message.IsAborted;
                         break;
                 }
+                // The main page has put back the edges and flick detection as they were before the
+                // tutorial, which the switch that started it turned on only afterwards.
+                Messenger.Default.Send(new EdgeGrabEnabledMessage { IsEnabled = IsEdgeGrabEnabled });
+                Messenger.Default.Send(new FlickDetectionEnabledMessage { IsEnabled = IsFlickDetectionEnabled });
             });
 
             Messenger.Default.Register<YouTubePlayRequestedMessage>(this, message => {
