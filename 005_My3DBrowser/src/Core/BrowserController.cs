@@ -67,10 +67,12 @@ namespace My3DBrowser.Core
         private void RedirectNavigationToBackgroundTab(object sender, NavigatingEventArgs e)
         {
             // Cancels the navigation in the current tab and replays the URI in a new background
-            // tab, so the page the user is viewing stays where it is.
+            // tab, so the page the user is viewing stays where it is; the load the current tab
+            // has begun to show ends there.
             e.Cancel = true;
             var newTab = Default.AddBackgroundTab();
             newTab.NavigateOnceLoaded(e.Uri.OriginalString,true);
+            Default.ActiveTab.Stop();
         }
 
         /// <summary>
@@ -202,6 +204,7 @@ namespace My3DBrowser.Core
                 // Goes through Default rather than this. The constructor runs while Default is
                 // still being assigned, but the constructor never reaches this line, because its
                 // first SetActiveTab call returns early.
+                BrowserController.Default.ActiveTab.Control.BrowserControl.Navigating -= RedirectNavigationToBackgroundTab;
                 BrowserController.Default.ActiveTab.Control.BrowserControl.Navigating += RedirectNavigationToBackgroundTab;
             }
             else
