@@ -177,6 +177,7 @@ namespace Phone
             var name = (e as FrameworkElement)?.Name;
             if (!string.IsNullOrEmpty(name)) line.Append(" #").Append(name);
             if (e.Visibility != Visibility.Visible) line.Append(" Collapsed");
+            else if (e.Opacity == 0) line.Append(" Transparent");
             var values = Shown.Select(p => (p, e.GetType().GetProperties().FirstOrDefault(q => q.Name == p && q.GetIndexParameters().Length == 0)?.GetValue(e)))
                 .Where(pv => pv.Item2 is string || pv.Item2 is bool || pv.Item2 is int || pv.Item2 is Uri)
                 .Select(pv => $" {pv.p}={(pv.Item2 is string s ? "\"" + s + "\"" : pv.Item2)}").ToList();

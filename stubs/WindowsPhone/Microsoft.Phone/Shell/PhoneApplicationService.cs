@@ -28,7 +28,19 @@ namespace Microsoft.Phone.Shell
         public static PhoneApplicationService Current { get; private set; }
 
         public StartupMode StartupMode { get; internal set; }
-        public IdleDetectionMode ApplicationIdleDetectionMode { get; set; }
+        IdleDetectionMode idleDetectionMode;
+
+        /// <summary>Disabled keeps the app running under the lock screen; a change prints one line.</summary>
+        public IdleDetectionMode ApplicationIdleDetectionMode
+        {
+            get => idleDetectionMode;
+            set
+            {
+                if (idleDetectionMode == value) return;
+                idleDetectionMode = value;
+                PhoneOutput.Print("PhoneApplicationService: idle detection " + value.ToString().ToLowerInvariant());
+            }
+        }
 
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ActivatedEventArgs> Activated;
