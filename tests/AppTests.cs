@@ -30,7 +30,7 @@ public class AppTests
 {
     static App app;
     static MainPage page;
-    static readonly List<Exception> unhandled = new List<Exception>();
+    internal static readonly List<Exception> unhandled = new List<Exception>();
 
     internal static MainPage Page
     {
@@ -221,7 +221,7 @@ public class AppTests
     }
 
     /// <summary>Serves the page that <c>html</c> gives for each path on 127.0.0.1.</summary>
-    sealed class TestSite : IDisposable
+    internal sealed class TestSite : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         public readonly string Root;
