@@ -30,7 +30,7 @@ public class AppTests
 {
     static App app;
     static MainPage page;
-    static readonly List<Exception> unhandled = new List<Exception>();
+    internal static readonly List<Exception> unhandled = new List<Exception>();
 
     internal static MainPage Page
     {
