@@ -208,6 +208,7 @@ namespace My3DBrowser.Controls
             BrowserControl.Navigated += BrowserControlNavigated;
             BrowserControl.Navigating += BrowserControlNavigating;
             BrowserControl.LoadCompleted += BrowserControlLoadCompleted;
+            BrowserControl.NavigationFailed += BrowserControlNavigationFailed;
             Messenger.Default.Register<ForceHideContextMenuMessage>(this, (message) =>
             {
                 HideContextMenu();
@@ -255,6 +256,7 @@ namespace My3DBrowser.Controls
             BrowserControl.Navigated -= BrowserControlNavigated;
             BrowserControl.Navigating -= BrowserControlNavigating;
             BrowserControl.LoadCompleted -= BrowserControlLoadCompleted;
+            BrowserControl.NavigationFailed -= BrowserControlNavigationFailed;
             if (_titleTimer != null)
             {
                 _titleTimer.Stop();
@@ -292,6 +294,12 @@ namespace My3DBrowser.Controls
             // dereferences it.
             AssignedTab.IsPageLoadCompleted = true;
             OnPageLoadCompleted(e.Content, eventUri);
+        }
+
+        // A page that could not be loaded ends its load as stopped.
+        private void BrowserControlNavigationFailed(object sender, NavigationFailedEventArgs e)
+        {
+            OnPageLoadStopped(e.Uri);
         }
 
         public string PageTitle
