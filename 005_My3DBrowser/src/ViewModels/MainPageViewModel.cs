@@ -400,6 +400,9 @@ namespace My3DBrowser.ViewModels {
                 if (!BrowserController.IsInitialized)
                     return;
 
+                // The tab lists select the active tab, whoever changed it.
+                RaisePropertyChanged("ActiveTab");
+
                 if (ActiveTab == null) {
                     CurrentUrl = "";
                     return;
