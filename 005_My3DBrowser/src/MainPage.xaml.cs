@@ -894,11 +894,6 @@ namespace My3DBrowser
 			// happens then.
 			NavigationContext.QueryString.TryGetValue("NavigateTo", out navigationUri);
 
-			if (navigationUri != null)
-			{
-				BrowserController.Default.Navigate(navigationUri, true);
-			}
-
 			// GroupID
 			string groupID;
 			NavigationContext.QueryString.TryGetValue("GroupID", out groupID);
@@ -913,6 +908,12 @@ namespace My3DBrowser
 			if (!(Application.Current as App).IsApplicationInstancePreserved)
 			{
 				MainPageViewModel.Instance.Initialize();
+			}
+
+			// The page opens in the tab the restored ones leave active, once its browser is loaded.
+			if (navigationUri != null)
+			{
+				BrowserController.Default.ActiveTab.NavigateOnceLoaded(navigationUri, true);
 			}
 		}
 
