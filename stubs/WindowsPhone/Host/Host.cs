@@ -60,6 +60,15 @@ namespace WindowsPhone
             PhoneApplicationFrame.Created?.Activate();
         }
 
+        /// <summary>The app comes back in a new process after the phone ended its process in the
+        /// background (tombstoned): Activated (instance not preserved), then the frame is navigated
+        /// to the page it showed (queued; pump to see it).</summary>
+        public static void Reactivate(string page)
+        {
+            PhoneApplicationService.Current?.RaiseActivated(false);
+            PhoneApplicationFrame.Created.Navigate(new Uri(page, UriKind.Relative));
+        }
+
         /// <summary>The app ends: Closing is raised and the application settings are saved.</summary>
         public static void Close()
         {
