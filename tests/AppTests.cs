@@ -56,12 +56,12 @@ public class AppTests
 
     static MainPageViewModel VM => MainPageViewModel.Instance;
 
-    static T Named<T>(DependencyObject root, string name) where T : class =>
+    internal static T Named<T>(DependencyObject root, string name) where T : class =>
         (root as FrameworkElement)?.FindName(name) as T ?? root.FindFirstDescendant(e => (e as FrameworkElement)?.Name == name) as T;
 
-    static void Click(DependencyObject root, string button) => Host.Raise(Named<UIElement>(root, button), "Click", new RoutedEventArgs());
+    internal static void Click(DependencyObject root, string button) => Host.Raise(Named<UIElement>(root, button), "Click", new RoutedEventArgs());
 
-    static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(5));
+    internal static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(5));
 
     [Fact]
     public void TheMainPageLoadsWithoutErrors()
@@ -221,7 +221,7 @@ public class AppTests
     }
 
     /// <summary>Serves the page that <c>html</c> gives for each path on 127.0.0.1.</summary>
-    sealed class TestSite : IDisposable
+    internal sealed class TestSite : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         public readonly string Root;
