@@ -12,6 +12,7 @@ using My3DBrowser.CubeLogic;
 using My3DBrowser.Messages;
 using My3DBrowser.Sides;
 using My3DBrowser.ViewModels;
+using SlideOutPanel;
 using SuperBrowser.Data;
 using WindowsPhone;
 using Xunit;
@@ -26,10 +27,14 @@ public class BrowsingTests
 
     static string Html(string path) => "<html><head><title>" + path + "</title></head><body><a href='/second'>next</a></body></html>";
 
-    /// <summary>The started app with its front face shown.</summary>
+    /// <summary>The started app on its front face, no video or open app bar over it, a load shown in
+    /// the 2D address bar (the default: the settings test may have turned the 3D animation on).</summary>
     static MainPage Front()
     {
         var page = AppTests.Page;
+        VM.IsLoadingAnimationEnabled = false;
+        AppTests.Named<SlideoutPanel>(page, "AppbarPanel").CurrentState = PanelState.Collapsed;
+        Assert.True(AppTests.Until(() => VM.VideoPlayerVSG == VideoPlayerState.Hidden));
         Messenger.Default.Send(new CubeRotationMessage { RotateTo = CubeFace.Front });
         Assert.True(AppTests.Until(() => VM.CurrentFace == CubeFace.Front));
         return page;
@@ -86,7 +91,7 @@ public class BrowsingTests
         Assert.Equal("/page", Controller.CurrentUri.AbsolutePath); // the stopped page does not open
 
         Messenger.Default.Send(new CubeRotationMessage { RotateTo = CubeFace.Top });
-        Assert.True(AppTests.Until(() => VM.CurrentFace == CubeFace.Top));
+        Assert.True(AppTests.Until(() => AppTests.Named<PlaneProjection>(AppTests.Page, "topProjection").RotationX == 0));
         Assert.True(Host.Tap(AppTests.Named<UIElement>(favourites, "ReloadImage")));
         Assert.True(AppTests.Until(() => loads == 2) && Shown("/page"));
 
