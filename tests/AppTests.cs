@@ -56,12 +56,12 @@ public class AppTests
 
     static MainPageViewModel VM => MainPageViewModel.Instance;
 
-    static T Named<T>(DependencyObject root, string name) where T : class =>
+    internal static T Named<T>(DependencyObject root, string name) where T : class =>
         (root as FrameworkElement)?.FindName(name) as T ?? root.FindFirstDescendant(e => (e as FrameworkElement)?.Name == name) as T;
 
-    static void Click(DependencyObject root, string button) => Host.Raise(Named<UIElement>(root, button), "Click", new RoutedEventArgs());
+    internal static void Click(DependencyObject root, string button) => Host.Raise(Named<UIElement>(root, button), "Click", new RoutedEventArgs());
 
-    static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(5));
+    internal static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(5));
 
     [Fact]
     public void TheMainPageLoadsWithoutErrors()
