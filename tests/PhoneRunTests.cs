@@ -29,7 +29,7 @@ public class PhoneRunTests : IDisposable
         // The app bar is open on the first start.
         Assert.True(phone.Shows("DocumentTitle=\"Search: local pages\"", "show BrowserControl",
             "tap EnterWebAddressButton", "wait 1000", "type favouritesPage.AddressTextBox local pages", "enter favouritesPage.AddressTextBox"));
-        Assert.Contains("http://m.bing.com/search/search.aspx?q=local%20pages&go=&d=&dl=&a=results&MID=1", server.Requests);
+        Assert.Contains("http://m.bing.com/search/search.aspx?q=local+pages&go=&d=&dl=&a=results&MID=1", server.Requests);
     }
 
     [Fact]
