@@ -182,7 +182,7 @@ namespace System.Windows.Interactivity
         void OnEvent(object sender, EventArgs e) => InvokeActions(e);
     }
 
-    public enum CustomPropertyValueEditor { Element, Storyboard, StateName, ElementBinding, PropertyBinding }
+    public enum CustomPropertyValueEditor { StateName }
 
     /// <summary>Design-time hint of Blend; no effect.</summary>
     [AttributeUsage(AttributeTargets.Property)]

@@ -32,10 +32,7 @@ namespace Microsoft.Phone.Controls
 
     public class GestureListener : DependencyObject
     {
-        public event EventHandler<GestureEventArgs> GestureBegin;
-        public event EventHandler<GestureEventArgs> GestureCompleted;
         public event EventHandler<GestureEventArgs> Tap;
-        public event EventHandler<GestureEventArgs> DoubleTap;
         public event EventHandler<GestureEventArgs> Hold;
         public event EventHandler<DragStartedGestureEventArgs> DragStarted;
         public event EventHandler<DragDeltaGestureEventArgs> DragDelta;
@@ -52,7 +49,6 @@ namespace Microsoft.Phone.Controls
         internal Point Position { get; }
         public object OriginalSource { get; internal set; }
         public bool Handled { get; set; }
-        public Point GetPosition(UIElement relativeTo) => Position;
     }
 
     public class DragStartedGestureEventArgs : GestureEventArgs
@@ -104,7 +100,6 @@ namespace Microsoft.Phone.Controls
 
         public double HorizontalVelocity { get; }
         public double VerticalVelocity { get; }
-        public double Angle => (Math.Atan2(VerticalVelocity, HorizontalVelocity) * 180 / Math.PI + 360) % 360;
         public Orientation Direction => Math.Abs(HorizontalVelocity) >= Math.Abs(VerticalVelocity) ? Orientation.Horizontal : Orientation.Vertical;
     }
 
@@ -113,20 +108,16 @@ namespace Microsoft.Phone.Controls
     {
         internal MultiTouchGestureEventArgs(Point position, Point position2) : base(position) { Position2 = position2; }
         internal Point Position2 { get; }
-        public Point GetPosition(UIElement relativeTo, int index) => index == 0 ? Position : Position2;
     }
 
     public class PinchStartedGestureEventArgs : MultiTouchGestureEventArgs
     {
         internal PinchStartedGestureEventArgs(Point position, Point position2) : base(position, position2) { }
-        public double Distance => Math.Sqrt(Math.Pow(Position2.X - Position.X, 2) + Math.Pow(Position2.Y - Position.Y, 2));
-        public double Angle => Math.Atan2(Position2.Y - Position.Y, Position2.X - Position.X) * 180 / Math.PI;
     }
 
     public class PinchGestureEventArgs : MultiTouchGestureEventArgs
     {
         internal PinchGestureEventArgs(Point position, Point position2, double distanceRatio) : base(position, position2) { DistanceRatio = distanceRatio; }
         public double DistanceRatio { get; }
-        public double TotalAngleDelta => 0;
     }
 }

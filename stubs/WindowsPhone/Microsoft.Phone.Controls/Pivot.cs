@@ -25,12 +25,6 @@ namespace Microsoft.Phone.Controls
     /// </summary>
     public class Pivot : Selector
     {
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Pivot), null);
-        public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(Pivot), null);
-
-        public object Title { get => GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public DataTemplate HeaderTemplate { get => (DataTemplate)GetValue(HeaderTemplateProperty); set => SetValue(HeaderTemplateProperty, value); }
-
         public event EventHandler<PivotItemEventArgs> LoadingPivotItem;
         public event EventHandler<PivotItemEventArgs> LoadedPivotItem;
 

@@ -18,13 +18,9 @@ namespace Microsoft.Phone.Controls
     public class ListPicker : Selector
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ListPicker), null);
-        public static readonly DependencyProperty FullModeHeaderProperty = DependencyProperty.Register("FullModeHeader", typeof(object), typeof(ListPicker), null);
-        public static readonly DependencyProperty FullModeItemTemplateProperty = DependencyProperty.Register("FullModeItemTemplate", typeof(DataTemplate), typeof(ListPicker), null);
         public static readonly DependencyProperty ItemCountThresholdProperty = DependencyProperty.Register("ItemCountThreshold", typeof(int), typeof(ListPicker), new PropertyMetadata(5));
 
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-        public object FullModeHeader { get => GetValue(FullModeHeaderProperty); set => SetValue(FullModeHeaderProperty, value); }
-        public DataTemplate FullModeItemTemplate { get => (DataTemplate)GetValue(FullModeItemTemplateProperty); set => SetValue(FullModeItemTemplateProperty, value); }
         public int ItemCountThreshold { get => (int)GetValue(ItemCountThresholdProperty); set => SetValue(ItemCountThresholdProperty, value); }
         public ListPickerMode ListPickerMode { get; private set; }
 
@@ -55,7 +51,6 @@ namespace Microsoft.Phone.Controls
     public class ToggleSwitch : ContentControl
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ToggleSwitch), null);
-        public static readonly DependencyProperty SwitchForegroundProperty = DependencyProperty.Register("SwitchForeground", typeof(Brush), typeof(ToggleSwitch), null);
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleSwitch),
             new PropertyMetadata(false, (d, e) =>
             {
@@ -69,7 +64,6 @@ namespace Microsoft.Phone.Controls
         public ToggleSwitch() { Loaded += (s, e) => loaded = true; }
 
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-        public Brush SwitchForeground { get => (Brush)GetValue(SwitchForegroundProperty); set => SetValue(SwitchForegroundProperty, value); }
         public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
 
         public event EventHandler<RoutedEventArgs> Checked;
@@ -180,11 +174,7 @@ namespace Microsoft.Phone.Controls
     public class WrapPanel : Panel
     {
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(WrapPanel), new PropertyMetadata(Orientation.Horizontal));
-        public static readonly DependencyProperty ItemWidthProperty = DependencyProperty.Register("ItemWidth", typeof(double), typeof(WrapPanel), new PropertyMetadata(double.NaN));
-        public static readonly DependencyProperty ItemHeightProperty = DependencyProperty.Register("ItemHeight", typeof(double), typeof(WrapPanel), new PropertyMetadata(double.NaN));
 
         public Orientation Orientation { get => (Orientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
-        public double ItemWidth { get => (double)GetValue(ItemWidthProperty); set => SetValue(ItemWidthProperty, value); }
-        public double ItemHeight { get => (double)GetValue(ItemHeightProperty); set => SetValue(ItemHeightProperty, value); }
     }
 }

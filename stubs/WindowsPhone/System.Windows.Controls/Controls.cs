@@ -125,22 +125,8 @@ namespace System.Windows.Controls
         internal override IEnumerable<UIElement> TreeChildren => Child != null ? new[] { Child } : Enumerable.Empty<UIElement>();
     }
 
-    public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
-
-    /// <summary>Its content is all there (no layout): the offset is only kept.</summary>
-    public sealed class ScrollViewer : ContentControl
-    {
-        public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty = DependencyProperty.Register("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Disabled));
-        public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = DependencyProperty.Register("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Visible));
-
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
-        public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
-        public double VerticalOffset { get; private set; }
-        public double HorizontalOffset { get; private set; }
-
-        public void ScrollToVerticalOffset(double offset) => VerticalOffset = Math.Max(0, offset);
-        public void ScrollToHorizontalOffset(double offset) => HorizontalOffset = Math.Max(0, offset);
-    }
+    /// <summary>Its content is all there (no layout).</summary>
+    public sealed class ScrollViewer : ContentControl { }
 }
 
 namespace System.Windows.Controls.Primitives

@@ -26,8 +26,6 @@ namespace System.Windows.Controls
             new PropertyMetadata(null, (d, e) => ((MediaElement)d).Open((Uri)e.NewValue)));
         public static readonly DependencyProperty AutoPlayProperty = DependencyProperty.Register("AutoPlay", typeof(bool), typeof(MediaElement), new PropertyMetadata(true));
         public static readonly DependencyProperty StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(MediaElement), new PropertyMetadata(Stretch.Uniform));
-        public static readonly DependencyProperty VolumeProperty = DependencyProperty.Register("Volume", typeof(double), typeof(MediaElement), new PropertyMetadata(0.5));
-        public static readonly DependencyProperty IsMutedProperty = DependencyProperty.Register("IsMuted", typeof(bool), typeof(MediaElement), null);
 
         readonly DispatcherTimer timer = new DispatcherTimer();
         int opening;
@@ -39,15 +37,11 @@ namespace System.Windows.Controls
         public Uri Source { get => (Uri)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public bool AutoPlay { get => (bool)GetValue(AutoPlayProperty); set => SetValue(AutoPlayProperty, value); }
         public Stretch Stretch { get => (Stretch)GetValue(StretchProperty); set => SetValue(StretchProperty, value); }
-        public double Volume { get => (double)GetValue(VolumeProperty); set => SetValue(VolumeProperty, value); }
-        public bool IsMuted { get => (bool)GetValue(IsMutedProperty); set => SetValue(IsMutedProperty, value); }
 
         public MediaElementState CurrentState { get; private set; } = MediaElementState.Closed;
         public Duration NaturalDuration { get; private set; } = Duration.Automatic;
         public double BufferingProgress { get; private set; }
         public double DownloadProgress { get; private set; }
-        public bool CanSeek => NaturalDuration.HasTimeSpan;
-        public bool CanPause => NaturalDuration.HasTimeSpan;
 
         /// <summary>Where playback is; setting it seeks (within the medium).</summary>
         public TimeSpan Position

@@ -8,7 +8,7 @@ using WindowsPhone.Xaml;
 
 namespace System.Windows.Data
 {
-    public enum BindingMode { OneWay = 1, OneTime = 2, TwoWay = 3 }
+    public enum BindingMode { OneWay = 1, TwoWay = 3 }
 
     public interface IValueConverter
     {
@@ -53,7 +53,6 @@ namespace System.Windows.Data
             Binding = binding;
         }
 
-        public Binding ParentBinding => Binding;
         internal Binding Binding { get; }
 
         internal void Activate()

@@ -25,19 +25,12 @@ namespace System.Windows.Input
         public bool Handled { get; set; }
     }
 
-    public enum Key
-    {
-        None, Back, Tab, Enter, Shift, Ctrl, Alt, CapsLock, Escape, Space, PageUp, PageDown, End, Home, Left, Up, Right, Down, Insert, Delete,
-        D0, D1, D2, D3, D4, D5, D6, D7, D8, D9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Unknown = 255,
-    }
+    public enum Key { Enter }
 
     public sealed class KeyEventArgs : RoutedEventArgs
     {
         public KeyEventArgs(Key key) { Key = key; }
         public Key Key { get; }
-        public int PlatformKeyCode => (int)Key;
         public bool Handled { get; set; }
     }
 
@@ -50,7 +43,6 @@ namespace System.Windows.Input
     public sealed class ManipulationVelocities
     {
         public Point LinearVelocity { get; set; }
-        public Point ExpansionVelocity { get; set; }
     }
 
     public sealed class ManipulationStartedEventArgs : RoutedEventArgs
@@ -82,22 +74,15 @@ namespace System.Windows.Input
     /// <summary>A tap, double tap or hold on an element (Windows Phone 7.1's UIElement.Tap, Hold).</summary>
     public class GestureEventArgs : RoutedEventArgs
     {
-        public GestureEventArgs() { }
         public GestureEventArgs(Point position) { Position = position; }
         internal Point Position { get; }
         public bool Handled { get; set; }
-        public Point GetPosition(UIElement relativeTo) => Position;
     }
 
-    public enum InputScopeNameValue
-    {
-        Default = 0, Url = 1, FullFilePath = 2, FileName = 3, EmailUserName = 4, EmailSmtpAddress = 5, PersonalFullName = 7,
-        Number = 29, TelephoneNumber = 32, Text = 49, Chat = 50, Search = 51, NameOrPhoneNumber = 52,
-    }
+    public enum InputScopeNameValue { Url }
 
     public sealed class InputScopeName
     {
-        public InputScopeName() { }
         public InputScopeName(InputScopeNameValue nameValue) { NameValue = nameValue; }
         public InputScopeNameValue NameValue { get; set; }
     }

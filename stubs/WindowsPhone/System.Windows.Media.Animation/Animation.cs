@@ -50,7 +50,6 @@ namespace System.Windows.Media.Animation
     {
         public static KeyTime FromTimeSpan(TimeSpan timeSpan) => new KeyTime { TimeSpan = timeSpan };
         public TimeSpan TimeSpan { get; private set; }
-        public static implicit operator KeyTime(TimeSpan timeSpan) => FromTimeSpan(timeSpan);
     }
 
     public sealed class TimelineCollection : Collection<Timeline> { }
@@ -229,9 +228,7 @@ namespace System.Windows.Media.Animation
 
         public static void SetTarget(Timeline timeline, DependencyObject target) => timeline.Target = target;
         public static void SetTargetName(Timeline element, string name) => element.TargetName = name;
-        public static string GetTargetName(Timeline element) => element.TargetName;
         public static void SetTargetProperty(Timeline element, PropertyPath path) => element.TargetProperty = path;
-        public static PropertyPath GetTargetProperty(Timeline element) => element.TargetProperty;
 
         public void Begin() => Begin(null);
 

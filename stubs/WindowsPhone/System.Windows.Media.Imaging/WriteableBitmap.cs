@@ -25,8 +25,6 @@ namespace System.Windows.Media.Imaging
         public int[] Pixels { get; }
 
         public void Render(UIElement element, Transform transform) { }
-
-        public void Invalidate() { }
     }
 
     public static class Extensions

@@ -8,7 +8,7 @@ namespace System.Windows.Media
     public enum Stretch { None, Fill, Uniform, UniformToFill }
     public enum StretchDirection { UpOnly, DownOnly, Both }
     public enum PenLineJoin { Miter, Bevel, Round }
-    public enum MediaElementState { Closed, Opening, Buffering, Playing, Paused, Stopped, Individualizing, AcquiringLicense }
+    public enum MediaElementState { Closed, Opening, Buffering, Playing, Paused, Stopped }
 
     /// <summary>Kept as set: nothing is drawn, so nothing is cached.</summary>
     public abstract class CacheMode : DependencyObject { }
@@ -41,10 +41,8 @@ namespace System.Windows.Media
     {
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(Brush), new PropertyMetadata(1.0));
         public static readonly DependencyProperty TransformProperty = DependencyProperty.Register("Transform", typeof(Transform), typeof(Brush), null);
-        public static readonly DependencyProperty RelativeTransformProperty = DependencyProperty.Register("RelativeTransform", typeof(Transform), typeof(Brush), null);
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public Transform Transform { get => (Transform)GetValue(TransformProperty); set => SetValue(TransformProperty, value); }
-        public Transform RelativeTransform { get => (Transform)GetValue(RelativeTransformProperty); set => SetValue(RelativeTransformProperty, value); }
     }
 
     public sealed class GradientStop : DependencyObject
@@ -81,12 +79,8 @@ namespace System.Windows.Media
         public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
     }
 
-    /// <summary>Paints the video of the MediaElement named SourceName (nothing is painted here).</summary>
-    public sealed class VideoBrush : TileBrush
-    {
-        public static readonly DependencyProperty SourceNameProperty = DependencyProperty.Register("SourceName", typeof(string), typeof(VideoBrush), null);
-        public string SourceName { get => (string)GetValue(SourceNameProperty); set => SetValue(SourceNameProperty, value); }
-    }
+    /// <summary>Paints a video (nothing is painted here).</summary>
+    public sealed class VideoBrush : TileBrush { }
 
     public sealed class SolidColorBrush : Brush
     {
@@ -186,28 +180,14 @@ namespace System.Windows.Media
         public static readonly DependencyProperty RotationXProperty = DependencyProperty.Register("RotationX", typeof(double), typeof(PlaneProjection), null);
         public static readonly DependencyProperty RotationYProperty = DependencyProperty.Register("RotationY", typeof(double), typeof(PlaneProjection), null);
         public static readonly DependencyProperty RotationZProperty = DependencyProperty.Register("RotationZ", typeof(double), typeof(PlaneProjection), null);
-        public static readonly DependencyProperty CenterOfRotationXProperty = DependencyProperty.Register("CenterOfRotationX", typeof(double), typeof(PlaneProjection), new PropertyMetadata(0.5));
-        public static readonly DependencyProperty CenterOfRotationYProperty = DependencyProperty.Register("CenterOfRotationY", typeof(double), typeof(PlaneProjection), new PropertyMetadata(0.5));
         public static readonly DependencyProperty CenterOfRotationZProperty = DependencyProperty.Register("CenterOfRotationZ", typeof(double), typeof(PlaneProjection), null);
-        public static readonly DependencyProperty LocalOffsetXProperty = DependencyProperty.Register("LocalOffsetX", typeof(double), typeof(PlaneProjection), null);
         public static readonly DependencyProperty LocalOffsetYProperty = DependencyProperty.Register("LocalOffsetY", typeof(double), typeof(PlaneProjection), null);
-        public static readonly DependencyProperty LocalOffsetZProperty = DependencyProperty.Register("LocalOffsetZ", typeof(double), typeof(PlaneProjection), null);
-        public static readonly DependencyProperty GlobalOffsetXProperty = DependencyProperty.Register("GlobalOffsetX", typeof(double), typeof(PlaneProjection), null);
-        public static readonly DependencyProperty GlobalOffsetYProperty = DependencyProperty.Register("GlobalOffsetY", typeof(double), typeof(PlaneProjection), null);
-        public static readonly DependencyProperty GlobalOffsetZProperty = DependencyProperty.Register("GlobalOffsetZ", typeof(double), typeof(PlaneProjection), null);
 
         public double RotationX { get => (double)GetValue(RotationXProperty); set => SetValue(RotationXProperty, value); }
         public double RotationY { get => (double)GetValue(RotationYProperty); set => SetValue(RotationYProperty, value); }
         public double RotationZ { get => (double)GetValue(RotationZProperty); set => SetValue(RotationZProperty, value); }
-        public double CenterOfRotationX { get => (double)GetValue(CenterOfRotationXProperty); set => SetValue(CenterOfRotationXProperty, value); }
-        public double CenterOfRotationY { get => (double)GetValue(CenterOfRotationYProperty); set => SetValue(CenterOfRotationYProperty, value); }
         public double CenterOfRotationZ { get => (double)GetValue(CenterOfRotationZProperty); set => SetValue(CenterOfRotationZProperty, value); }
-        public double LocalOffsetX { get => (double)GetValue(LocalOffsetXProperty); set => SetValue(LocalOffsetXProperty, value); }
         public double LocalOffsetY { get => (double)GetValue(LocalOffsetYProperty); set => SetValue(LocalOffsetYProperty, value); }
-        public double LocalOffsetZ { get => (double)GetValue(LocalOffsetZProperty); set => SetValue(LocalOffsetZProperty, value); }
-        public double GlobalOffsetX { get => (double)GetValue(GlobalOffsetXProperty); set => SetValue(GlobalOffsetXProperty, value); }
-        public double GlobalOffsetY { get => (double)GetValue(GlobalOffsetYProperty); set => SetValue(GlobalOffsetYProperty, value); }
-        public double GlobalOffsetZ { get => (double)GetValue(GlobalOffsetZProperty); set => SetValue(GlobalOffsetZProperty, value); }
     }
 
     /// <summary>A geometry is kept as its XAML text (path mini-language), not parsed.</summary>
@@ -236,7 +216,7 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None = 0, DelayCreation = 2, IgnoreImageCache = 8, BackgroundCreation = 16 }
+    public enum BitmapCreateOptions { None = 0 }
 
     public abstract class BitmapSource : ImageSource
     {

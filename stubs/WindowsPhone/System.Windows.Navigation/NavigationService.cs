@@ -1,6 +1,5 @@
-// Stand-in for Silverlight's navigation service and context (System.Windows.Navigation), as the phone's pages see them.
+// Stand-in for Silverlight's navigation context and handlers (System.Windows.Navigation), as the phone's pages see them.
 using System.Collections.Generic;
-using Microsoft.Phone.Controls;
 
 namespace System.Windows.Navigation
 {
@@ -12,18 +11,5 @@ namespace System.Windows.Navigation
     {
         internal NavigationContext(IDictionary<string, string> queryString) { QueryString = queryString; }
         public IDictionary<string, string> QueryString { get; }
-    }
-
-    /// <summary>A page's handle on the frame that shows it.</summary>
-    public sealed class NavigationService
-    {
-        readonly PhoneApplicationFrame frame;
-        internal NavigationService(PhoneApplicationFrame frame) { this.frame = frame; }
-
-        public Uri Source => frame.Source;
-        public Uri CurrentSource => frame.CurrentSource;
-        public bool CanGoBack => frame.CanGoBack;
-        public bool Navigate(Uri source) => frame.Navigate(source);
-        public void GoBack() => frame.GoBack();
     }
 }

@@ -115,8 +115,6 @@ namespace System.Windows
 
         public Dispatcher Dispatcher => Dispatcher.Main;
 
-        public bool CheckAccess() => Dispatcher.CheckAccess();
-
         /// <summary>Where inherited values and binding contexts come from: the tree parent, or the
         /// element a behaviour, trigger or action is attached to.</summary>
         internal virtual DependencyObject InheritanceParent => null;
@@ -143,12 +141,6 @@ namespace System.Windows
             if (bindings != null && bindings.TryGetValue(dp, out var b) && b.Binding.Mode != BindingMode.TwoWay)
                 ClearBinding(dp);
             SetLocal(dp, value);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            ClearBinding(dp);
-            Change(dp, () => local.Remove(dp));
         }
 
         internal bool HasLocalOrAnimatedValue(DependencyProperty dp)

@@ -62,7 +62,6 @@ namespace System.Windows
         public Point RenderTransformOrigin { get => (Point)GetValue(RenderTransformOriginProperty); set => SetValue(RenderTransformOriginProperty, value); }
         public CacheMode CacheMode { get => (CacheMode)GetValue(CacheModeProperty); set => SetValue(CacheModeProperty, value); }
         public Brush OpacityMask { get => (Brush)GetValue(OpacityMaskProperty); set => SetValue(OpacityMaskProperty, value); }
-        public Size DesiredSize { get; private set; }
 
         public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
         public event EventHandler<ManipulationDeltaEventArgs> ManipulationDelta;
@@ -73,7 +72,6 @@ namespace System.Windows
         public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
         public event EventHandler<GestureEventArgs> Tap;
-        public event EventHandler<GestureEventArgs> DoubleTap;
         public event EventHandler<GestureEventArgs> Hold;
         public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
@@ -82,10 +80,9 @@ namespace System.Windows
 
         /// <summary>Touch input goes to the element anyway (no hit testing here).</summary>
         public bool CaptureMouse() => true;
-        public void ReleaseMouseCapture() { }
 
         /// <summary>No layout: the element's size is what ActualWidth/ActualHeight say.</summary>
-        public void Measure(Size availableSize) => DesiredSize = availableSize;
+        public void Measure(Size availableSize) { }
         public void Arrange(Rect finalRect) { }
 
         /// <summary>What a tap does to the element itself (a click, a toggle, a selection); false
@@ -171,10 +168,7 @@ namespace System.Windows
         public static readonly DependencyProperty HorizontalAlignmentProperty = DependencyProperty.Register("HorizontalAlignment", typeof(HorizontalAlignment), typeof(FrameworkElement), new PropertyMetadata(HorizontalAlignment.Stretch));
         public static readonly DependencyProperty VerticalAlignmentProperty = DependencyProperty.Register("VerticalAlignment", typeof(VerticalAlignment), typeof(FrameworkElement), new PropertyMetadata(VerticalAlignment.Stretch));
         public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
-        public static readonly DependencyProperty MinWidthProperty = DependencyProperty.Register("MinWidth", typeof(double), typeof(FrameworkElement), null);
-        public static readonly DependencyProperty MinHeightProperty = DependencyProperty.Register("MinHeight", typeof(double), typeof(FrameworkElement), null);
         public static readonly DependencyProperty MaxWidthProperty = DependencyProperty.Register("MaxWidth", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
-        public static readonly DependencyProperty MaxHeightProperty = DependencyProperty.Register("MaxHeight", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
         public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement), new PropertyMetadata(null, (d, e) => ((Style)e.NewValue)?.ApplyTo((FrameworkElement)d)));
 
         static FrameworkElement() { DataContextProperty.Inherits = true; }
@@ -194,10 +188,7 @@ namespace System.Windows
         public VerticalAlignment VerticalAlignment { get => (VerticalAlignment)GetValue(VerticalAlignmentProperty); set => SetValue(VerticalAlignmentProperty, value); }
         public object Tag { get => GetValue(TagProperty); set => SetValue(TagProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
-        public double MinWidth { get => (double)GetValue(MinWidthProperty); set => SetValue(MinWidthProperty, value); }
-        public double MinHeight { get => (double)GetValue(MinHeightProperty); set => SetValue(MinHeightProperty, value); }
         public double MaxWidth { get => (double)GetValue(MaxWidthProperty); set => SetValue(MaxWidthProperty, value); }
-        public double MaxHeight { get => (double)GetValue(MaxHeightProperty); set => SetValue(MaxHeightProperty, value); }
         public ResourceDictionary Resources { get => resources ??= new ResourceDictionary(); set => resources = value; }
 
         /// <summary>No layout: Width/Height if set, else the parent's size, else the screen's.</summary>

@@ -5,7 +5,7 @@ namespace System.Windows
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum GridUnitType { Auto, Pixel, Star }
-    public enum TextAlignment { Center, Left, Right, Justify }
+    public enum TextAlignment { Center, Left, Right }
     public enum TextWrapping { NoWrap = 1, Wrap = 2 }
     public enum TextTrimming { None, WordEllipsis }
 
@@ -18,12 +18,8 @@ namespace System.Windows
     /// <summary>The named weights; the XAML loader also reads weight names from here.</summary>
     public static class FontWeights
     {
-        public static FontWeight Thin => new FontWeight { Weight = 100 };
-        public static FontWeight Light => new FontWeight { Weight = 300 };
         public static FontWeight Normal => new FontWeight { Weight = 400 };
-        public static FontWeight SemiBold => new FontWeight { Weight = 600 };
         public static FontWeight Bold => new FontWeight { Weight = 700 };
-        public static FontWeight Black => new FontWeight { Weight = 900 };
     }
 
     public struct Thickness

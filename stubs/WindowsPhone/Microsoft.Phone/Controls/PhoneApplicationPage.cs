@@ -24,7 +24,6 @@ namespace Microsoft.Phone.Controls
 
         public SupportedPageOrientation SupportedOrientations { get => (SupportedPageOrientation)GetValue(SupportedOrientationsProperty); set => SetValue(SupportedOrientationsProperty, value); }
         public PageOrientation Orientation { get => (PageOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
-        public NavigationService NavigationService { get; private set; }
         public NavigationContext NavigationContext { get; private set; }
 
         public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
@@ -45,7 +44,6 @@ namespace Microsoft.Phone.Controls
         internal void Attach(PhoneApplicationFrame by, Uri uri)
         {
             frame = by;
-            NavigationService = new NavigationService(by);
             var query = new Dictionary<string, string>();
             var text = uri.OriginalString;
             var at = text.IndexOf('?');
