@@ -2,93 +2,42 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Microsoft.Xna.Framework;
 
 namespace Microsoft.Devices.Sensors
 {
-    public enum SensorState { NotSupported, Ready, Initializing, NoData, NoPermissions, Disabled }
-
-    public interface ISensorReading
-    {
-        DateTimeOffset Timestamp { get; }
-    }
-
-    public struct AccelerometerReading : ISensorReading
-    {
-        /// <summary>In g; (0, 0, -1) for a phone lying face up.</summary>
-        public Vector3 Acceleration { get; internal set; }
-        public DateTimeOffset Timestamp { get; internal set; }
-    }
-
-    public class SensorReadingEventArgs<T> : EventArgs where T : ISensorReading
-    {
-        public T SensorReading { get; set; }
-    }
-
-    /// <summary>Windows Phone 7.0's form of a reading.</summary>
+    /// <summary>Windows Phone 7.0's form of a reading: in g; (0, 0, -1) for a phone lying face up.</summary>
     public class AccelerometerReadingEventArgs : EventArgs
     {
-        internal AccelerometerReadingEventArgs(AccelerometerReading reading)
-        {
-            X = reading.Acceleration.X;
-            Y = reading.Acceleration.Y;
-            Z = reading.Acceleration.Z;
-            Timestamp = reading.Timestamp;
-        }
+        internal AccelerometerReadingEventArgs(double x, double y, double z) { X = x; Y = y; Z = z; }
 
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public DateTimeOffset Timestamp { get; }
-    }
-
-    public class AccelerometerFailedException : Exception
-    {
-        public AccelerometerFailedException(string message) : base(message) { }
-    }
-
-    public abstract class SensorBase<TSensorReading> : IDisposable where TSensorReading : ISensorReading
-    {
-        public TSensorReading CurrentValue { get; protected set; }
-        public bool IsDataValid { get; protected set; }
-        public TimeSpan TimeBetweenUpdates { get; set; } = TimeSpan.FromMilliseconds(20);
-        public event EventHandler<SensorReadingEventArgs<TSensorReading>> CurrentValueChanged;
-
-        public abstract void Start();
-        public abstract void Stop();
-        public void Dispose() => Stop();
-
-        protected void OnCurrentValueChanged(TSensorReading reading) =>
-            CurrentValueChanged?.Invoke(this, new SensorReadingEventArgs<TSensorReading> { SensorReading = reading });
     }
 
     /// <summary>
-    /// While started, reports how the phone is held every TimeBetweenUpdates, off the UI thread
-    /// (ReadingChanged and CurrentValueChanged), one reading at a time; the phone's tilt command
-    /// changes that and is reported at once.
+    /// While started, reports how the phone is held every 20 ms, off the UI thread (ReadingChanged),
+    /// one reading at a time; the phone's tilt command changes that and is reported at once.
     /// </summary>
-    public sealed class Accelerometer : SensorBase<AccelerometerReading>
+    public sealed class Accelerometer
     {
         static readonly List<Accelerometer> started = new List<Accelerometer>();
-        static Vector3 held = new Vector3(0, 0, -1);
+        static (double X, double Y, double Z) held = (0, 0, -1);
         Timer timer;
-
-        public static bool IsSupported => true;
-        public SensorState State { get; private set; } = SensorState.Ready;
 
         public event EventHandler<AccelerometerReadingEventArgs> ReadingChanged;
 
-        public override void Start()
+        public void Start()
         {
             lock (started)
             {
                 if (started.Contains(this)) return;
                 started.Add(this);
-                timer = new Timer(_ => Report(), null, TimeSpan.Zero, TimeBetweenUpdates);
+                timer = new Timer(_ => Report(), null, TimeSpan.Zero, TimeSpan.FromMilliseconds(20));
             }
         }
 
-        public override void Stop()
+        public void Stop()
         {
             lock (started)
             {
@@ -104,7 +53,7 @@ namespace Microsoft.Devices.Sensors
             List<Accelerometer> sensors;
             lock (started)
             {
-                held = new Vector3((float)x, (float)y, (float)z);
+                held = (x, y, z);
                 sensors = new List<Accelerometer>(started);
             }
             var worker = new Thread(() => sensors.ForEach(s => s.Report()));
@@ -116,17 +65,13 @@ namespace Microsoft.Devices.Sensors
         {
             lock (this)
             {
-                Vector3 now;
+                (double X, double Y, double Z) now;
                 lock (started)
                 {
                     if (!started.Contains(this)) return;
                     now = held;
                 }
-                var reading = new AccelerometerReading { Acceleration = now, Timestamp = DateTimeOffset.Now };
-                CurrentValue = reading;
-                IsDataValid = true;
-                ReadingChanged?.Invoke(this, new AccelerometerReadingEventArgs(reading));
-                OnCurrentValueChanged(reading);
+                ReadingChanged?.Invoke(this, new AccelerometerReadingEventArgs(now.X, now.Y, now.Z));
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for XNA's Microsoft.Xna.Framework on the phone: the app package's files (TitleContainer) and Vector3.
+// Stand-in for XNA's Microsoft.Xna.Framework on the phone: the app package's files (TitleContainer).
 using System;
 using System.IO;
 
@@ -13,15 +13,5 @@ namespace Microsoft.Xna.Framework
             if (Path.IsPathRooted(name)) throw new ArgumentException("The path must be relative to the app package.", nameof(name));
             return File.OpenRead(Path.Combine(AppContext.BaseDirectory, name));
         }
-    }
-
-    public struct Vector3
-    {
-        public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
-        public float X;
-        public float Y;
-        public float Z;
-        public float Length() => (float)Math.Sqrt(X * X + Y * Y + Z * Z);
-        public override string ToString() => $"{{X:{X} Y:{Y} Z:{Z}}}";
     }
 }

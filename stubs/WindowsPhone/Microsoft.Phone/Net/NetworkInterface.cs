@@ -1,10 +1,7 @@
 // Stand-in for Microsoft.Phone.Net.NetworkInformation: the kind of network the phone is on.
 namespace Microsoft.Phone.Net.NetworkInformation
 {
-    public enum NetworkInterfaceType
-    {
-        None = 0, Unknown = 1, Ethernet = 6, Wireless80211 = 71, MobileBroadbandGsm = 145, MobileBroadbandCdma = 146,
-    }
+    public enum NetworkInterfaceType { None = 0, Ethernet = 6, Wireless80211 = 71 }
 
     public class NetworkInterface
     {
