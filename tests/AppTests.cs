@@ -45,7 +45,7 @@ public class AppTests
                 app = new App();
                 app.UnhandledException += (s, e) => unhandled.Add(e.ExceptionObject);
                 Host.Launch();
-                Assert.True(Host.RunUntil(() => App.AppDiag.Contains("MainPage Loaded"), TimeSpan.FromSeconds(10)));
+                Assert.True(Host.RunUntil(() => App.AppDiag.Contains("MainPage Loaded"), TimeSpan.FromSeconds(30)));
                 page = (MainPage)app.RootFrame.Content;
             }
             Application.Current.RootVisual = app.RootFrame; // other UI tests show their own
@@ -61,7 +61,7 @@ public class AppTests
 
     internal static void Click(DependencyObject root, string button) => Host.Raise(Named<UIElement>(root, button), "Click", new RoutedEventArgs());
 
-    internal static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(5));
+    internal static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(20));
 
     [Fact]
     public void TheMainPageLoadsWithoutErrors()

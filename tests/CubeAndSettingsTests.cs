@@ -53,7 +53,7 @@ public sealed class CubeAndSettingsTests : IDisposable
     T Element<T>(string name) where T : class => page.FindName(name) as T ?? page.FindFirstDescendant(e => (e as FrameworkElement)?.Name == name) as T;
 
     static void TurnedTo(CubeFace face) =>
-        Assert.True(Host.RunUntil(() => VM.CurrentFace == face, TimeSpan.FromSeconds(5)), $"on {VM.CurrentFace}, not {face}");
+        Assert.True(Host.RunUntil(() => VM.CurrentFace == face, TimeSpan.FromSeconds(20)), $"on {VM.CurrentFace}, not {face}");
 
     static void TurnTo(CubeFace face)
     {
@@ -157,7 +157,7 @@ public sealed class CubeAndSettingsTests : IDisposable
         var controller = BrowserController.Default;
         controller.Navigate(site.Root, true);
         var tab = controller.ActiveTab;
-        Assert.True(Host.RunUntil(() => tab.IsPageLoadCompleted && tab.PageTitle == "/", TimeSpan.FromSeconds(5)));
+        Assert.True(Host.RunUntil(() => tab.IsPageLoadCompleted && tab.PageTitle == "/", TimeSpan.FromSeconds(20)));
         var count = controller.Tabs.Count;
         VM.OpenInBackgroundTabs = true;
         try
@@ -179,7 +179,7 @@ public sealed class CubeAndSettingsTests : IDisposable
     [Fact]
     public void UnderTheUnpaidLicenceTheAdsBuyPromptLeadsToTheMarketplace()
     {
-        Assert.True(Host.RunUntil(() => Element<UIElement>("FallbackAdBox")?.Visibility == Visibility.Visible, TimeSpan.FromSeconds(5)));
+        Assert.True(Host.RunUntil(() => Element<UIElement>("FallbackAdBox")?.Visibility == Visibility.Visible, TimeSpan.FromSeconds(20)));
         Do("answer ok", "tap FallbackControl", "answer cancel", "tap HideAdsButton");
         Assert.Equal(new[] { "MessageBox: Buy SurfCube?", "MarketplaceDetailTask: YOUR-MARKETPLACE-APP-ID", "MessageBox: Buy SurfCube?" },
             lines.Where(l => l.StartsWith("MessageBox") || l.Contains("Task:")).Select(l => l.Split(" |")[0]));

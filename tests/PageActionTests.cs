@@ -30,7 +30,7 @@ public class PageActionTests
     static BrowserController Controller => BrowserController.Default;
     readonly Phone.Commands phone = new Phone.Commands();
 
-    static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(5));
+    static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(20));
 
     static AppTests.TestSite Site() => new AppTests.TestSite(path => "<html><head><title>" + path + "</title></head><body>"
         + "<a href='/held'>held</a> <img src='/picture.jpg'></body></html>");

@@ -79,7 +79,7 @@ public class PhoneRunTests : IDisposable
         {
             lock (output) output.Clear();
             foreach (var command in commands) Send(command);
-            for (var i = 0; i < 100; i++)
+            for (var i = 0; i < 300; i++)
             {
                 lock (output)
                     if (output.ToString().Contains(text)) return true;

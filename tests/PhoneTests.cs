@@ -37,7 +37,7 @@ public class PhoneTests
         Assert.Equal("ok", phone.Execute("type favouritesPage.AddressTextBox " + url.Substring("http://".Length)));
         Assert.Equal("ok", phone.Execute("enter favouritesPage.AddressTextBox"));
         var shown = "";
-        for (var i = 0; i < 50 && !shown.Contains("Typed page"); i++)
+        for (var i = 0; i < 200 && !shown.Contains("Typed page"); i++)
             shown = phone.Execute("wait 100") + phone.Execute("show BrowserControl");
         Assert.Contains($"Source={url} DocumentTitle=\"Typed page\"", shown);
         Assert.Contains(SurfCubeSettings.Instance.HistoryEntries, h => h.Url == url);

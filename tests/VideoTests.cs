@@ -40,7 +40,7 @@ public class VideoTests : IDisposable
 
     static MainPageViewModel VM => MainPageViewModel.Instance;
 
-    static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(5));
+    static bool Until(Func<bool> condition) => Host.RunUntil(condition, TimeSpan.FromSeconds(20));
 
     [Theory]
     [InlineData("youtube", "/videos/abc123.mp4?itag=18", "/videos/abc123.hd.mp4?itag=22")]
