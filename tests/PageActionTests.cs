@@ -156,6 +156,10 @@ public class PageActionTests
         finally { VM.SecondaryTileNavigationGroupID = null; }
         Assert.True(Until(() => Controller.Tabs.TakeLast(urls.Count).Select(t => t.CurrentUri?.ToString() ?? "").SequenceEqual(urls)));
         Assert.Equal(site.Root + "second", Controller.CurrentUri.ToString());
+        // What is saved, and comes back on the next start, is the group's tabs with the active one.
+        Assert.Equal(urls, SurfCubeSettings.Instance.LastOpenTabs.Select(e => e.Target));
+        Assert.Contains(SurfCubeSettings.Instance.LastActiveTab, SurfCubeSettings.Instance.LastOpenTabs);
+        Assert.Equal(site.Root + "second", SurfCubeSettings.Instance.LastActiveTab.Target);
     }
 
     [Fact]

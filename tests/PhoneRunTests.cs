@@ -49,10 +49,16 @@ public class PhoneRunTests : IDisposable
     }
 
     [Fact]
-    public void ATileStartOpensItsPageInTheTab()
+    public void ATileStartOpensItsPageInTheTabOnlyOnItsLaunch()
     {
         using var phone = new PhoneRun(server, home, "/MainPage.xaml?NavigateTo=" + Uri.EscapeDataString(server.Root + "pinned"));
         Assert.True(phone.Shows($"Source={server.Root}pinned DocumentTitle=\"pinned\"", "show BrowserControl"));
+        var moved = $"Source={server.Root}moved DocumentTitle=\"moved\"";
+        Assert.True(phone.Shows(moved, "show BrowserControl",
+            "tap EnterWebAddressButton", "wait 1000", "type favouritesPage.AddressTextBox " + server.Root + "moved", "enter favouritesPage.AddressTextBox"));
+        // An activation brings back the page the tab was on; a page sent to it again would show after the wait.
+        Assert.True(phone.Shows(moved, "show BrowserControl", "deactivate", "activate preserved", "wait 2000"));
+        Assert.True(phone.Shows(moved, "show BrowserControl", "deactivate", "activate", "wait 2000")); // in a new process
     }
 
     /// <summary>The phone program (Phone.dll beside the tests) with its answers collected.</summary>
@@ -60,6 +66,7 @@ public class PhoneRunTests : IDisposable
     {
         readonly Process process;
         readonly StringBuilder output = new StringBuilder();
+        int marks;
 
         public PhoneRun(Server server, string home, string startUri = null)
         {
@@ -77,16 +84,24 @@ public class PhoneRunTests : IDisposable
         /// <summary>Sends the commands, then the probe every 100 ms until the answers since hold the text.</summary>
         public bool Shows(string text, string probe, params string[] commands)
         {
+            // The answers still due to earlier probes come before this mark's, and are not counted.
+            var mark = "sync" + ++marks;
+            Send("show " + mark);
+            for (var i = 0; i < 300 && !Holds("no element " + mark); i++) Thread.Sleep(100);
             lock (output) output.Clear();
             foreach (var command in commands) Send(command);
             for (var i = 0; i < 300; i++)
             {
-                lock (output)
-                    if (output.ToString().Contains(text)) return true;
+                if (Holds(text)) return true;
                 Send("wait 100\n" + probe);
                 Thread.Sleep(100);
             }
             return false;
+        }
+
+        bool Holds(string text)
+        {
+            lock (output) return output.ToString().Contains(text);
         }
 
         public void Send(string line) => process.StandardInput.WriteLine(line);

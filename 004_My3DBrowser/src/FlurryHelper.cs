@@ -116,24 +116,24 @@ public static string ShortVersionString
 }
 
 /// <summary>
-/// Reads each setting with the fallback shown, so a setting never saved is reported with that
-/// default, which may differ from what the user actually sees.
+/// Reads each setting with the fallback the main page's view model loads it with, so a setting
+/// never saved is reported as the user has it. The start counter already counts this start.
 /// </summary>
 private static void SendUsageParameters(int numberOfFavorites)
 {
-	bool isEdgeGrabEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isEdgeGrabEnabledKey", true);
-	bool isEdgeGrabTutorialFinished = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isEdgeGrabTutorialFinished", true);
-	bool isJoystickAllowed = ApplicationSettingHelper.TryGetValueWithDefault<bool>("joystickAllowedSettings", true);
-	bool isJoystickTutorialFinished = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isJoystickTutorialFinished", true);
-	bool isFlickDetectionEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("flickDetectionEnabledSettings", true);
-	bool isFlickTutorialFinished = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isFlickTutorialFinished", true);
+	bool isEdgeGrabEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isEdgeGrabEnabledKey", ApplicationSettingHelper.TryGetValueWithDefault<int>("applicationStartCounter-2.2", 0) > 1);
+	bool isEdgeGrabTutorialFinished = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isEdgeGrabTutorialFinished", false);
+	bool isJoystickAllowed = ApplicationSettingHelper.TryGetValueWithDefault<bool>("joystickAllowedSettings", false);
+	bool isJoystickTutorialFinished = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isJoystickTutorialFinished", false);
+	bool isFlickDetectionEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("flickDetectionEnabledSettings", false);
+	bool isFlickTutorialFinished = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isFlickTutorialFinished", false);
 	bool isAppBarEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("appBarEnabledSettings", true);
 	bool isOrientationLocked = ApplicationSettingHelper.TryGetValueWithDefault<bool>("screenOrientationLockSettings", false);
-	bool isAutoFrontTurn = ApplicationSettingHelper.TryGetValueWithDefault<bool>("autoFrontTurnSettings", false);
+	bool isAutoFrontTurn = ApplicationSettingHelper.TryGetValueWithDefault<bool>("autoFrontTurnSettings", true);
 	MobilizerTypes mobilizerTypes = ApplicationSettingHelper.TryGetValueWithDefault<MobilizerTypes>("mobilizerModeSettings", MobilizerTypes.Off);
-	SearchProviderTypes searchProviderTypes = ApplicationSettingHelper.TryGetValueWithDefault<SearchProviderTypes>("searchProviderSettings", SearchProviderTypes.Google);
+	SearchProviderTypes searchProviderTypes = ApplicationSettingHelper.TryGetValueWithDefault<SearchProviderTypes>("searchProviderSettings", SearchProviderTypes.Bing);
 	bool isPrivateMode = ApplicationSettingHelper.TryGetValueWithDefault<bool>("privateModeSettings", false);
-	bool isLoadingAnimationEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("loadingAnimationEnabledSettings", true);
+	bool isLoadingAnimationEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("loadingAnimationEnabledSettings", false);
 	bool isRunningUnderLockScreenAllowed = ApplicationSettingHelper.TryGetValueWithDefault<bool>("isRunningUnderLockScreenAllowed", false);
 	bool isDesktopModeEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("desktopModeWebEnabledSettings", false);
 	bool isQuickTabBarShown = ApplicationSettingHelper.TryGetValueWithDefault<bool>("quickTabBarShownSettings", false);

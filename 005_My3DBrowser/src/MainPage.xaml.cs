@@ -898,7 +898,10 @@ namespace My3DBrowser
 			string groupID;
 			NavigationContext.QueryString.TryGetValue("GroupID", out groupID);
 
-			if (groupID != null)
+			// A tile opens its pages once, on its Launch; an activation brings back the tabs saved.
+			bool isLaunch = PhoneApplicationService.Current.StartupMode == StartupMode.Launch;
+
+			if (groupID != null && isLaunch)
 			{
 				MainPageViewModel.Instance.SecondaryTileNavigationGroupID = groupID;
 			}
@@ -911,7 +914,7 @@ namespace My3DBrowser
 			}
 
 			// The page opens in the tab the restored ones leave active, once its browser is loaded.
-			if (navigationUri != null)
+			if (navigationUri != null && isLaunch)
 			{
 				BrowserController.Default.ActiveTab.NavigateOnceLoaded(navigationUri, true);
 			}

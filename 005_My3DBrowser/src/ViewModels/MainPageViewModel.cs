@@ -206,6 +206,8 @@ namespace My3DBrowser.ViewModels {
                     BrowserController.Default.RemoveTab(BrowserController.Default.ActiveTab, true);
 
                     List<string> allUrls = SurfCubeSettings.Instance.TileGroup_GetGroupURLs(SecondaryTileNavigationGroupID);
+                    // The group's tabs are the ones open now, and so the ones saved.
+                    SurfCubeSettings.Instance.LastOpenTabs.Clear();
 
                     foreach (string url in allUrls) {
                         TabItem newTab = new TabItem(false, false) {
@@ -216,6 +218,7 @@ namespace My3DBrowser.ViewModels {
                                             };
 
                         BrowserController.Default.Tabs.Add(newTab);
+                        SurfCubeSettings.Instance.LastOpenTabs.Add(newTab.RelatedTabEntry);
                     }
 
                     BrowserController.Default.OptimizeMemoryUsageForTabs();
@@ -1628,15 +1631,9 @@ namespace My3DBrowser.ViewModels {
 
             IsHD = false;
 
-            FlurryHelper.VideoEventEnd(VideoEventTypes.VideoRequested,
-                                          "Successful",
-                                          "Yes",
-                                          "Source", "YouTube"
-                                    );
-
             FlurryHelper.VideoEvent(VideoEventTypes.VideoStarted,
                                           "Has HD", (IsHDAvailable) ? "Yes" : "No",
-                                          "Source", "YouTube"
+                                          "Source", "HTML5"
                                     );
 
             // When feedback is enabled, playback waits for the ad prompt.
