@@ -76,16 +76,19 @@ namespace SuperBrowser.Data.Legacy
         }
 
         /// <summary>
-        /// Deletes settings, history and favorites in that order. Nothing is caught, so an
-        /// exception on one file leaves the later files in place.
+        /// Deletes settings, history and favorites in that order; a file that is missing is
+        /// skipped, as the phone's store throws on deleting it.
         /// </summary>
         public void PurgeLegacyData()
         {
             using (var isoFileStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                isoFileStorage.DeleteFile(LegacyDataReader.APPSETTINGSFILENAME);
-                isoFileStorage.DeleteFile(LegacyDataReader.APPHISTORYFILENAME);
-                isoFileStorage.DeleteFile(LegacyDataReader.APPFAVORITESFILENAME);
+                if (isoFileStorage.FileExists(LegacyDataReader.APPSETTINGSFILENAME))
+                    isoFileStorage.DeleteFile(LegacyDataReader.APPSETTINGSFILENAME);
+                if (isoFileStorage.FileExists(LegacyDataReader.APPHISTORYFILENAME))
+                    isoFileStorage.DeleteFile(LegacyDataReader.APPHISTORYFILENAME);
+                if (isoFileStorage.FileExists(LegacyDataReader.APPFAVORITESFILENAME))
+                    isoFileStorage.DeleteFile(LegacyDataReader.APPFAVORITESFILENAME);
             }
         }
 
