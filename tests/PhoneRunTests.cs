@@ -49,6 +49,19 @@ public class PhoneRunTests : IDisposable
     }
 
     [Fact]
+    public void ATabRestoredAsleepWakesWhenChosenInTheDesktopModeOn()
+    {
+        using var phone = new PhoneRun(server, home);
+        Assert.True(phone.Shows("DocumentTitle=\"asleep\"", "show BrowserControl",
+            "tap EnterWebAddressButton", "wait 1000", "type favouritesPage.AddressTextBox " + server.Root + "asleep", "enter favouritesPage.AddressTextBox"));
+        Assert.True(phone.Shows("DocumentTitle=\"awake\"", "show BrowserControl", "tap DesktopModeSwitch", "tap TabsIconButton", "wait 1000",
+            "tap NewTabButton", "wait 1000", "type favouritesPage.AddressTextBox " + server.Root + "awake", "enter favouritesPage.AddressTextBox"));
+        // In a new process only the active tab loads; the other one loads when it is chosen.
+        Assert.True(phone.Shows("DocumentTitle=\"asleep\"", "show BrowserControl", "deactivate", "activate", "wait 2000", "tap TabsList 0"));
+        Assert.Contains("Windows NT", server.Agents[server.Root + "asleep"]);
+    }
+
+    [Fact]
     public void ATileStartOpensItsPageInTheTabOnlyOnItsLaunch()
     {
         using var phone = new PhoneRun(server, home, "/MainPage.xaml?NavigateTo=" + Uri.EscapeDataString(server.Root + "pinned"));
@@ -115,11 +128,12 @@ public class PhoneRunTests : IDisposable
     }
 
     /// <summary>On 127.0.0.1 a page titled by its path; for an outside host (as the proxy) the search
-    /// engine's results titled by the search. Keeps each requested address.</summary>
+    /// engine's results titled by the search. Keeps each requested address, and the latest user agent for it.</summary>
     sealed class Server : IDisposable
     {
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+        public readonly ConcurrentDictionary<string, string> Agents = new ConcurrentDictionary<string, string>();
         public readonly string Root;
 
         public Server()
@@ -144,7 +158,8 @@ public class PhoneRunTests : IDisposable
                 var reader = new StreamReader(stream, Encoding.ASCII);
                 var uri = new Uri(new Uri(Root), reader.ReadLine().Split(' ')[1]);
                 Requests.Enqueue(uri.AbsoluteUri);
-                while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                for (string line; !string.IsNullOrEmpty(line = reader.ReadLine());)
+                    if (line.StartsWith("User-Agent:")) Agents[uri.AbsoluteUri] = line;
                 var title = uri.IsLoopback ? uri.AbsolutePath.Trim('/') : "Search: " + System.Web.HttpUtility.ParseQueryString(uri.Query)["q"];
                 var body = Encoding.UTF8.GetBytes("<html><head><title>" + title + "</title></head><body>" + title + "</body></html>");
                 stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=utf-8\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));

@@ -69,6 +69,10 @@ public class VideoTests : IDisposable
         Assert.True(Until(() => media.Source.ToString().Contains(hd) && media.CurrentState == MediaElementState.Playing));
         Assert.Equal("ok", phone.Execute("tap btnPlayPause"));
         Assert.Equal(MediaElementState.Paused, media.CurrentState);
+        ApplicationHelper.RaiseApplicationDeactivated(false); // as the app raises them: a paused video stays paused when it comes back
+        ApplicationHelper.RaiseApplicationActivated(false);
+        Host.Run(TimeSpan.FromMilliseconds(300));
+        Assert.Equal(MediaElementState.Paused, media.CurrentState);
 
         Assert.Equal("ok", phone.Execute("back"));
         Assert.Equal(VideoPlayerState.Hidden, VM.VideoPlayerVSG);

@@ -1362,6 +1362,14 @@ namespace My3DBrowser
 		#region JoystickTutorialCode
 		private void HandleTutorialStart(TutorialType type, bool isMandatory)
 		{
+			// An already running tutorial is ended first so its end handler restores UI before the
+			// new tutorial saves it.
+			if (_isTutorialRunning)
+			{
+				((TutorialController)_tutorialController).EndTutorial();
+
+			}
+
 			switch (type)
 			{
 				case TutorialType.DeviceFlick:
@@ -1398,14 +1406,6 @@ namespace My3DBrowser
 			}
 			BrowserController.Default.ActiveTab.Hide();
 
-			// An already running tutorial is ended first so its end handler restores UI before the
-			// new controller takes over.
-			if (_isTutorialRunning)
-			{
-				((TutorialController)_tutorialController).EndTutorial();
-
-			}
-
 			_tutorialController = new TutorialController(type, frontSide, topSide, leftSide, rightSide, bottomSide, ContentPanel);
 			((TutorialController)_tutorialController).TutorialEnded += Tutorial_TutorialEnded;
 			((TutorialController)_tutorialController).SideRequested += Tutorial_SideRequested;
@@ -1421,9 +1421,9 @@ namespace My3DBrowser
 		private void ResetUIAfterTutorial()
 		{
 			topManipulationBarrier.Visibility = _topManipulationBarrierPreTutorialVisibility;
-			rightManipulationBarrier.Visibility = _bottomManipulationBarrierPreTutorialVisibility;
-			bottomManipulationBarrier.Visibility = _leftManipulationBarrierPreTutorialVisibility;
-			leftManipulationBarrier.Visibility = _rightManipulationBarrierPreTutorialVisibility;
+			rightManipulationBarrier.Visibility = _rightManipulationBarrierPreTutorialVisibility;
+			bottomManipulationBarrier.Visibility = _bottomManipulationBarrierPreTutorialVisibility;
+			leftManipulationBarrier.Visibility = _leftManipulationBarrierPreTutorialVisibility;
 
 
 			AppbarPanel.Visibility = _appbarPanelPreTutorialVisibility;

@@ -15,22 +15,25 @@ namespace My3DBrowser.Behaviors
         {
             this.AssociatedObject.Loaded += (o, eventArgs) =>
             {
-                // The handler is added on each Loaded event, so loading the item again adds one
-                // more.
+                // Loaded comes again when the item is loaded again, so the handler is taken off
+                // before it is added.
                 var parentPivot = this.AssociatedObject.Parent as Pivot;
                 if (parentPivot == null)
                 {
                     throw new InvalidOperationException("Parent of a PivotItem should be a Pivot");
                 }
 
-                parentPivot.SelectionChanged += (sender, args) =>
-                {
-                    if (parentPivot.SelectedItem == this.AssociatedObject)
-                    {
-                        this.InvokeActions(null);
-                    }
-                };
+                parentPivot.SelectionChanged -= ParentPivotSelectionChanged;
+                parentPivot.SelectionChanged += ParentPivotSelectionChanged;
             };
+        }
+
+        private void ParentPivotSelectionChanged(object sender, SelectionChangedEventArgs args)
+        {
+            if (((Pivot)sender).SelectedItem == this.AssociatedObject)
+            {
+                this.InvokeActions(null);
+            }
         }
     }
 }

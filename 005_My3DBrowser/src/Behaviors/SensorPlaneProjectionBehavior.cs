@@ -80,10 +80,10 @@ namespace My3DBrowser.Behaviors
                 {
                     throw new InvalidOperationException("Projection of the associated object must be null or a planeprojection"); 
                 }
-            }
 
-            //start accelerometer
-            AccelerometerHelper.Instance.ReadingChanged += AccelerometerOnCurrentValueChanged;
+                //start accelerometer, which turns the projection found or made above
+                AccelerometerHelper.Instance.ReadingChanged += AccelerometerOnCurrentValueChanged;
+            }
         }
 
         private void AccelerometerOnCurrentValueChanged(object sender, AccelerometerHelperReadingEventArgs args)

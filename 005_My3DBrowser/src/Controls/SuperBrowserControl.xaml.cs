@@ -439,10 +439,11 @@ namespace My3DBrowser.Controls
                 }
             }
 
-            // Subscribers to PageLoadStarting can veto the load by setting Cancel, and a veto is
-            // reported as a cancelled load.
+            // Subscribers to PageLoadStarting can veto the load by setting Cancel, and a veto
+            // cancels the browser's navigation and is reported as a cancelled load.
             if (OnPageLoadStarting(uri))
             {
+                e.Cancel = true;
                 OnPageLoadCancelled(uri);
                 _lastNavigationActionMode = NavigationMode.Forward;
                 IsNavigationInitiatedByTheUser = false;
@@ -591,12 +592,15 @@ namespace My3DBrowser.Controls
             }
             catch (Exception)
             {
-                // If the browser is not ready yet, the navigation is retried on Loaded. The
-                // handler is never removed, so it runs on every later Loaded as well.
-                BrowserControl.Loaded += delegate(object s, RoutedEventArgs e)
+                // If the browser is not ready yet, the navigation is retried on the next Loaded,
+                // once: the handler takes itself off.
+                RoutedEventHandler navigateWhenLoaded = null;
+                navigateWhenLoaded = delegate(object s, RoutedEventArgs e)
                 {
+                    BrowserControl.Loaded -= navigateWhenLoaded;
                     BrowserControl.Navigate(new Uri(uri, UriKind.Relative));
                 };
+                BrowserControl.Loaded += navigateWhenLoaded;
             }
         }
 
@@ -851,7 +855,7 @@ function AttachToLinks()
 
 		    if (links[idx].target.length > 0)
 		    {		
-			    links[idx].href = 'javascript:HandleOpenNewTab(\'' + links[idx].href + '\')';
+			    links[idx].href = 'javascript:HandleOpenNewTab(\'' + links[idx].href.replace(/%/g, '%25').replace(/'/g, ""\\'"") + '\')';
 			    links[idx].target = '';
 		    }
         }
@@ -1319,6 +1323,10 @@ ReplaceYoutubeEmbeds();
                                 }
                                 break;
                         }
+                    }
+                    finally
+                    {
+                        args.Result.Dispose();
                     }
 
                     FlurryHelper.BehaviorEvent(BehavioralEventTypes.ImageSaved, "Successful", successful ? "Yes" : "No");

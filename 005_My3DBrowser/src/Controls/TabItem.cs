@@ -338,9 +338,9 @@ namespace My3DBrowser.Controls
             if (IsSelectedTab)
             {
                 Messenger.Default.Send(new PageLoadCompletedMessage { Arguments = e });
-                // The URL-box flag is cleared only by events on the selected tab.
-                _isNavigationIssuedByUrlTextBox = false;
             }
+            // The URL-box flag ends with its load, in a background tab too.
+            _isNavigationIssuedByUrlTextBox = false;
         }
 
         void CurrentBrowserPageLoadCancelled(object sender, NavigationEventArgs e)
@@ -348,8 +348,8 @@ namespace My3DBrowser.Controls
             if (IsSelectedTab)
             {
                 Messenger.Default.Send(new PageLoadCancelledMessage { Arguments = e });
-                _isNavigationIssuedByUrlTextBox = false;
             }
+            _isNavigationIssuedByUrlTextBox = false;
         }
 
         void CurrentBrowserPageLoadStopped(object sender, NavigationEventArgs e)
@@ -357,8 +357,8 @@ namespace My3DBrowser.Controls
             if (IsSelectedTab)
             {
                 Messenger.Default.Send(new PageLoadStoppedMessage { Arguments = e });
-                _isNavigationIssuedByUrlTextBox = false;
             }
+            _isNavigationIssuedByUrlTextBox = false;
         }
 
         internal void NavigateOnceLoaded(string url, bool addToHistory)
@@ -501,18 +501,12 @@ namespace My3DBrowser.Controls
 
         private void ResurrectControl()
         {
-            // Initialize already attaches ControlLoaded and registers the resize handler, so the
-            // lines that follow add a second subscription to each.
+            // Initialize attaches ControlLoaded and registers the resize handler. The desktop mode
+            // messages that came while the tab had no control are made up for from the setting.
             Initialize(false, false);
+            IsDesktopModeWebEnabled = ApplicationSettingHelper.TryGetValueWithDefault<bool>("desktopModeWebEnabledSettings", false);
             _control.Width = BrowserController.TabsAreaWidth;
             _control.Height = BrowserController.TabsAreaHeight;
-            _control.Loaded += ControlLoaded;
-
-            Messenger.Default.Register<TabsAreaSizeChangedMessage>(this, (m) =>
-            {
-                _control.Width = m.NewWidth;
-                _control.Height = m.NewHeight;
-            });
 
             // Restoring a control costs memory, so the least recently used idle tab may be freed
             // in its place.

@@ -27,6 +27,7 @@ namespace My3DBrowser.Controls
         private VideoPlayerCommands _lastCommand;
 
         private bool _isVideoSuspended;
+        private bool _wasVideoPlayingWhenSuspended;
         private Uri _suspendedVideoPlayerStreamUri;
 
         /// <summary>
@@ -143,12 +144,20 @@ namespace My3DBrowser.Controls
                 _suspendedVideoPlayerStreamUri = VM.VideoURI;
             }
 
+            _wasVideoPlayingWhenSuspended = media.CurrentState == MediaElementState.Playing;
             this.Pause();
         }
 
+        /// <summary>
+        /// Only a video that was playing plays on; a paused one, or one that waits for the ad,
+        /// stays paused until it is started.
+        /// </summary>
         private void ApplicationHelper_ApplicationActivated(object sender, ApplicationActivatedEventArgs e)
         {
-            this.Start();
+            if (_wasVideoPlayingWhenSuspended)
+            {
+                this.Start();
+            }
         }
 
         private void HandleVideoRequestedMessage()
@@ -211,6 +220,9 @@ namespace My3DBrowser.Controls
                 return;
             }
 
+            // Taken off first, so a control that is loaded again handles each change once.
+            (System.Windows.Application.Current.RootVisual as PhoneApplicationFrame).OrientationChanged -= 
+                new EventHandler<OrientationChangedEventArgs>(VideoPlayerOrientationChanged);
             (System.Windows.Application.Current.RootVisual as PhoneApplicationFrame).OrientationChanged += 
                 new EventHandler<OrientationChangedEventArgs>(VideoPlayerOrientationChanged);
 

@@ -17,13 +17,13 @@ namespace My3DBrowser.Core
         {
             if (!isf.FileExists(filename) || replace)
             {
-                var stream = new StreamReader(Microsoft.Xna.Framework.TitleContainer.OpenStream(filename));
-                var file = isf.CreateFile(filename);
-                string text = stream.ReadToEnd();
-                byte[] bytes = Encoding.UTF8.GetBytes(text);
-                file.Write(bytes, 0, bytes.Length);
-                stream.Close();
-                file.Close();
+                using (var stream = new StreamReader(Microsoft.Xna.Framework.TitleContainer.OpenStream(filename)))
+                using (var file = isf.CreateFile(filename))
+                {
+                    string text = stream.ReadToEnd();
+                    byte[] bytes = Encoding.UTF8.GetBytes(text);
+                    file.Write(bytes, 0, bytes.Length);
+                }
             }
         }
 
@@ -34,33 +34,33 @@ namespace My3DBrowser.Core
         {
             if (!isf.FileExists(filename) || replace)
             {
-                var reader = new BinaryReader(Microsoft.Xna.Framework.TitleContainer.OpenStream(filename));
-                var file = isf.CreateFile(filename);
-                bool done = false;
-                long length = reader.BaseStream.Length;
-                int bufferSize = 512;
-                while (!done)
+                using (var reader = new BinaryReader(Microsoft.Xna.Framework.TitleContainer.OpenStream(filename)))
+                using (var file = isf.CreateFile(filename))
                 {
-                    // For a 1300-byte file this writes 512, 512 and then 276 bytes.
-                    if (length < 512)
+                    bool done = false;
+                    long length = reader.BaseStream.Length;
+                    int bufferSize = 512;
+                    while (!done)
                     {
-                        bufferSize = System.Convert.ToInt32(length);
-                        file.Write(reader.ReadBytes(bufferSize), 0, bufferSize);
-                    }
-                    else
-                    {
-                        file.Write(reader.ReadBytes(bufferSize), 0, bufferSize);
-                    }
-                    length -= 512;
-                    // An empty source file still takes the branch above once and writes zero
-                    // bytes.
-                    if (length <= 0)
-                    {
-                        done = true;
+                        // For a 1300-byte file this writes 512, 512 and then 276 bytes.
+                        if (length < 512)
+                        {
+                            bufferSize = System.Convert.ToInt32(length);
+                            file.Write(reader.ReadBytes(bufferSize), 0, bufferSize);
+                        }
+                        else
+                        {
+                            file.Write(reader.ReadBytes(bufferSize), 0, bufferSize);
+                        }
+                        length -= 512;
+                        // An empty source file still takes the branch above once and writes zero
+                        // bytes.
+                        if (length <= 0)
+                        {
+                            done = true;
+                        }
                     }
                 }
-                reader.Close();
-                file.Close();
             }
         }
     }

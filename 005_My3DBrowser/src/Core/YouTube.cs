@@ -49,7 +49,7 @@ namespace My3DBrowser.Core
                         strArray = reader.ReadLine().Split(new char[] { '&' });
                     }
                     // SingleOrDefault throws if the key appears twice, and the catch below then
-                    // reports that as a timeout.
+                    // reports that error.
                     var url_encoded_fmt_stream_map = (from value in strArray
                                                       where value.StartsWith("url_encoded_fmt_stream_map=")
                                                       select HttpUtility.UrlDecode(value.Replace("url_encoded_fmt_stream_map=", ""))).SingleOrDefault();
@@ -90,18 +90,19 @@ namespace My3DBrowser.Core
                         error = new KeyNotFoundException("YouTube restricted playback of this video");
                     }
                 }
-                catch (System.Exception)
+                catch (System.Exception exception)
                 {
-                    // Every failure here is reported as a connection timeout, aborts by the timer
-                    // included.
-                    error = new WebException("Connection timeout!");
+                    // A failed request is reported as a connection timeout, aborts by the timer
+                    // included; a response that cannot be read is reported with its own error.
+                    error = exception is WebException ? new WebException("Connection timeout!") : exception;
                 }
                 // The handler runs on the UI thread, and the sender it gets is null.
-                if (this.GetResolutionsForVideoCompleted != null)
+                var completed = this.GetResolutionsForVideoCompleted;
+                if (completed != null)
                 {
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
-                        GetResolutionsForVideoCompleted.Invoke(null, new VideoEventArgs(title, resolutions, error));
+                        completed.Invoke(null, new VideoEventArgs(title, resolutions, error));
                     });
                 }
             }, null);

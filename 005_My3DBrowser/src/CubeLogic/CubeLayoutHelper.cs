@@ -936,10 +936,10 @@ namespace My3DBrowser.CubeLogic
 
             if (rotationAxis == CubeAxes.X)
             {
-                TimeSpan useDuration = animDuration;
-                // A zero duration means "derive it from the angle"; an explicit non-zero duration
-                // is used as given.
-                if (useDuration.TotalSeconds == 0)
+                TimeSpan useDuration = useAnimation ? animDuration : TimeSpan.Zero;
+                // Without animation the faces jump (zero duration). Else a zero duration means
+                // "derive it from the angle"; an explicit non-zero duration is used as given.
+                if (useAnimation && useDuration.TotalSeconds == 0)
                 {
                     // Duration scales with the front face's travel over a 180-degree full turn and
                     // never drops below the minimum. For example, with a 1 s complete rotation,
@@ -970,8 +970,8 @@ namespace My3DBrowser.CubeLogic
             }
             else
             {
-                TimeSpan useDuration = animDuration;
-                if (useDuration.TotalSeconds == 0)
+                TimeSpan useDuration = useAnimation ? animDuration : TimeSpan.Zero;
+                if (useAnimation && useDuration.TotalSeconds == 0)
                 {
                     double duration = AbstractCompleteRotationDuration.TotalSeconds * (Math.Abs(mainProjection.RotationY - mainAngle) / 180d);
                     useDuration = TimeSpan.FromSeconds(Math.Max(duration, AbstractMinimumRotationDuration.TotalSeconds));

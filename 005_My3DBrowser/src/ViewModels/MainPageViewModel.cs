@@ -1212,11 +1212,11 @@ namespace My3DBrowser.ViewModels {
 
         private void CreateTile(string groupID, List<string> titles) {
             var bmp = CreateTileImage(titles);
-            var storage = IsolatedStorageFile.GetUserStoreForApplication();
 
             // Images for secondary Start tiles have to sit under /Shared/ShellContent, since the
             // shell only reads tile images from that folder. The group ID in the file name keeps
             // each pinned group's image apart.
+            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
             using (var stream = new IsolatedStorageFileStream("/Shared/ShellContent/" + groupID + ".jpg", System.IO.FileMode.OpenOrCreate, storage)) {
                 bmp.SaveJpeg(stream, bmp.PixelWidth, bmp.PixelHeight, 0, 100);
             }
