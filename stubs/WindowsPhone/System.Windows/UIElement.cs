@@ -1,4 +1,4 @@
-// Stand-in for Silverlight for Windows Phone: UIElement and FrameworkElement (element tree, DataContext, name scopes, Loaded; no drawing, no layout).
+// Stand-in for Silverlight for Windows Phone: UIElement and FrameworkElement (element tree, DataContext, name scopes, Loaded, Unloaded; no drawing, no layout).
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -198,6 +198,7 @@ namespace System.Windows
         public DependencyObject Parent => VisualParent;
 
         public event RoutedEventHandler Loaded;
+        public event RoutedEventHandler Unloaded;
         public event SizeChangedEventHandler SizeChanged;
         public event EventHandler LayoutUpdated;
 
@@ -238,6 +239,7 @@ namespace System.Windows
         }
 
         internal void RaiseLoaded() => Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+        internal void RaiseUnloaded() => Unloaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
 
         internal void RaiseSizeChangedOnce()
         {
@@ -252,7 +254,7 @@ namespace System.Windows
     /// <summary>
     /// Joining the live tree (under Application.RootVisual) queues one layout pass on the dispatcher:
     /// templates are applied (their parts join too), then Loaded, SizeChanged (once per element) and
-    /// LayoutUpdated are raised, parents before children.
+    /// LayoutUpdated are raised, parents before children. Leaving it raises Unloaded at once.
     /// </summary>
     internal static class LayoutManager
     {
@@ -261,10 +263,11 @@ namespace System.Windows
 
         internal static void SetLive(UIElement root, bool live)
         {
-            foreach (var e in root.SelfAndDescendants())
+            foreach (var e in root.SelfAndDescendants().ToList())
             {
                 e.IsLive = live;
                 if (live) pending.Add(e);
+                else (e as FrameworkElement)?.RaiseUnloaded();
             }
             if (live && !queued)
             {
