@@ -54,6 +54,58 @@ public class UiTests
     }
 
     [Fact]
+    public void SlideoutPanelOpenedAgainWhileSlidingOutSlidesBackIn()
+    {
+        var panel = new SlideoutPanel { Content = new TextBlock { Text = "menu" } };
+        Show(new Grid { Children = { panel } });
+        var states = VisualStateManager.GetVisualStateGroups((FrameworkElement)VisualTreeHelper.GetChild(panel, 0)).Single(g => g.Name == "ExpandState");
+        var button = Part<FrameworkElement>(panel, "PART_ExpandCollapseButton");
+        Host.Raise(button, "ManipulationStarted", new System.Windows.Input.ManipulationStartedEventArgs());
+        Host.Run(TimeSpan.FromMilliseconds(300));
+
+        Host.Raise(button, "ManipulationStarted", new System.Windows.Input.ManipulationStartedEventArgs()); // closes
+        Host.Raise(button, "ManipulationStarted", new System.Windows.Input.ManipulationStartedEventArgs()); // and opens before the slide-out ends
+        Host.Run(TimeSpan.FromMilliseconds(500));
+        Assert.Equal(PanelState.Expanded, panel.CurrentState);
+        Assert.Equal("ExpandState_Expanded", states.CurrentState.Name);
+        Assert.Equal(Visibility.Visible, Part<Grid>(panel, "PART_ContentContainer").Visibility);
+        Assert.Equal(0, ((TranslateTransform)Part<StackPanel>(panel, "PART_AnimationRoot").RenderTransform).Y);
+    }
+
+    /// <summary>Shows the element on a page, then shows another page; only a weak reference to it is kept.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    static WeakReference ShownThenLeft(Func<UIElement> create)
+    {
+        var element = create();
+        Show(new Grid { Children = { element } });
+        Show(new Grid());
+        return new WeakReference(element);
+    }
+
+    static bool Collected(WeakReference reference)
+    {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        return !reference.IsAlive;
+    }
+
+    [Fact]
+    public void SlideoutPanelTakesTheBackKeyOnlyWhileItsPageIsShown()
+    {
+        var panel = new SlideoutPanel { Content = new TextBlock { Text = "menu" } };
+        var page = Show(new Grid { Children = { panel } });
+        panel.CurrentState = PanelState.Expanded;
+        Show(new Grid());
+        Assert.False(SlideoutPanel.SendBackButton());
+        Show(page);
+        Assert.True(SlideoutPanel.SendBackButton());
+        Assert.Equal(PanelState.Collapsed, panel.CurrentState);
+
+        Assert.True(Collected(ShownThenLeft(() => new SlideoutPanel())));
+    }
+
+    [Fact]
     public void WatermarkedTextBoxShowsItsWatermarkOnlyWhileEmptyAndUnfocused()
     {
         var box = new WatermarkedTextBox { Watermark = "address" };

@@ -223,7 +223,6 @@ namespace SlideOutPanel
             // will result in closing N panels.
             for (int i = _openPanels.Count - 1; i >= 0; i--)
             {
-                // The list can hold collapsed panels, since the constructor registers every panel.
                 // Only panels that are expanded and opted in are chosen.
                 if (_openPanels[i].CloseOnBackButton && _openPanels[i].CurrentState == PanelState.Expanded)
                 {
@@ -270,8 +269,10 @@ namespace SlideOutPanel
             // The default style supplies the template whose part and state names are listed above.
             DefaultStyleKey = typeof(SlideoutPanel);
  
-            // Every panel is listed from construction on, so SendBackButton must filter by state.
-            RegisterPanel(this);
+            // An open panel is listed while it is in the live tree: it leaves the list with its page
+            // and comes back with it, so the list keeps no panel of a page that is gone.
+            Loaded += (s, e) => { if (CurrentState == PanelState.Expanded) RegisterPanel(this); };
+            Unloaded += (s, e) => UnregisterPanel(this);
         }
  
         ~SlideoutPanel()
@@ -526,6 +527,9 @@ namespace SlideOutPanel
         void sb_Completed(object sender, EventArgs e)
         {
             ((Storyboard)sender).Completed -= new EventHandler(sb_Completed);
+            // A panel opened again while it slid out stays shown.
+            if (CurrentState == PanelState.Expanded)
+                return;
             // Jumps to the collapsed visual state without transitions only after the slide-out has
             // finished, so the panel stays drawn while it moves off. AdjustPositions then re-reads
             // CurrentState and snaps the transform to its final resting place.
@@ -579,8 +583,11 @@ namespace SlideOutPanel
             }
  
             // Expanding only switches the visual state here. The slide itself starts from
-            // _expandStateGroup_CurrentStateChanged once the state is reached.
-            if (panelState == PanelState.Expanded)
+            // _expandStateGroup_CurrentStateChanged once the state is reached. While a collapse
+            // still slides out, the visual state is still Expanded and going to it raises no
+            // change, so the slide back in starts at once, from where the panel is.
+            if (panelState == PanelState.Expanded && (_expandStateGroup == null || _expandStateGroup.CurrentState == null ||
+                                                      _expandStateGroup.CurrentState.Name != STATE_EXPANDSTATE_EXPANDED))
             {
                 // While the expanded state's transition makes the content visible and layout
                 // settles, this handler keeps pinning the transform at the collapsed offset, so
