@@ -106,6 +106,12 @@ public class UiTests
     }
 
     [Fact]
+    public void AdPresenterIsLetGoOnceItsPageIsLeft()
+    {
+        Assert.True(Collected(ShownThenLeft(() => new AdPresenterControl())));
+    }
+
+    [Fact]
     public void WatermarkedTextBoxShowsItsWatermarkOnlyWhileEmptyAndUnfocused()
     {
         var box = new WatermarkedTextBox { Watermark = "address" };

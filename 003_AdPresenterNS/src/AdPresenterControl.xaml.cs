@@ -125,7 +125,10 @@ namespace AdPresenterNS
         {
             InitializeComponent();
 
-            Common.ApplicationHelper.ApplicationActivated += new EventHandler<Common.ApplicationActivatedEventArgs>(AdPresenterControlApplicationActivated);
+            // Listens for activation only while in the live tree, so the static event keeps no
+            // control that has left its page.
+            Loaded += (s, e) => Common.ApplicationHelper.ApplicationActivated += new EventHandler<Common.ApplicationActivatedEventArgs>(AdPresenterControlApplicationActivated);
+            Unloaded += (s, e) => Common.ApplicationHelper.ApplicationActivated -= new EventHandler<Common.ApplicationActivatedEventArgs>(AdPresenterControlApplicationActivated);
         }
 
         private void AdPresenterControlApplicationActivated(object sender, Common.ApplicationActivatedEventArgs e)
@@ -170,11 +173,11 @@ namespace AdPresenterNS
 
         void MsControl_ErrorOccurred(object sender, Microsoft.Advertising.AdErrorEventArgs e)
         {
-            // The flag reset, the analytics call and the state change all run inside the queued
-            // action, so they are queued in order with any refresh updates already waiting.
+            // The flag is reset at once, as AdRefreshed sets it, so a refresh that follows wins; the
+            // analytics call and the state change run inside the queued action.
+            _hasValidMSAdd = false;
             Dispatcher.BeginInvoke(() =>
                     {
-                        _hasValidMSAdd = false;
                         My3DBrowser.FlurryHelper.AdEvent(My3DBrowser.AdEventTypes.MSBannerFailed);
                         SetValidVisualState();
                     });
