@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Linq;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
@@ -165,6 +166,25 @@ namespace Tests
             updater.Execute();
             Assert.False(DBDataContext.VerifyDatabase(false));
             Assert.True(DBDataContext.VerifyDatabase(true));
+        }
+
+        [Fact]
+        public void ADatabaseFromBeforeTheLinkOptionsGetsTheirTable()
+        {
+            Store.DeleteFile("data.sdf");
+            new DatabaseBeforeLinkOptions().CreateDatabase();
+            var site = new Uri("http://news.example/");
+            Settings.TabManagementOptions_SetTabManagementOptions(SpecialSiteEntry.Create(site, TabManagementOptions.AlwaysOpenInNewTab));
+            Assert.Equal(TabManagementOptions.AlwaysOpenInNewTab, Settings.TabManagementOptions_GetOptionForPage(site));
+        }
+
+        private class DatabaseBeforeLinkOptions : DataContext
+        {
+            public Table<FavoritesEntry> Favorites;
+            public Table<HistoryEntry> History;
+            public Table<Tile> Tiles;
+
+            public DatabaseBeforeLinkOptions() : base("isostore:/data.sdf") { }
         }
 
         private static string[] FavouriteNames(bool fromDatabase)

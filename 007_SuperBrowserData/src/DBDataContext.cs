@@ -1,6 +1,7 @@
 using System.Data.Linq;
 using Microsoft.Phone.Data.Linq;
 using System;
+using System.Linq;
 using SuperBrowser.Data.Entities;
 using SuperBrowser.Data.Legacy;
 using Common;
@@ -54,10 +55,17 @@ namespace SuperBrowser.Data
             else
             {
                 DatabaseSchemaUpdater dbUpdater = db.CreateDatabaseSchemaUpdater();
-                // Existing databases get the SpecialSites table added if absent; Tiles is not
+                // Existing databases get the SpecialSites table added if absent; GetTable gives a
+                // table for any mapped type, so only a query on it shows it missing. Tiles is not
                 // checked on this path.
-                if (db.GetTable<SpecialSiteEntry>() == null)
+                try
+                {
+                    db.SpecialSites.Any();
+                }
+                catch (Exception)
+                {
                     dbUpdater.AddTable<SpecialSiteEntry>();
+                }
                 dbUpdater.Execute();
 
                 int schemaVersion = dbUpdater.DatabaseSchemaVersion;
