@@ -30,7 +30,7 @@ namespace SuperBrowser.Data
 
         public static bool VerifyDatabase(bool allowChanges)
         {
-            DBDataContext db = new DBDataContext();
+            using DBDataContext db = new DBDataContext();
             // A new database is only created when allowChanges is true; otherwise a missing file
             // reports failure.
             if (!db.DatabaseExists())
