@@ -157,4 +157,33 @@ public class UiTests
         Assert.Equal(Visibility.Visible, ((UIElement)presenter.FindName("FallbackAdBox")).Visibility);
         Assert.Equal(Visibility.Collapsed, ((UIElement)presenter.FindName("MsAdBox")).Visibility);
     }
+
+    public enum Steps { Step1, Step2 }
+
+    public class StepModel : ViewModelBase
+    {
+        [VisualStateGroup]
+        public Steps TutorialStep { get; set; }
+
+        /// <summary>Says that every property changed, as a null property name does.</summary>
+        public void RaiseAllChanged() => RaisePropertyChanged((string)null);
+    }
+
+    [Fact]
+    public void VSMChangerBehaviorWithoutVerboseInitializationFollowsEachDataContext()
+    {
+        var front = new TutorialLogic.General.Front();
+        Interaction.GetBehaviors(front).Add(new VSMChangerBehavior { VerboseInitialization = false });
+        front.DataContext = new StepModel { TutorialStep = Steps.Step2 };
+        front.DataContext = null;
+        Show(front);
+        var group = (VisualStateGroup)front.FindName("TutorialStep");
+
+        var model = new StepModel();
+        front.DataContext = model;
+        Assert.Equal("TutorialStep_Step1", group.CurrentState.Name);
+        model.TutorialStep = Steps.Step2;
+        model.RaiseAllChanged();
+        Assert.Equal("TutorialStep_Step2", group.CurrentState.Name);
+    }
 }

@@ -104,9 +104,6 @@ namespace My3DBrowser.Core
                         AssociatedObject.Loaded += (sender, args) =>
                           {
                               VerifyStates(localPropertyInfo);
-                              // Nothing else sets this flag, so Loaded handlers are added again on
-                              // every data context change until VerboseInitialization has let one
-                              // of them run.
                               _associatedObjectLoaded = true;
                           };
                     }
@@ -126,6 +123,7 @@ namespace My3DBrowser.Core
                 AssociatedObject.Loaded += (sender, args) =>
                     {
                         InitializeStates();
+                        _associatedObjectLoaded = true;
                     };
             }
 
@@ -133,6 +131,8 @@ namespace My3DBrowser.Core
 
         private void InitializeStates()
         {
+            // A Loaded handler of an earlier data context may run after it was replaced by none.
+            if (null == _vsGroups) return;
             foreach (string groupName in _vsGroups.Keys)
             {
                 PerformTransitionForGroup(groupName, PlayInitialTransitions);
@@ -188,6 +188,13 @@ namespace My3DBrowser.Core
         {
             string propertyName = args.PropertyName;
 
+            // A null or empty name says that every property changed.
+            if (string.IsNullOrEmpty(propertyName))
+            {
+                foreach (string groupName in _vsGroups.Keys)
+                    PerformTransitionForGroup(groupName, true);
+                return;
+            }
             if (!_vsGroups.ContainsKey(propertyName)) return;
             PerformTransitionForGroup(propertyName, true);
 
@@ -263,8 +270,8 @@ namespace My3DBrowser.Core
                 }
                 _vsGroups = null;
             }
-            // Assigning the property reruns initialization and rebuilds _vsGroups for the new
-            // context.
+            // Assigning the property reruns initialization and rebuilds _vsGroups for a new
+            // notifying context; without one, _vsGroups stays null.
             AssociatedDataContext = AssociatedObject.DataContext as INotifyPropertyChanged;
             if (null != AssociatedDataContext)
                 AssociatedDataContext.PropertyChanged += AssociatedDataContextPropertyChanged;
