@@ -186,4 +186,25 @@ public class UiTests
         model.RaiseAllChanged();
         Assert.Equal("TutorialStep_Step2", group.CurrentState.Name);
     }
+
+    [Fact]
+    public void OrientationToStateBehaviorIsLetGoOfByTheFrameWhenDetached()
+    {
+        Assert.NotNull(AppTests.Page); // the app's frame is the root visual
+        var behavior = AttachAndDetachOrientationBehavior();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        Assert.False(behavior.IsAlive);
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    static WeakReference AttachAndDetachOrientationBehavior()
+    {
+        var control = new UserControl();
+        var behavior = new OrientationToStateBehavior();
+        Interaction.GetBehaviors(control).Add(behavior);
+        Host.Run(TimeSpan.FromMilliseconds(30));
+        Interaction.GetBehaviors(control).Remove(behavior);
+        return new WeakReference(behavior);
+    }
 }

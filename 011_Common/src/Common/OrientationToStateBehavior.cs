@@ -20,6 +20,14 @@ namespace Common
             InitWhenReady();
         }
 
+        protected override void OnDetaching()
+        {
+            base.OnDetaching();
+            var main = System.Windows.Application.Current.RootVisual as PhoneApplicationFrame;
+            if (null != main)
+                main.OrientationChanged -= MainOnOrientationChanged;
+        }
+
         /// <summary>
         /// RootVisual may not yet be a frame while attaching, so the check is re-queued on the
         /// dispatcher until it is. This retries indefinitely if it never becomes one.
