@@ -178,9 +178,10 @@ namespace My3DBrowser.Core
             _dummyFwe.SetBinding(DummyFrameworkElement.DataContextWatcherProperty, binding);
 
             // are we too late for associated object's initial data context value?
-            if (AssociatedObject.DataContext is INotifyPropertyChanged)
+            if (null == AssociatedDataContext && AssociatedObject.DataContext is INotifyPropertyChanged)
             {
                 AssociatedDataContext = (INotifyPropertyChanged)AssociatedObject.DataContext;
+                AssociatedDataContext.PropertyChanged += AssociatedDataContextPropertyChanged;
             }
         }
 
