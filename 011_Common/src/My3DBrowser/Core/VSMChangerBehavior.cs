@@ -284,7 +284,10 @@ namespace My3DBrowser.Core
             if (null != AssociatedDataContext)
             {
                 AssociatedDataContext.PropertyChanged -= AssociatedDataContextPropertyChanged;
+                foreach (var vsGroup in _vsGroups.Values.Where(g => g.CallBackWiredUp))
+                    vsGroup.VisualStateGroup.CurrentStateChanged -= StateGroupOnCurrentStateChanged;
             }
+            _dummyFwe.DataContextWatcherChanged -= DummyFweDataContextChangedEvt;
             _dummyFwe = null;
         }
 
