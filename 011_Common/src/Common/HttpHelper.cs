@@ -153,15 +153,15 @@ namespace Common
             {
                 request.BeginGetResponse((result) =>
                         {
+                            HttpWebResponse response = null;
                             try
                             {
-                                HttpWebResponse response = request.EndGetResponse(result) as HttpWebResponse;
-                                callbackAction.Invoke(response);
+                                response = request.EndGetResponse(result) as HttpWebResponse;
                             }
                             catch
                             {
-                                callbackAction.Invoke(null);
                             }
+                            callbackAction.Invoke(response);
                         }, null);
             }
 
