@@ -118,6 +118,14 @@ namespace Tests
         }
 
         [Fact]
+        public void ATileIdIsReadFromTheQueryOfItsLink()
+        {
+            var id = Guid.NewGuid();
+            ShellTile.Create(new Uri("http://tiles.example/?" + id), new StandardTileData());
+            Assert.Equal(id, TilesCommon.TilesStore.GetTileID(ShellTile.ActiveTiles.Last()));
+        }
+
+        [Fact]
         public void OldDataIsImportedOnTheFirstStartAndPurged()
         {
             Store.DeleteFile("data.sdf");

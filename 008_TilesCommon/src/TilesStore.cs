@@ -84,9 +84,9 @@ namespace TilesCommon
                 {
                     UriBuilder uriBuilder = new UriBuilder(tile.NavigationUri);
                     Guid id;
-                    // The whole query string must parse as a Guid; any extra parameter fails and
-                    // yields Guid.Empty.
-                    if (Guid.TryParse(uriBuilder.Query, out id))
+                    // The whole query string after its '?' must parse as a Guid; any extra
+                    // parameter fails and yields Guid.Empty.
+                    if (Guid.TryParse(uriBuilder.Query.TrimStart('?'), out id))
                     {
                         return id;
                     }
