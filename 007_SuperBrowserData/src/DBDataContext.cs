@@ -1,6 +1,7 @@
 using System.Data.Linq;
 using Microsoft.Phone.Data.Linq;
 using System;
+using System.Linq;
 using SuperBrowser.Data.Entities;
 using SuperBrowser.Data.Legacy;
 using Common;
@@ -29,7 +30,7 @@ namespace SuperBrowser.Data
 
         public static bool VerifyDatabase(bool allowChanges)
         {
-            DBDataContext db = new DBDataContext();
+            using DBDataContext db = new DBDataContext();
             // A new database is only created when allowChanges is true; otherwise a missing file
             // reports failure.
             if (!db.DatabaseExists())
@@ -54,10 +55,17 @@ namespace SuperBrowser.Data
             else
             {
                 DatabaseSchemaUpdater dbUpdater = db.CreateDatabaseSchemaUpdater();
-                // Existing databases get the SpecialSites table added if absent; Tiles is not
+                // Existing databases get the SpecialSites table added if absent; GetTable gives a
+                // table for any mapped type, so only a query on it shows it missing. Tiles is not
                 // checked on this path.
-                if (db.GetTable<SpecialSiteEntry>() == null)
+                try
+                {
+                    db.SpecialSites.Any();
+                }
+                catch (Exception)
+                {
                     dbUpdater.AddTable<SpecialSiteEntry>();
+                }
                 dbUpdater.Execute();
 
                 int schemaVersion = dbUpdater.DatabaseSchemaVersion;
