@@ -246,23 +246,26 @@ public class UiTests
     }
 
     [Fact]
-    public void OrientationToStateBehaviorIsLetGoOfByTheFrameWhenDetached()
+    public void OrientationToStateBehaviorIsLetGoOfByTheFrameOnceItsPageIsLeftOrItIsDetached()
     {
-        Assert.NotNull(AppTests.Page); // the app's frame is the root visual
-        var behavior = AttachAndDetachOrientationBehavior();
-        GC.Collect();
-        GC.WaitForPendingFinalizers();
-        Assert.False(behavior.IsAlive);
+        var page = (Panel)AppTests.Page.Content; // the app's frame is the root visual
+        Assert.True(Collected(OrientationBehaviorOf(control =>
+        {
+            page.Children.Add(control);
+            Host.Run(TimeSpan.FromMilliseconds(30));
+            page.Children.Remove(control);
+        })));
+        Assert.True(Collected(OrientationBehaviorOf(control => Interaction.GetBehaviors(control).RemoveAt(0))));
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    static WeakReference AttachAndDetachOrientationBehavior()
+    static WeakReference OrientationBehaviorOf(Action<UserControl> leave)
     {
         var control = new UserControl();
         var behavior = new OrientationToStateBehavior();
         Interaction.GetBehaviors(control).Add(behavior);
         Host.Run(TimeSpan.FromMilliseconds(30));
-        Interaction.GetBehaviors(control).Remove(behavior);
+        leave(control);
         return new WeakReference(behavior);
     }
 }

@@ -17,12 +17,28 @@ namespace Common
         {
             base.OnAttached();
 
+            // The frame's handler is taken off while the control is out of the live tree (its
+            // page navigated from) and put back when it is loaded again.
+            AssociatedObject.Loaded += AssociatedObjectLoaded;
+            AssociatedObject.Unloaded += AssociatedObjectUnloaded;
             InitWhenReady();
         }
 
         protected override void OnDetaching()
         {
             base.OnDetaching();
+            AssociatedObject.Loaded -= AssociatedObjectLoaded;
+            AssociatedObject.Unloaded -= AssociatedObjectUnloaded;
+            AssociatedObjectUnloaded(null, null);
+        }
+
+        private void AssociatedObjectLoaded(object sender, RoutedEventArgs e)
+        {
+            InitWhenReady();
+        }
+
+        private void AssociatedObjectUnloaded(object sender, RoutedEventArgs e)
+        {
             var main = System.Windows.Application.Current.RootVisual as PhoneApplicationFrame;
             if (null != main)
                 main.OrientationChanged -= MainOnOrientationChanged;
@@ -39,6 +55,7 @@ namespace Common
                 var main = System.Windows.Application.Current.RootVisual as PhoneApplicationFrame;
                 if (null != main)
                 {
+                    main.OrientationChanged -= MainOnOrientationChanged;
                     main.OrientationChanged += MainOnOrientationChanged;
                     SetState(main.Orientation);
                 }
