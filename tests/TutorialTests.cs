@@ -65,7 +65,7 @@ public class TutorialTests
         if (Application.Current == null) new Application();
         var dir = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(dir, "My3DBrowser.csproj"))) dir = Path.GetDirectoryName(dir);
-        var app = XDocument.Load(Path.Combine(dir, "005_My3DBrowser/src/App.xaml")).Root;
+        var app = XDocument.Load(Path.Combine(dir, "My3DBrowser/App.xaml")).Root;
         XamlLoader.LoadDictionary(Application.Current.Resources, app.Element(app.Name.Namespace + "Application.Resources"));
     }
 
