@@ -136,7 +136,7 @@ namespace TutorialLogic
                 case CubeSide.Front:
                     // Enables top edge manipulation for this request only, then clears the flag so
                     // later requests send it disabled.
-                    if ((int)TutorialStep == 0)
+                    if (TutorialStep == EdgeGrabTutorialSteps.None)
                     {
                         TutorialStep = EdgeGrabTutorialSteps.Step1;
                         uiSettings.TopManipulationEnabled = true;
