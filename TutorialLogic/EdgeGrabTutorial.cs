@@ -77,13 +77,13 @@ namespace TutorialLogic
                 AllowFlick = false
             };
 
-            _frontOverlay = new global::TutorialLogic.EdgeGrab.Front();
+            _frontOverlay = new EdgeGrab.Front();
             _frontOverlay.DataContext = this;
             // Spans four rows of the front panel's grid so it is not confined to one row.
             Grid.SetRowSpan(_frontOverlay, 4);
             frontSide.Children.Add(_frontOverlay);
 
-            _topOverlay = new global::TutorialLogic.EdgeGrab.Top();
+            _topOverlay = new EdgeGrab.Top();
             _topOverlay.DataContext = this;
             topSide.Children.Add(_topOverlay);
         }
