@@ -60,7 +60,7 @@ namespace TutorialLogic
         /// <summary>
         /// Set by the first Back press in Step2; cleared on reaching Step3.
         /// </summary>
-        private bool backKeyPending = false;
+        private bool backKeyLetThrough = false;
 
         internal override void Initialize(Panel frontSide, Panel topSide, Panel leftSide, Panel rightSide, Panel bottomSide, Panel globalSide)
         {
@@ -148,7 +148,7 @@ namespace TutorialLogic
                         TutorialStep = EdgeGrabTutorialSteps.Step3;
                         // Back handling returns to the quit dialog once the user is back on the
                         // front face.
-                        backKeyPending = false;
+                        backKeyLetThrough = false;
                     }
                     break;
                 case CubeSide.Top:
@@ -184,9 +184,9 @@ namespace TutorialLogic
         {
             // The first Back in Step2 is left to the host by returning false; later presses ask
             // whether to quit.
-            if (TutorialStep == EdgeGrabTutorialSteps.Step2 && !backKeyPending)
+            if (TutorialStep == EdgeGrabTutorialSteps.Step2 && !backKeyLetThrough)
             {
-                backKeyPending = true;
+                backKeyLetThrough = true;
                 return false;
             }
 
