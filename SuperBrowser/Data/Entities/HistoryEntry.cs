@@ -104,8 +104,7 @@ namespace SuperBrowser.Data.Entities
         public static HistoryEntry Create(Uri target)
         {
             // Date is stamped with local time at creation; Target also sets Url.
-            var c = new HistoryEntry() { Date = DateTime.Now, Target = target };
-            return c;
+            return new HistoryEntry() { Date = DateTime.Now, Target = target };
         }
     }
     
