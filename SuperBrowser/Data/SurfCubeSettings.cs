@@ -95,7 +95,7 @@ namespace SuperBrowser.Data
 
         public void LoadData(bool tryLoadSessionData)
         {
-            var settings = ApplicationSettingHelper.TryGetValueWithDefault("applicationTabStateKey", new ApplicationTabStateObject());
+            var settings = ApplicationSettingHelper.TryGetValueWithDefault(IsoStoreStrings.applicationTabStateKey, new ApplicationTabStateObject());
 
             LastOpenTabs.Clear();
             LastActiveTab = null;
@@ -137,7 +137,7 @@ namespace SuperBrowser.Data
                 state.ActiveTab = LastActiveTab;
                 state.Tabs = LastOpenTabs;
             }
-            ApplicationSettingHelper.AddOrUpdateValue("applicationTabStateKey", state);
+            ApplicationSettingHelper.AddOrUpdateValue(IsoStoreStrings.applicationTabStateKey, state);
         }
 
         public void History_LoadAll(DBDataContext ctx = null)
@@ -492,12 +492,12 @@ namespace SuperBrowser.Data
         {
             // Once counted, later calls in the same run return the stored value without
             // incrementing, so one app start counts one time however often this is called.
-            int counter = ApplicationSettingHelper.TryGetValueWithDefault("applicationStartCounter-2.2", 0);
+            int counter = ApplicationSettingHelper.TryGetValueWithDefault(IsoStoreStrings.applicationStartCounterKey, 0);
             if (_counterAlreadySet)
                 return counter;
 
             counter++;
-            ApplicationSettingHelper.AddOrUpdateValue("applicationStartCounter-2.2", counter);
+            ApplicationSettingHelper.AddOrUpdateValue(IsoStoreStrings.applicationStartCounterKey, counter);
             _counterAlreadySet = true;
 
             return counter;
