@@ -194,9 +194,9 @@ namespace SuperBrowser.Data
 
                 // The list is matched on Target while the database was queried on Url; the matched
                 // list item is removed so the entry reappears only once, at the top.
-                HistoryEntry firstOrDefault = HistoryEntries.Where(e => e.Target == entry.Target).LastOrDefault();
-                if (firstOrDefault != null)
-                    HistoryEntries.Remove(firstOrDefault);
+                HistoryEntry listEntry = HistoryEntries.Where(e => e.Target == entry.Target).LastOrDefault();
+                if (listEntry != null)
+                    HistoryEntries.Remove(listEntry);
 
                 if (oldHistoryEntry == null)
                 {
@@ -267,9 +267,9 @@ namespace SuperBrowser.Data
 
                 // Any list entry with the same Target is dropped before the insert, so adding an
                 // existing favourite moves it to its sorted place instead of listing it twice.
-                FavoritesEntry firstOrDefault = FavoritesEntries.Where(e => e.Target == entry.Target).LastOrDefault();
-                if (firstOrDefault != null)
-                    FavoritesEntries.Remove(firstOrDefault);
+                FavoritesEntry listEntry = FavoritesEntries.Where(e => e.Target == entry.Target).LastOrDefault();
+                if (listEntry != null)
+                    FavoritesEntries.Remove(listEntry);
 
                 if (oldFavoritesEntry == null)
                 {
@@ -302,9 +302,9 @@ namespace SuperBrowser.Data
                     oldFavoritesEntry = q.First();
                 }
 
-                FavoritesEntry firstOrDefault = FavoritesEntries.Where(e => e.Target == entry.Target).LastOrDefault();
-                if (firstOrDefault != null)
-                    FavoritesEntries.Remove(firstOrDefault);
+                FavoritesEntry listEntry = FavoritesEntries.Where(e => e.Target == entry.Target).LastOrDefault();
+                if (listEntry != null)
+                    FavoritesEntries.Remove(listEntry);
 
                 if (oldFavoritesEntry != null)
                     ctx.Favorites.DeleteOnSubmit(oldFavoritesEntry);
@@ -329,11 +329,11 @@ namespace SuperBrowser.Data
 
                 // The list entry and the database row are updated separately, so either may be
                 // missing without the other failing.
-                FavoritesEntry firstOrDefault = FavoritesEntries.Where(e => e.Target == entry.Target).LastOrDefault();
-                if (firstOrDefault != null)
+                FavoritesEntry listEntry = FavoritesEntries.Where(e => e.Target == entry.Target).LastOrDefault();
+                if (listEntry != null)
                 {
-                    firstOrDefault.Name = entry.Name;
-                    firstOrDefault.Target = entry.Target;
+                    listEntry.Name = entry.Name;
+                    listEntry.Target = entry.Target;
                 }
                 if (oldFavoritesEntry != null)
                 {
