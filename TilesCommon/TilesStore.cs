@@ -39,7 +39,7 @@ namespace TilesCommon
                     SetAllIsPinned();
                     // Handlers run only after the initial load, so rows copied from the table are
                     // not inserted again; each add or remove is queued and submitted at once.
-                    _tiles.CollectionChanged += new NotifyCollectionChangedEventHandler((object sender, NotifyCollectionChangedEventArgs args) =>
+                    _tiles.CollectionChanged += (sender, args) =>
                     {
                         if (args.NewItems != null)
                         {
@@ -50,7 +50,7 @@ namespace TilesCommon
                             DC.Tiles.DeleteAllOnSubmit(args.OldItems.Cast<Tile>());
                         }
                         SubmitChanges();
-                    });
+                    };
                 }
                 return _tiles;
             }
