@@ -91,7 +91,7 @@ namespace My3DBrowser
 		// tutorial props 
 		private bool _isTutorialRunning;
 		private bool _isTutorialMandatory;
-		private object _tutorialController;
+		private TutorialController _tutorialController;
 
 		private CubeFace _preTutorialCubeFace = CubeFace.None;
 		private SupportedPageOrientation _supportedOrientationBeforeTutorial = SupportedPageOrientation.PortraitOrLandscape;
@@ -1366,7 +1366,7 @@ namespace My3DBrowser
 			// new tutorial saves it.
 			if (_isTutorialRunning)
 			{
-				((TutorialController)_tutorialController).EndTutorial();
+				_tutorialController.EndTutorial();
 
 			}
 
@@ -1407,15 +1407,15 @@ namespace My3DBrowser
 			BrowserController.Default.ActiveTab.Hide();
 
 			_tutorialController = new TutorialController(type, frontSide, topSide, leftSide, rightSide, bottomSide, ContentPanel);
-			((TutorialController)_tutorialController).TutorialEnded += Tutorial_TutorialEnded;
-			((TutorialController)_tutorialController).SideRequested += Tutorial_SideRequested;
-			((TutorialController)_tutorialController).TutorialStepChanged += Tutorial_TutorialStepChanged;
-			((TutorialController)_tutorialController).UISettingsChangeRequested += Tutorial_UISettingsChangeRequested;
+			_tutorialController.TutorialEnded += Tutorial_TutorialEnded;
+			_tutorialController.SideRequested += Tutorial_SideRequested;
+			_tutorialController.TutorialStepChanged += Tutorial_TutorialStepChanged;
+			_tutorialController.UISettingsChangeRequested += Tutorial_UISettingsChangeRequested;
 
 			// The flag is set before StartTutorial so events raised while it starts are routed to
 			// the tutorial.
 			_isTutorialRunning = true;
-			((TutorialController)_tutorialController).StartTutorial();
+			_tutorialController.StartTutorial();
 		}
 
 		private void ResetUIAfterTutorial()
@@ -1545,15 +1545,15 @@ namespace My3DBrowser
 				switch (newFace)
 				{
 					case CubeFace.Front:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Front);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Front);
 					case CubeFace.Left:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Left);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Left);
 					case CubeFace.Right:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Right);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Right);
 					case CubeFace.Bottom:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Bottom);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Bottom);
 					case CubeFace.Top:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Top);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Top);
 
 				}
 			}
@@ -1562,27 +1562,27 @@ namespace My3DBrowser
 
 		private bool HandleDeviceFlickForTutorial(FlickDirection direction)
 		{
-			return _isTutorialRunning && _tutorialController != null && ((TutorialController)_tutorialController).HandleDeviceFlick(direction);
+			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleDeviceFlick(direction);
 		}
 
 		private bool HandleBackKeyForTutorial()
 		{
-			return _isTutorialRunning && _tutorialController != null && ((TutorialController)_tutorialController).HandleBackKeyPress();
+			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleBackKeyPress();
 		}
 		private bool IsJoyRotationAllowedForTutorial(CubeAxes _joyRotationAxis, double _joyRotationSpeed)
 		{
 			// The axis is matched to RotateAxis by name, ignoring case, so both enums must keep
 			// matching member names.
-			return !_isTutorialRunning || _tutorialController == null || ((TutorialController)_tutorialController).IsJoyRotationAllowed((RotateAxis)Enum.Parse(typeof(RotateAxis), _joyRotationAxis.ToString(), true), _joyRotationSpeed);
+			return !_isTutorialRunning || _tutorialController == null || _tutorialController.IsJoyRotationAllowed((RotateAxis)Enum.Parse(typeof(RotateAxis), _joyRotationAxis.ToString(), true), _joyRotationSpeed);
 		}
 
 		private bool HandleJoystickTapForTutorial()
 		{
-			return _isTutorialRunning && _tutorialController != null && ((TutorialController)_tutorialController).HandleJoystickTapForTutorial();
+			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleJoystickTapForTutorial();
 		}
 		private bool HandleJoystickFlickForTutorial(FlickDirection direction)
 		{
-			return _isTutorialRunning && _tutorialController != null && ((TutorialController)_tutorialController).HandleJoystickFlickForTutorial(direction);
+			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleJoystickFlickForTutorial(direction);
 		}
 
 
