@@ -1569,11 +1569,11 @@ namespace My3DBrowser
 		{
 			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleBackKeyPress();
 		}
-		private bool IsJoyRotationAllowedForTutorial(CubeAxes _joyRotationAxis, double _joyRotationSpeed)
+		private bool IsJoyRotationAllowedForTutorial(CubeAxes axis, double speed)
 		{
 			// The axis is matched to RotateAxis by name, ignoring case, so both enums must keep
 			// matching member names.
-			return !_isTutorialRunning || _tutorialController == null || _tutorialController.IsJoyRotationAllowed((RotateAxis)Enum.Parse(typeof(RotateAxis), _joyRotationAxis.ToString(), true), _joyRotationSpeed);
+			return !_isTutorialRunning || _tutorialController == null || _tutorialController.IsJoyRotationAllowed((RotateAxis)Enum.Parse(typeof(RotateAxis), axis.ToString(), true), speed);
 		}
 
 		private bool HandleJoystickTapForTutorial()
