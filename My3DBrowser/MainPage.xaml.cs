@@ -835,9 +835,8 @@ namespace My3DBrowser
 			
 		}
 
-		private void Cancel3DPageLoad(System.Windows.Point origin)
+		private void Cancel3DPageLoad(Point manipulationOrigin)
 		{
-			Point manipulationOrigin = origin;
 			_isLoadingAnimationCancelled = true;
 
 			// A tap in the upper third goes to the top face. With a height of 800 that means Y
