@@ -1680,7 +1680,7 @@ namespace My3DBrowser
 				// Once video stops, a temporary hide no longer applies and the ad returns to
 				// normal layout.
 				_adTempHidden = false;
-				_adControl.RenderTransform = (Transform)null;
+				_adControl.RenderTransform = null;
 				_adControl.Opacity = 1;
 				_adControl.IsHitTestVisible = true;
 				_adControl.SetValue(Canvas.ZIndexProperty, 0);
