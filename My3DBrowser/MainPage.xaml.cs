@@ -726,7 +726,7 @@ namespace My3DBrowser
 			}
 
 			// From here the key is consumed. The checks run in priority order (slide-out panel,
-			// share mode, context menu, ad, video, joystick edit, tutorial, then the cube face)
+			// tilt surprise, context menu, ad, video, joystick edit, tutorial, then the cube face)
 			// and the first match wins.
 			e.Cancel = true;
 
@@ -1808,7 +1808,7 @@ namespace My3DBrowser
 
 		private void SetAppBar()
 		{
-			// The app bar shows only on the front face with no video, tutorial or share mode. The
+			// The app bar shows only on the front face with no video, tutorial or tilt surprise. The
 			// placeholder stays visible while an ad is shown so the layout keeps its space.
 			if (VM.IsAppBarEnabled == false || _cubeActiveFace != CubeFace.Front ||
 				(MainPageViewModel.Instance.VideoPlayerVSG != VideoPlayerState.Hidden) ||
@@ -1959,7 +1959,7 @@ namespace My3DBrowser
 		}
 		#endregion
 
-		#region Share-Play-Post (SPP) Code
+		#region Sensor plane projection (SPP) Code
 
 		bool IsSPPActive
 		{
@@ -1975,7 +1975,7 @@ namespace My3DBrowser
 				{
 					SPPBehavior.IsEnabled = true;
 					SPPModeInstructions.Visibility = Visibility.Visible;
-					// Share mode stores its restore state in the same fields as the tutorial, so
+					// The tilt surprise stores its restore state in the same fields as the tutorial, so
 					// DeactivateSPP can reuse ResetUIAfterTutorial.
 					_isFlickDetectionEnabledPreTutorial = _isFlickDetectionEnabled;
 					_isFlickDetectionEnabled = false;
