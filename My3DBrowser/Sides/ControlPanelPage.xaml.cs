@@ -103,7 +103,7 @@ namespace My3DBrowser.Sides
 		{
 			get
 			{
-				return DataContext != null ? DataContext as MainPageViewModel : null;
+				return DataContext as MainPageViewModel;
 			}
 		}
 
