@@ -91,7 +91,7 @@ namespace My3DBrowser
 		// tutorial props 
 		private bool _isTutorialRunning;
 		private bool _isTutorialMandatory;
-		private object _tutorialController;
+		private TutorialController _tutorialController;
 
 		private CubeFace _preTutorialCubeFace = CubeFace.None;
 		private SupportedPageOrientation _supportedOrientationBeforeTutorial = SupportedPageOrientation.PortraitOrLandscape;
@@ -726,7 +726,7 @@ namespace My3DBrowser
 			}
 
 			// From here the key is consumed. The checks run in priority order (slide-out panel,
-			// share mode, context menu, ad, video, joystick edit, tutorial, then the cube face)
+			// tilt surprise, context menu, ad, video, joystick edit, tutorial, then the cube face)
 			// and the first match wins.
 			e.Cancel = true;
 
@@ -835,9 +835,8 @@ namespace My3DBrowser
 			
 		}
 
-		private void Cancel3DPageLoad(System.Windows.Point origin)
+		private void Cancel3DPageLoad(Point manipulationOrigin)
 		{
-			Point manipulationOrigin = origin;
 			_isLoadingAnimationCancelled = true;
 
 			// A tap in the upper third goes to the top face. With a height of 800 that means Y
@@ -1366,7 +1365,7 @@ namespace My3DBrowser
 			// new tutorial saves it.
 			if (_isTutorialRunning)
 			{
-				((TutorialController)_tutorialController).EndTutorial();
+				_tutorialController.EndTutorial();
 
 			}
 
@@ -1407,15 +1406,15 @@ namespace My3DBrowser
 			BrowserController.Default.ActiveTab.Hide();
 
 			_tutorialController = new TutorialController(type, frontSide, topSide, leftSide, rightSide, bottomSide, ContentPanel);
-			((TutorialController)_tutorialController).TutorialEnded += Tutorial_TutorialEnded;
-			((TutorialController)_tutorialController).SideRequested += Tutorial_SideRequested;
-			((TutorialController)_tutorialController).TutorialStepChanged += Tutorial_TutorialStepChanged;
-			((TutorialController)_tutorialController).UISettingsChangeRequested += Tutorial_UISettingsChangeRequested;
+			_tutorialController.TutorialEnded += Tutorial_TutorialEnded;
+			_tutorialController.SideRequested += Tutorial_SideRequested;
+			_tutorialController.TutorialStepChanged += Tutorial_TutorialStepChanged;
+			_tutorialController.UISettingsChangeRequested += Tutorial_UISettingsChangeRequested;
 
 			// The flag is set before StartTutorial so events raised while it starts are routed to
 			// the tutorial.
 			_isTutorialRunning = true;
-			((TutorialController)_tutorialController).StartTutorial();
+			_tutorialController.StartTutorial();
 		}
 
 		private void ResetUIAfterTutorial()
@@ -1545,15 +1544,15 @@ namespace My3DBrowser
 				switch (newFace)
 				{
 					case CubeFace.Front:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Front);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Front);
 					case CubeFace.Left:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Left);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Left);
 					case CubeFace.Right:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Right);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Right);
 					case CubeFace.Bottom:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Bottom);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Bottom);
 					case CubeFace.Top:
-						return ((TutorialController)_tutorialController).HandleActiveFaceChange(CubeSide.Top);
+						return _tutorialController.HandleActiveFaceChange(CubeSide.Top);
 
 				}
 			}
@@ -1562,27 +1561,27 @@ namespace My3DBrowser
 
 		private bool HandleDeviceFlickForTutorial(FlickDirection direction)
 		{
-			return _isTutorialRunning && _tutorialController != null && ((TutorialController)_tutorialController).HandleDeviceFlick(direction);
+			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleDeviceFlick(direction);
 		}
 
 		private bool HandleBackKeyForTutorial()
 		{
-			return _isTutorialRunning && _tutorialController != null && ((TutorialController)_tutorialController).HandleBackKeyPress();
+			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleBackKeyPress();
 		}
-		private bool IsJoyRotationAllowedForTutorial(CubeAxes _joyRotationAxis, double _joyRotationSpeed)
+		private bool IsJoyRotationAllowedForTutorial(CubeAxes axis, double speed)
 		{
 			// The axis is matched to RotateAxis by name, ignoring case, so both enums must keep
 			// matching member names.
-			return !_isTutorialRunning || _tutorialController == null || ((TutorialController)_tutorialController).IsJoyRotationAllowed((RotateAxis)Enum.Parse(typeof(RotateAxis), _joyRotationAxis.ToString(), true), _joyRotationSpeed);
+			return !_isTutorialRunning || _tutorialController == null || _tutorialController.IsJoyRotationAllowed((RotateAxis)Enum.Parse(typeof(RotateAxis), axis.ToString(), true), speed);
 		}
 
 		private bool HandleJoystickTapForTutorial()
 		{
-			return _isTutorialRunning && _tutorialController != null && ((TutorialController)_tutorialController).HandleJoystickTapForTutorial();
+			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleJoystickTapForTutorial();
 		}
 		private bool HandleJoystickFlickForTutorial(FlickDirection direction)
 		{
-			return _isTutorialRunning && _tutorialController != null && ((TutorialController)_tutorialController).HandleJoystickFlickForTutorial(direction);
+			return _isTutorialRunning && _tutorialController != null && _tutorialController.HandleJoystickFlickForTutorial(direction);
 		}
 
 
@@ -1681,7 +1680,7 @@ namespace My3DBrowser
 				// Once video stops, a temporary hide no longer applies and the ad returns to
 				// normal layout.
 				_adTempHidden = false;
-				_adControl.RenderTransform = (Transform)null;
+				_adControl.RenderTransform = null;
 				_adControl.Opacity = 1;
 				_adControl.IsHitTestVisible = true;
 				_adControl.SetValue(Canvas.ZIndexProperty, 0);
@@ -1809,7 +1808,7 @@ namespace My3DBrowser
 
 		private void SetAppBar()
 		{
-			// The app bar shows only on the front face with no video, tutorial or share mode. The
+			// The app bar shows only on the front face with no video, tutorial or tilt surprise. The
 			// placeholder stays visible while an ad is shown so the layout keeps its space.
 			if (VM.IsAppBarEnabled == false || _cubeActiveFace != CubeFace.Front ||
 				(MainPageViewModel.Instance.VideoPlayerVSG != VideoPlayerState.Hidden) ||
@@ -1960,7 +1959,7 @@ namespace My3DBrowser
 		}
 		#endregion
 
-		#region Share-Play-Post (SPP) Code
+		#region Sensor plane projection (SPP) Code
 
 		bool IsSPPActive
 		{
@@ -1976,7 +1975,7 @@ namespace My3DBrowser
 				{
 					SPPBehavior.IsEnabled = true;
 					SPPModeInstructions.Visibility = Visibility.Visible;
-					// Share mode stores its restore state in the same fields as the tutorial, so
+					// The tilt surprise stores its restore state in the same fields as the tutorial, so
 					// DeactivateSPP can reuse ResetUIAfterTutorial.
 					_isFlickDetectionEnabledPreTutorial = _isFlickDetectionEnabled;
 					_isFlickDetectionEnabled = false;
