@@ -254,20 +254,20 @@ namespace My3DBrowser.CubeLogic
 
             // All four edge Thumbs share the same handlers and are told apart by sender.
             topManipulationBarrier.ManipulationStarted += ManipulationBarrierManipulationStarted;
-            topManipulationBarrier.ManipulationDelta += topManipulationBarrierManipulationDelta;
-            topManipulationBarrier.ManipulationCompleted += topManipulationBarrierManipulationCompleted;
+            topManipulationBarrier.ManipulationDelta += ManipulationBarrierManipulationDelta;
+            topManipulationBarrier.ManipulationCompleted += ManipulationBarrierManipulationCompleted;
 
             rightManipulationBarrier.ManipulationStarted += ManipulationBarrierManipulationStarted;
-            rightManipulationBarrier.ManipulationDelta += topManipulationBarrierManipulationDelta;
-            rightManipulationBarrier.ManipulationCompleted += topManipulationBarrierManipulationCompleted;
+            rightManipulationBarrier.ManipulationDelta += ManipulationBarrierManipulationDelta;
+            rightManipulationBarrier.ManipulationCompleted += ManipulationBarrierManipulationCompleted;
 
             bottomManipulationBarrier.ManipulationStarted += ManipulationBarrierManipulationStarted;
-            bottomManipulationBarrier.ManipulationDelta += topManipulationBarrierManipulationDelta;
-            bottomManipulationBarrier.ManipulationCompleted += topManipulationBarrierManipulationCompleted;
+            bottomManipulationBarrier.ManipulationDelta += ManipulationBarrierManipulationDelta;
+            bottomManipulationBarrier.ManipulationCompleted += ManipulationBarrierManipulationCompleted;
 
             leftManipulationBarrier.ManipulationStarted += ManipulationBarrierManipulationStarted;
-            leftManipulationBarrier.ManipulationDelta += topManipulationBarrierManipulationDelta;
-            leftManipulationBarrier.ManipulationCompleted += topManipulationBarrierManipulationCompleted;
+            leftManipulationBarrier.ManipulationDelta += ManipulationBarrierManipulationDelta;
+            leftManipulationBarrier.ManipulationCompleted += ManipulationBarrierManipulationCompleted;
 
         }
 
@@ -532,7 +532,7 @@ namespace My3DBrowser.CubeLogic
 
         }
 
-        void topManipulationBarrierManipulationDelta(object sender, ManipulationDeltaEventArgs e)
+        void ManipulationBarrierManipulationDelta(object sender, ManipulationDeltaEventArgs e)
         {
             // Deltas and completions from a swipe that did not start (manipulation not allowed)
             // are ignored.
@@ -643,7 +643,7 @@ namespace My3DBrowser.CubeLogic
 
         }
 
-        void topManipulationBarrierManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
+        void ManipulationBarrierManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
             if (_manipulationDirection == ManipulationDirection.None)
             {
