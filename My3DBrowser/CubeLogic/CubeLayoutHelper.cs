@@ -874,7 +874,7 @@ namespace My3DBrowser.CubeLogic
             double mainAngle;
             double tertiaryAngle;
             double tertiaryMax;
-            CubeFace primaryFace;
+            CubeFace secondaryFace;
             CubeFace mainFace = CubeFace.Front;
             CubeFace tertiaryFace;
 
@@ -884,7 +884,7 @@ namespace My3DBrowser.CubeLogic
                 secondaryMax = TopRotationMaxPercentage;
                 tertiaryProjection = BottomProjection;
                 tertiaryMax = BottomRotationMaxPercentage;
-                primaryFace = CubeFace.Top;
+                secondaryFace = CubeFace.Top;
                 tertiaryFace = CubeFace.Bottom;
 
                 if (isRelative)
@@ -909,7 +909,7 @@ namespace My3DBrowser.CubeLogic
                 secondaryMax = RightRotationMaxPercentage;
                 tertiaryProjection = LeftProjection;
                 tertiaryMax = LeftRotationMaxPercentage;
-                primaryFace = CubeFace.Right;
+                secondaryFace = CubeFace.Right;
                 tertiaryFace = CubeFace.Left;
 
                 if (isRelative)
@@ -952,7 +952,7 @@ namespace My3DBrowser.CubeLogic
                 // same absolute rotation raises no events.
                 if (secondaryProjection.RotationX != secondaryAngle)
                 {
-                    RaiseCubeFaceAngleChanged(primaryFace, secondaryAngle);
+                    RaiseCubeFaceAngleChanged(secondaryFace, secondaryAngle);
                     secondaryProjection.AnimateDoubleTo(useDuration, _rotationXPropertyPath, secondaryAngle);
                 }
 
@@ -979,7 +979,7 @@ namespace My3DBrowser.CubeLogic
 
                 if (secondaryProjection.RotationY != secondaryAngle)
                 {
-                    RaiseCubeFaceAngleChanged(primaryFace, secondaryAngle);
+                    RaiseCubeFaceAngleChanged(secondaryFace, secondaryAngle);
                     secondaryProjection.AnimateDoubleTo(useDuration, _rotationYPropertyPath, secondaryAngle);
                 }
 
@@ -999,10 +999,10 @@ namespace My3DBrowser.CubeLogic
             CubeFace newFace = CubeFace.None;
 
             // The new active face is the one nearest to 0 degrees, i.e. the one facing the viewer.
-            // Ties prefer the primary face, then the tertiary face, then the front.
+            // Ties prefer the secondary face, then the tertiary face, then the front.
             if (Math.Abs(secondaryAngle) <= Math.Abs(mainAngle) && Math.Abs(secondaryAngle) <= Math.Abs(tertiaryAngle))
             {
-                newFace = primaryFace;
+                newFace = secondaryFace;
             }
             else if (Math.Abs(tertiaryAngle) <= Math.Abs(mainAngle) && Math.Abs(tertiaryAngle) <= Math.Abs(secondaryAngle))
             {
