@@ -1071,10 +1071,10 @@ namespace My3DBrowser.CubeLogic
 
             // On the Y axis the first face is on the positive side, so its correction is applied
             // with the opposite sign.
-            int biggerAxis = 1;
+            int firstShiftSign = 1;
             if (axis == CubeAxes.Y)
             {
-                biggerAxis = -1;
+                firstShiftSign = -1;
             }
 
 
@@ -1085,16 +1085,16 @@ namespace My3DBrowser.CubeLogic
             if (90d - Math.Abs(firstTargetAngle) > 90d * firstTargetMax)
             {
 
-                double anglePercentage = Math.Abs(firstTargetAngle) - 90d * (1.0 - firstTargetMax);
-                firstTargetAngle = firstTargetAngle + (anglePercentage * biggerAxis);
-                midTargetAngle = midTargetAngle + (anglePercentage * biggerAxis);
+                double angleShift = Math.Abs(firstTargetAngle) - 90d * (1.0 - firstTargetMax);
+                firstTargetAngle = firstTargetAngle + (angleShift * firstShiftSign);
+                midTargetAngle = midTargetAngle + (angleShift * firstShiftSign);
             }
 
             if (90d - Math.Abs(lastTargetAngle) > 90d * lastTargetMax)
             {
-                double anglePercentage = Math.Abs(lastTargetAngle) - 90d * (1.0 - lastTargetMax);
-                midTargetAngle = midTargetAngle - anglePercentage;
-                lastTargetAngle = lastTargetAngle - anglePercentage;
+                double angleShift = Math.Abs(lastTargetAngle) - 90d * (1.0 - lastTargetMax);
+                midTargetAngle = midTargetAngle - angleShift;
+                lastTargetAngle = lastTargetAngle - angleShift;
             }
         }
 
