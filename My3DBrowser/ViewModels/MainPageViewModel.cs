@@ -330,13 +330,13 @@ namespace My3DBrowser.ViewModels {
             // This reads the start counter before it is loaded into the field. Edge grab therefore
             // defaults to on only for users who have started the app before, and to off on a first
             // run.
-            Boolean defaultlyGrabMode = ApplicationSettingHelper.TryGetValueWithDefault("applicationStartCounter-2.2", 0) > 0;
+            Boolean isEdgeGrabEnabledByDefault = ApplicationSettingHelper.TryGetValueWithDefault("applicationStartCounter-2.2", 0) > 0;
 
             IsEdgeGrabTutorialFinished =
                 ApplicationSettingHelper.TryGetValueWithDefault("isEdgeGrabTutorialFinished", false);
 
             IsEdgeGrabEnabled =
-                ApplicationSettingHelper.TryGetValueWithDefault("isEdgeGrabEnabledKey", defaultlyGrabMode);
+                ApplicationSettingHelper.TryGetValueWithDefault("isEdgeGrabEnabledKey", isEdgeGrabEnabledByDefault);
 
             IsRunningUnderLockScreenAllowed =
                 ApplicationSettingHelper.TryGetValueWithDefault("isRunningUnderLockScreenAllowed", false);
