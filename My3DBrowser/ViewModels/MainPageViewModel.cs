@@ -1021,7 +1021,7 @@ namespace My3DBrowser.ViewModels {
         public Visibility LandscapeQuickTabBarVisibility {
             get {
                 if (isQuickTabBarShown &&
-                    this.OrientationHelper == PageOrientation.LandscapeLeft) {
+                    this.FrameOrientation == PageOrientation.LandscapeLeft) {
                     return Visibility.Visible;
                 }
 
@@ -1029,7 +1029,7 @@ namespace My3DBrowser.ViewModels {
             }
         }
 
-        private PageOrientation OrientationHelper {
+        private PageOrientation FrameOrientation {
             get {
                 var phoneApplicationFrame = Application.Current.RootVisual as PhoneApplicationFrame;
                 // Portrait up is used when the root frame is not available yet.
@@ -1045,9 +1045,9 @@ namespace My3DBrowser.ViewModels {
         public Visibility PortraitQuickTabBarVisibility {
             get {
                 if (isQuickTabBarShown &&
-                    (this.OrientationHelper == PageOrientation.PortraitDown ||
-                     this.OrientationHelper == PageOrientation.PortraitUp ||
-                     this.OrientationHelper == PageOrientation.LandscapeRight)) {
+                    (this.FrameOrientation == PageOrientation.PortraitDown ||
+                     this.FrameOrientation == PageOrientation.PortraitUp ||
+                     this.FrameOrientation == PageOrientation.LandscapeRight)) {
                     return Visibility.Visible;
                 }
 
