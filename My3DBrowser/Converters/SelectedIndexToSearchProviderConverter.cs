@@ -15,8 +15,8 @@ namespace My3DBrowser.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The value must be a boxed SearchProviderTypes; null or another type throws.
-            var model = (SearchProviderTypes)value;
-            switch (model)
+            var provider = (SearchProviderTypes)value;
+            switch (provider)
             {
                 case SearchProviderTypes.Google:
                     return 0;
@@ -32,8 +32,8 @@ namespace My3DBrowser.Converters
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var model = (int)value;
-            switch (model)
+            var index = (int)value;
+            switch (index)
             {
                 case 0:
                     return SearchProviderTypes.Google;
