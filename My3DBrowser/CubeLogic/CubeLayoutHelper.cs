@@ -254,20 +254,20 @@ namespace My3DBrowser.CubeLogic
 
             // All four edge Thumbs share the same handlers and are told apart by sender.
             topManipulationBarrier.ManipulationStarted += ManipulationBarrierManipulationStarted;
-            topManipulationBarrier.ManipulationDelta += topManipulationBarrierManipulationDelta;
-            topManipulationBarrier.ManipulationCompleted += topManipulationBarrierManipulationCompleted;
+            topManipulationBarrier.ManipulationDelta += ManipulationBarrierManipulationDelta;
+            topManipulationBarrier.ManipulationCompleted += ManipulationBarrierManipulationCompleted;
 
             rightManipulationBarrier.ManipulationStarted += ManipulationBarrierManipulationStarted;
-            rightManipulationBarrier.ManipulationDelta += topManipulationBarrierManipulationDelta;
-            rightManipulationBarrier.ManipulationCompleted += topManipulationBarrierManipulationCompleted;
+            rightManipulationBarrier.ManipulationDelta += ManipulationBarrierManipulationDelta;
+            rightManipulationBarrier.ManipulationCompleted += ManipulationBarrierManipulationCompleted;
 
             bottomManipulationBarrier.ManipulationStarted += ManipulationBarrierManipulationStarted;
-            bottomManipulationBarrier.ManipulationDelta += topManipulationBarrierManipulationDelta;
-            bottomManipulationBarrier.ManipulationCompleted += topManipulationBarrierManipulationCompleted;
+            bottomManipulationBarrier.ManipulationDelta += ManipulationBarrierManipulationDelta;
+            bottomManipulationBarrier.ManipulationCompleted += ManipulationBarrierManipulationCompleted;
 
             leftManipulationBarrier.ManipulationStarted += ManipulationBarrierManipulationStarted;
-            leftManipulationBarrier.ManipulationDelta += topManipulationBarrierManipulationDelta;
-            leftManipulationBarrier.ManipulationCompleted += topManipulationBarrierManipulationCompleted;
+            leftManipulationBarrier.ManipulationDelta += ManipulationBarrierManipulationDelta;
+            leftManipulationBarrier.ManipulationCompleted += ManipulationBarrierManipulationCompleted;
 
         }
 
@@ -532,7 +532,7 @@ namespace My3DBrowser.CubeLogic
 
         }
 
-        void topManipulationBarrierManipulationDelta(object sender, ManipulationDeltaEventArgs e)
+        void ManipulationBarrierManipulationDelta(object sender, ManipulationDeltaEventArgs e)
         {
             // Deltas and completions from a swipe that did not start (manipulation not allowed)
             // are ignored.
@@ -643,7 +643,7 @@ namespace My3DBrowser.CubeLogic
 
         }
 
-        void topManipulationBarrierManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
+        void ManipulationBarrierManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
             if (_manipulationDirection == ManipulationDirection.None)
             {
@@ -874,7 +874,7 @@ namespace My3DBrowser.CubeLogic
             double mainAngle;
             double tertiaryAngle;
             double tertiaryMax;
-            CubeFace primaryFace;
+            CubeFace secondaryFace;
             CubeFace mainFace = CubeFace.Front;
             CubeFace tertiaryFace;
 
@@ -884,7 +884,7 @@ namespace My3DBrowser.CubeLogic
                 secondaryMax = TopRotationMaxPercentage;
                 tertiaryProjection = BottomProjection;
                 tertiaryMax = BottomRotationMaxPercentage;
-                primaryFace = CubeFace.Top;
+                secondaryFace = CubeFace.Top;
                 tertiaryFace = CubeFace.Bottom;
 
                 if (isRelative)
@@ -909,7 +909,7 @@ namespace My3DBrowser.CubeLogic
                 secondaryMax = RightRotationMaxPercentage;
                 tertiaryProjection = LeftProjection;
                 tertiaryMax = LeftRotationMaxPercentage;
-                primaryFace = CubeFace.Right;
+                secondaryFace = CubeFace.Right;
                 tertiaryFace = CubeFace.Left;
 
                 if (isRelative)
@@ -952,7 +952,7 @@ namespace My3DBrowser.CubeLogic
                 // same absolute rotation raises no events.
                 if (secondaryProjection.RotationX != secondaryAngle)
                 {
-                    RaiseCubeFaceAngleChanged(primaryFace, secondaryAngle);
+                    RaiseCubeFaceAngleChanged(secondaryFace, secondaryAngle);
                     secondaryProjection.AnimateDoubleTo(useDuration, _rotationXPropertyPath, secondaryAngle);
                 }
 
@@ -979,7 +979,7 @@ namespace My3DBrowser.CubeLogic
 
                 if (secondaryProjection.RotationY != secondaryAngle)
                 {
-                    RaiseCubeFaceAngleChanged(primaryFace, secondaryAngle);
+                    RaiseCubeFaceAngleChanged(secondaryFace, secondaryAngle);
                     secondaryProjection.AnimateDoubleTo(useDuration, _rotationYPropertyPath, secondaryAngle);
                 }
 
@@ -999,10 +999,10 @@ namespace My3DBrowser.CubeLogic
             CubeFace newFace = CubeFace.None;
 
             // The new active face is the one nearest to 0 degrees, i.e. the one facing the viewer.
-            // Ties prefer the primary face, then the tertiary face, then the front.
+            // Ties prefer the secondary face, then the tertiary face, then the front.
             if (Math.Abs(secondaryAngle) <= Math.Abs(mainAngle) && Math.Abs(secondaryAngle) <= Math.Abs(tertiaryAngle))
             {
-                newFace = primaryFace;
+                newFace = secondaryFace;
             }
             else if (Math.Abs(tertiaryAngle) <= Math.Abs(mainAngle) && Math.Abs(tertiaryAngle) <= Math.Abs(secondaryAngle))
             {
@@ -1071,10 +1071,10 @@ namespace My3DBrowser.CubeLogic
 
             // On the Y axis the first face is on the positive side, so its correction is applied
             // with the opposite sign.
-            int biggerAxis = 1;
+            int firstShiftSign = 1;
             if (axis == CubeAxes.Y)
             {
-                biggerAxis = -1;
+                firstShiftSign = -1;
             }
 
 
@@ -1085,16 +1085,16 @@ namespace My3DBrowser.CubeLogic
             if (90d - Math.Abs(firstTargetAngle) > 90d * firstTargetMax)
             {
 
-                double anglePercentage = Math.Abs(firstTargetAngle) - 90d * (1.0 - firstTargetMax);
-                firstTargetAngle = firstTargetAngle + (anglePercentage * biggerAxis);
-                midTargetAngle = midTargetAngle + (anglePercentage * biggerAxis);
+                double angleShift = Math.Abs(firstTargetAngle) - 90d * (1.0 - firstTargetMax);
+                firstTargetAngle = firstTargetAngle + (angleShift * firstShiftSign);
+                midTargetAngle = midTargetAngle + (angleShift * firstShiftSign);
             }
 
             if (90d - Math.Abs(lastTargetAngle) > 90d * lastTargetMax)
             {
-                double anglePercentage = Math.Abs(lastTargetAngle) - 90d * (1.0 - lastTargetMax);
-                midTargetAngle = midTargetAngle - anglePercentage;
-                lastTargetAngle = lastTargetAngle - anglePercentage;
+                double angleShift = Math.Abs(lastTargetAngle) - 90d * (1.0 - lastTargetMax);
+                midTargetAngle = midTargetAngle - angleShift;
+                lastTargetAngle = lastTargetAngle - angleShift;
             }
         }
 
