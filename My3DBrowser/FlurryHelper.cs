@@ -206,8 +206,7 @@ public static void AppStartEnd()
 /// </summary>
 public static void InteractionEvent(InteractionEventTypes eventType, params string[] pars)
 {
-	InteractionEventTypes interactionEventTypes = eventType;
-	switch (interactionEventTypes)
+	switch (eventType)
 	{
 	case InteractionEventTypes.JoystickTap:
 		FlurryHelper.Event("Interaction: Joystick Tap", pars);
@@ -239,8 +238,7 @@ public static void InteractionEvent(InteractionEventTypes eventType, params stri
 /// </summary>
 public static void AdEvent(AdEventTypes eventType, params string[] pars)
 {
-	AdEventTypes adEventTypes = eventType;
-	switch (adEventTypes)
+	switch (eventType)
 	{
 	case AdEventTypes.MSBannerReceived:
 		FlurryHelper.Event("Ad: MS Banner Received", pars);
@@ -271,8 +269,7 @@ public static void AdEvent(AdEventTypes eventType, params string[] pars)
 /// </summary>
 public static void AdEventEnd(AdEventTypes eventType, params string[] pars)
 {
-	AdEventTypes adEventTypes = eventType;
-	if (adEventTypes == AdEventTypes.MSBannerEngaged)
+	if (eventType == AdEventTypes.MSBannerEngaged)
 	{
 		FlurryHelper.EndTimedEvent("Ad: MS Banner Engaged", pars);
 	}
@@ -288,8 +285,7 @@ public static void AdEventEnd(AdEventTypes eventType, params string[] pars)
 /// </summary>
 public static void BehaviorEvent(BehavioralEventTypes eventType, params string[] pars)
 {
-	BehavioralEventTypes behavioralEventTypes = eventType;
-	switch (behavioralEventTypes)
+	switch (eventType)
 	{
 	case BehavioralEventTypes.TutorialStarted:
 		FlurryHelper.StartTimedEvent("Behavior: Tutorial Played", pars);
@@ -381,8 +377,7 @@ public static void BehaviorEvent(BehavioralEventTypes eventType, params string[]
 /// </summary>
 public static void BehaviorEventEnd(BehavioralEventTypes eventType, params string[] pars)
 {
-	BehavioralEventTypes behavioralEventTypes = eventType;
-	switch (behavioralEventTypes)
+	switch (eventType)
 	{
 	case BehavioralEventTypes.TutorialStarted:
 		FlurryHelper.EndTimedEvent("Behavior: Tutorial Played", pars);
@@ -410,8 +405,7 @@ public static void BehaviorEventEnd(BehavioralEventTypes eventType, params strin
 /// </summary>
 public static void VideoEvent(VideoEventTypes eventType, params string[] pars)
 {
-	VideoEventTypes videoEventTypes = eventType;
-	switch (videoEventTypes)
+	switch (eventType)
 	{
 	case VideoEventTypes.VideoStarted:
 		FlurryHelper.Event("Video: Started", pars);
