@@ -193,12 +193,12 @@ private static void SendUsageParameters(int numberOfFavorites)
 /// </summary>
 public static void AppStartBegin()
 {
-	FlurryHelper.StartTimedEvent("General: App Start", new string[0]);
+	FlurryHelper.StartTimedEvent("General: App Start");
 }
 
 public static void AppStartEnd()
 {
-	FlurryHelper.EndTimedEvent("General: App Start", new string[0]);
+	FlurryHelper.EndTimedEvent("General: App Start");
 }
 
 /// <summary>
