@@ -71,20 +71,20 @@ namespace Common
         {
             Dictionary<String, String> ht = new Dictionary<String, String>();
 
-            bool flag = true;
+            bool isFirstPart = true;
             string[] sp1 = url.Split(new char[] { '?', '&' });
-            foreach (string ex in sp1)
+            foreach (string part in sp1)
             {
 
-                if (flag == true)
+                if (isFirstPart == true)
                 {
-                    ht.Add("-", ex);//No key for realurl, we use - as default key..
-                    flag = false;
+                    ht.Add("-", part);//No key for realurl, we use - as default key..
+                    isFirstPart = false;
 
                 }
                 else
                 {
-                    String[] sp2 = ex.Split('=');
+                    String[] sp2 = part.Split('=');
                     string key = sp2[0].ToString();
 
                     if (sp2.Length == 1) //empty value must be listed as ""
