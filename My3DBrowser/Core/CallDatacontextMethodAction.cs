@@ -22,7 +22,7 @@ namespace My3DBrowser.Core
         /// (sender, dataContext, trigger parameter); any other parameter count is invoked with no
         /// arguments.
         /// </summary>
-        protected override void Invoke(object o)
+        protected override void Invoke(object parameter)
         {
             // get top level framework element
             var topLevelFrameworkElement = AssociatedObject as FrameworkElement;
@@ -65,7 +65,7 @@ namespace My3DBrowser.Core
                 }
                 else if (methodInfo.GetParameters().Length == 3)
                 {
-                    methodInfo.Invoke(objDataContext, new[] { AssociatedObject, dataContext, o });
+                    methodInfo.Invoke(objDataContext, new[] { AssociatedObject, dataContext, parameter });
                 }
                 else
                 {
