@@ -7,111 +7,30 @@ namespace AdPresenterNS
 {
     public partial class AdPresenterControl : UserControl
     {
-        EventHandler<AdControlEngagedEventArgs> _adEngaged;
-        public event EventHandler<AdControlEngagedEventArgs> AdEngaged
-        {
-            add
-            {
-                EventHandler<AdControlEngagedEventArgs> handler;
-                EventHandler<AdControlEngagedEventArgs> newHandler;
-                // Lock-free add: the loop retries until the field still holds the value read, so a
-                // concurrent add or remove is never lost. Combine with a null list yields the new
-                // handler alone.
-                do
-                {
-                    handler = _adEngaged;
-                    newHandler = (EventHandler<AdControlEngagedEventArgs>)Delegate.Combine(handler, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref _adEngaged, newHandler, handler) != handler);
-            }
-            remove
-            {
-                EventHandler<AdControlEngagedEventArgs> handler;
-                EventHandler<AdControlEngagedEventArgs> newHandler;
-                do
-                {
-                    handler = _adEngaged;
-                    // Removing a handler that is not subscribed leaves the list unchanged.
-                    // Removing the last one leaves the field null, which the Raise methods test
-                    // for.
-                    newHandler = (EventHandler<AdControlEngagedEventArgs>)Delegate.Remove(handler, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref _adEngaged, newHandler, handler) != handler);
-            }
-        }
-        EventHandler<EventArgs> _adDisengaged;
-        public event EventHandler<EventArgs> AdDisengaged
-        {
-            add
-            {
-                EventHandler<EventArgs> handler;
-                EventHandler<EventArgs> newHandler;
-                do
-                {
-                    handler = _adDisengaged;
-                    newHandler = (EventHandler<EventArgs>)Delegate.Combine(handler, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref _adDisengaged, newHandler, handler) != handler);
-            }
-            remove
-            {
-                EventHandler<EventArgs> handler;
-                EventHandler<EventArgs> newHandler;
-                do
-                {
-                    handler = _adDisengaged;
-                    newHandler = (EventHandler<EventArgs>)Delegate.Remove(handler, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref _adDisengaged, newHandler, handler) != handler);
-            }
-        }
+        public event EventHandler<AdControlEngagedEventArgs> AdEngaged;
+        public event EventHandler<EventArgs> AdDisengaged;
 
-        EventHandler<AdHideRequestedEventArgs> _adHideRequested;
-        public event EventHandler<AdHideRequestedEventArgs> AdHideRequested
-        {
-            add
-            {
-                EventHandler<AdHideRequestedEventArgs> handler;
-                EventHandler<AdHideRequestedEventArgs> newHandler;
-                do
-                {
-                    handler = _adHideRequested;
-                    newHandler = (EventHandler<AdHideRequestedEventArgs>)Delegate.Combine(handler, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref _adHideRequested, newHandler, handler) != handler);
-            }
-            remove
-            {
-                EventHandler<AdHideRequestedEventArgs> handler;
-                EventHandler<AdHideRequestedEventArgs> newHandler;
-                do
-                {
-                    handler = _adHideRequested;
-                    newHandler = (EventHandler<AdHideRequestedEventArgs>)Delegate.Remove(handler, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref _adHideRequested, newHandler, handler) != handler);
-            }
-        }
+        public event EventHandler<AdHideRequestedEventArgs> AdHideRequested;
 
         private void RaiseAdHideRequested()
         {
             // This control always reports that the user did not go to the marketplace.
             var e = new AdHideRequestedEventArgs { WentToMarketplace = false };
 
-            if (_adHideRequested != null)
-                _adHideRequested(this, e);
+            if (AdHideRequested != null)
+                AdHideRequested(this, e);
         }
 
         private void RaiseAdEngaged(AdControlEngagedEventArgs args)
         {
-            if (_adEngaged != null)
-                _adEngaged(this, args);
+            if (AdEngaged != null)
+                AdEngaged(this, args);
         }
 
         private void RaiseAdDisengaged()
         {
-            if (_adDisengaged != null)
-                _adDisengaged(this, new EventArgs());
+            if (AdDisengaged != null)
+                AdDisengaged(this, new EventArgs());
         }
 
 
