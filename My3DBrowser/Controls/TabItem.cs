@@ -42,7 +42,7 @@ namespace My3DBrowser.Controls
         private bool _initAddToHistory;
         private string _initUrl;
         private TabEntry _relatedTabEntry = new TabEntry();
-        private string _pageTitle = "New Tab";
+        private string _pageTitle = _NOTITLETABDEFAULTNAME;
 
         #endregion Data members
 
