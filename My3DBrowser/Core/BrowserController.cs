@@ -125,11 +125,11 @@ namespace My3DBrowser.Core
         internal void OptimizeMemoryUsageForTabs()
         {
             var totalMemory = MemoryDiagnosticsHelper.GetTotalMemory();
-            var appcuration = MemoryDiagnosticsHelper.GetMemoryUsageByApplication();
+            var appMemoryUsage = MemoryDiagnosticsHelper.GetMemoryUsageByApplication();
 
             // When the application uses 30% or more of total memory, the control of one tab is
             // freed per call. For example, with 400 MB total the threshold is 120 MB.
-            if (appcuration >= totalMemory*0.30)
+            if (appMemoryUsage >= totalMemory*0.30)
             {
                 // Oldest TimeStamp first. IsSelectedTab sets the stamp, so this order approximates
                 // least recently selected.
