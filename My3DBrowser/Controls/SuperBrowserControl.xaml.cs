@@ -637,8 +637,8 @@ namespace My3DBrowser.Controls
             {
                 _lastNavigationActionMode = NavigationMode.Back;
 
-                var root = AssignedTab.RelatedTabEntry.TabBackHistory.Last();
-                AssignedTab.RelatedTabEntry.TabBackHistory.Remove(root);
+                var leftEntry = AssignedTab.RelatedTabEntry.TabBackHistory.Last();
+                AssignedTab.RelatedTabEntry.TabBackHistory.Remove(leftEntry);
                 
                 if (AssignedTab.RelatedTabEntry.TabBackHistory.Count >= 1)
                 {
@@ -670,7 +670,7 @@ namespace My3DBrowser.Controls
                     this.BrowserControl.Navigate(AssignedTab.RelatedTabEntry.TabBackHistory.Last().Target, null, _isDesktopModeWebEnabled ? desktopUA : mobileUA);
                 }
                 StartTitleTimer();
-                return root.Target;
+                return leftEntry.Target;
             }
 
             return null;
