@@ -1287,12 +1287,12 @@ ReplaceYoutubeEmbeds();
 
         }
 
-        private void SaveImage(string _lastContextImageUrl)
+        private void SaveImage(string imageUrl)
         {
             WebClient wc = new WebClient();
-            // The completion handler is attached after OpenReadAsync. The parameter hides the
-            // field of the same name and is used as the picture name.
-            wc.OpenReadAsync(new Uri(_lastContextImageUrl));
+            // The completion handler is attached after OpenReadAsync. The image URL is also used
+            // as the picture name.
+            wc.OpenReadAsync(new Uri(imageUrl));
             wc.OpenReadCompleted += delegate(object sender, OpenReadCompletedEventArgs args)
             {
                 if (!args.Cancelled && args.Error == null)
@@ -1301,7 +1301,7 @@ ReplaceYoutubeEmbeds();
                     try
                     {
                         MediaLibrary library = new MediaLibrary();
-                        library.SavePicture(_lastContextImageUrl, args.Result);
+                        library.SavePicture(imageUrl, args.Result);
                         DispatcherHelper.UIDispatcher.BeginInvoke(() => MessageBox.Show("Image Saved."));
                         successful = true;
                     }
@@ -1313,7 +1313,7 @@ ReplaceYoutubeEmbeds();
                                 MessageBox.Show("Please disconnect the phone from your computer to save images");
                                 break;
                             default:
-                                if (_lastContextImageUrl.ToLower().EndsWith("png"))
+                                if (imageUrl.ToLower().EndsWith("png"))
                                 {
                                     MessageBox.Show("Sorry, we can't save .png files (yet)");
                                 }
