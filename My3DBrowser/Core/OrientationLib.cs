@@ -10,10 +10,9 @@ namespace My3DBrowser.Core
         /// </summary>
         public static bool GetIsInPortraitMode(PageOrientation orientation)
         {
-                PageOrientation pageOrientation = orientation;
-                if (pageOrientation == PageOrientation.PortraitUp ||
-                    pageOrientation == PageOrientation.PortraitDown ||
-                    pageOrientation == PageOrientation.Portrait)
+                if (orientation == PageOrientation.PortraitUp ||
+                    orientation == PageOrientation.PortraitDown ||
+                    orientation == PageOrientation.Portrait)
                     return true;
 
                 return false;
@@ -24,10 +23,9 @@ namespace My3DBrowser.Core
         /// </summary>
         public static bool GetIsInLandscapeMode(PageOrientation orientation)
         {
-                PageOrientation pageOrientation = orientation;
-                if (pageOrientation == PageOrientation.LandscapeLeft ||
-                    pageOrientation == PageOrientation.LandscapeRight ||
-                    pageOrientation == PageOrientation.Landscape)
+                if (orientation == PageOrientation.LandscapeLeft ||
+                    orientation == PageOrientation.LandscapeRight ||
+                    orientation == PageOrientation.Landscape)
                     return true;
 
                 return false;
