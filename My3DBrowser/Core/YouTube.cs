@@ -28,12 +28,12 @@ namespace My3DBrowser.Core
         /// </summary>
         public void GetVideoDataAsync(string VideoID, Uri referrer)
         {
-            string str = "http://www.youtube.com/get_video_info?video_id=" + VideoID;
+            string requestUrl = "http://www.youtube.com/get_video_info?video_id=" + VideoID;
             if ((referrer != null) && referrer.IsAbsoluteUri)
             {
-                str = str + "&eurl=" + HttpUtility.UrlEncode(referrer.ToString());
+                requestUrl = requestUrl + "&eurl=" + HttpUtility.UrlEncode(referrer.ToString());
             }
-            System.Net.HttpWebRequest request = HttpWebRequest.CreateHttp(str);
+            System.Net.HttpWebRequest request = HttpWebRequest.CreateHttp(requestUrl);
             request.BeginGetResponse(delegate(System.IAsyncResult iar)
             {
                 string title = null;
@@ -41,25 +41,25 @@ namespace My3DBrowser.Core
                 Exception error = null;
                 try
                 {
-                    string[] strArray;
+                    string[] keyValuePairs;
                     using (System.IO.StreamReader reader = new StreamReader(request.EndGetResponse(iar).GetResponseStream()))
                     {
                         // Only the first line of the response is parsed, as &-separated key=value
                         // pairs.
-                        strArray = reader.ReadLine().Split(new char[] { '&' });
+                        keyValuePairs = reader.ReadLine().Split(new char[] { '&' });
                     }
                     // SingleOrDefault throws if the key appears twice, and the catch below then
                     // reports that error.
-                    var url_encoded_fmt_stream_map = (from value in strArray
+                    var url_encoded_fmt_stream_map = (from value in keyValuePairs
                                                       where value.StartsWith("url_encoded_fmt_stream_map=")
                                                       select HttpUtility.UrlDecode(value.Replace("url_encoded_fmt_stream_map=", ""))).SingleOrDefault();
                     if (url_encoded_fmt_stream_map != null)
                     {
-                        title = (from value in strArray where value.StartsWith("title=") select HttpUtility.UrlDecode(value.Replace("title=", ""))).SingleOrDefault();
-                        string[] source = url_encoded_fmt_stream_map.Split(new char[] { ',' });
+                        title = (from value in keyValuePairs where value.StartsWith("title=") select HttpUtility.UrlDecode(value.Replace("title=", ""))).SingleOrDefault();
+                        string[] streamEntries = url_encoded_fmt_stream_map.Split(new char[] { ',' });
                         // Keeps only the entries that end in itag=18 or itag=22, the two codes
                         // VideoInfo can label.
-                        IEnumerable<VideoInfo> formats = from format in source
+                        IEnumerable<VideoInfo> formats = from format in streamEntries
                                       where format.EndsWith("itag=18") || format.EndsWith("itag=22")
                                       select new { 
                                           // Substring(4) drops a four-character prefix before the
