@@ -65,13 +65,13 @@ namespace My3DBrowser.Core
                                           // Substring(4) drops a four-character prefix before the
                                           // address is decoded.
                                           format,
-                                          escaped = HttpUtility.UrlDecode(format.Substring(4))
+                                          decoded = HttpUtility.UrlDecode(format.Substring(4))
                                       } into d
                                       select new { 
                                           // The address runs up to the last ';', and the itag is
                                           // whatever follows the last '='.
-                                          uri = new Uri(d.escaped.Substring(0, d.escaped.LastIndexOf(';')), UriKind.Absolute),
-                                          itag = d.escaped.Substring(d.escaped.LastIndexOf('=') + 1)
+                                          uri = new Uri(d.decoded.Substring(0, d.decoded.LastIndexOf(';')), UriKind.Absolute),
+                                          itag = d.decoded.Substring(d.decoded.LastIndexOf('=') + 1)
                                       } into d
                                       select new VideoInfo(d.itag, d.uri);
                         // The query is deferred, so Count and ToList each run it again; a bad
