@@ -637,8 +637,8 @@ namespace My3DBrowser.Controls
             {
                 _lastNavigationActionMode = NavigationMode.Back;
 
-                var root = AssignedTab.RelatedTabEntry.TabBackHistory.Last();
-                AssignedTab.RelatedTabEntry.TabBackHistory.Remove(root);
+                var leftEntry = AssignedTab.RelatedTabEntry.TabBackHistory.Last();
+                AssignedTab.RelatedTabEntry.TabBackHistory.Remove(leftEntry);
                 
                 if (AssignedTab.RelatedTabEntry.TabBackHistory.Count >= 1)
                 {
@@ -670,7 +670,7 @@ namespace My3DBrowser.Controls
                     this.BrowserControl.Navigate(AssignedTab.RelatedTabEntry.TabBackHistory.Last().Target, null, _isDesktopModeWebEnabled ? desktopUA : mobileUA);
                 }
                 StartTitleTimer();
-                return root.Target;
+                return leftEntry.Target;
             }
 
             return null;
@@ -1287,12 +1287,12 @@ ReplaceYoutubeEmbeds();
 
         }
 
-        private void SaveImage(string _lastContextImageUrl)
+        private void SaveImage(string imageUrl)
         {
             WebClient wc = new WebClient();
-            // The completion handler is attached after OpenReadAsync. The parameter hides the
-            // field of the same name and is used as the picture name.
-            wc.OpenReadAsync(new Uri(_lastContextImageUrl));
+            // The completion handler is attached after OpenReadAsync. The image URL is also used
+            // as the picture name.
+            wc.OpenReadAsync(new Uri(imageUrl));
             wc.OpenReadCompleted += delegate(object sender, OpenReadCompletedEventArgs args)
             {
                 if (!args.Cancelled && args.Error == null)
@@ -1301,7 +1301,7 @@ ReplaceYoutubeEmbeds();
                     try
                     {
                         MediaLibrary library = new MediaLibrary();
-                        library.SavePicture(_lastContextImageUrl, args.Result);
+                        library.SavePicture(imageUrl, args.Result);
                         DispatcherHelper.UIDispatcher.BeginInvoke(() => MessageBox.Show("Image Saved."));
                         successful = true;
                     }
@@ -1313,7 +1313,7 @@ ReplaceYoutubeEmbeds();
                                 MessageBox.Show("Please disconnect the phone from your computer to save images");
                                 break;
                             default:
-                                if (_lastContextImageUrl.ToLower().EndsWith("png"))
+                                if (imageUrl.ToLower().EndsWith("png"))
                                 {
                                     MessageBox.Show("Sorry, we can't save .png files (yet)");
                                 }
